@@ -1,0 +1,107 @@
+using Godot;
+
+
+public sealed class CustomerWoman : Customer
+{
+    private static readonly Mesh[] Hair =
+    {
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Hair/Hair1.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Hair/Hair2.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Hair/Hair3.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Hair/Hair4.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Hair/Hair5.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Hair/Hair6.mesh"),
+    };
+
+    private static readonly Mesh[] Upper =
+    {
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Upper/Blouse.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Upper/BlouseLong.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Upper/Jacket.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Upper/ShirtPolo.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Upper/TShirt.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Upper/TShirtOff.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Upper/Vent.mesh"),
+    };
+
+    private static readonly Mesh[] Lower =
+    {
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Lower/Pant.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Lower/PantLong.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Lower/Skirt.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Lower/SkirtLong.mesh"),
+    };
+
+    private static readonly Mesh[] Shoe =
+    {
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Shoe/Heel.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Shoe/LeatherShoe.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Shoe/Slipper1.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Shoe/Slipper2.mesh"),
+        GD.Load<Mesh>("res://Characters/CustomerWoman/Shoe/Sneaker.tres"),
+    };
+
+    private MeshInstance hairMesh;
+    private MeshInstance upperMesh;
+    private MeshInstance lowerMesh;
+    private MeshInstance shoeMesh;
+    private MeshInstance bodyMesh;
+
+    public override void _Ready()
+    {
+        base._Ready();
+
+        hairMesh = GetNode<MeshInstance>("Armature/Skeleton/Hair");
+        upperMesh = GetNode<MeshInstance>("Armature/Skeleton/Upper");
+        lowerMesh = GetNode<MeshInstance>("Armature/Skeleton/Lower");
+        shoeMesh = GetNode<MeshInstance>("Armature/Skeleton/Shoe");
+        bodyMesh = GetNode<MeshInstance>("Armature/Skeleton/Body");
+
+        RandomSkin();
+    }
+
+    private void RandomSkin()
+    {
+        RandomHair();
+        RandomUpper();
+        RandomLower();
+        RandomShoe();
+
+        bodyMesh.Mesh = bodyMesh.Mesh.Duplicate<Mesh>();
+        bodyMesh.Mesh.RandomColorIn(0, CustomerColors.SkinColors);
+    }
+
+    private void RandomHair()
+    {
+        Mesh mesh = Hair.PickRandom();
+
+        hairMesh.Mesh = mesh.Duplicate<Mesh>();
+        hairMesh.Mesh.RandomColorIn(0, CustomerColors.HairColors);
+
+        if (mesh.ResourcePath == "res://Characters/CustomerWoman/Hair/Hair3.mesh")
+            hairMesh.Mesh.RandomColorIn(1, CustomerColors.HatColors);
+    }
+
+    private void RandomUpper()
+    {
+        Mesh mesh = Upper.PickRandom();
+
+        upperMesh.Mesh = mesh.Duplicate<Mesh>();
+        upperMesh.Mesh.RandomColor();
+
+        if (mesh.ResourcePath == "res://Characters/CustomerWoman/Upper/Jacket.mesh")
+            upperMesh.Mesh.RandomColor(1, v: .35f);
+    }
+
+    private void RandomLower()
+    {
+        lowerMesh.Mesh = Lower.PickRandom().Duplicate<Mesh>();
+        lowerMesh.Mesh.RandomColor(v: .50f);
+    }
+
+    private void RandomShoe()
+    {
+        shoeMesh.Mesh = Shoe.PickRandom().Duplicate<Mesh>();
+        shoeMesh.Mesh.RandomColorIn(0, CustomerColors.ShoeColors);
+    }
+}

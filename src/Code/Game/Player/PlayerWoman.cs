@@ -1,0 +1,4 @@
+using Godot;
+
+
+public sealed class PlayerWoman : Player {}

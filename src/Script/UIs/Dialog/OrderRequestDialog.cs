@@ -1,0 +1,8 @@
+using Godot;
+
+public class OrderRequestDialog : BaseDialog
+{
+    public override void _Ready()
+    {
+    }
+}
