@@ -57,7 +57,7 @@ public sealed class IceCreamMachine : Furniture
         ItemSlots[3].Item = ItemList.GetIngredient("Chocolate Ice-Cream");
    }
 
-    public override (Item Item, int Quantity) PickRandomAmount(int index)
+    public override (Item, int) PickRandomAmount(int index)
     {
         var res = base.PickRandomAmount(index);
         ItemSlots[0].Quantity = ItemSlots[2].Quantity + ItemSlots[3].Quantity;

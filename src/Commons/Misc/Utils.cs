@@ -5,7 +5,7 @@ public static class Utils
 {
   public static DateTime GetCurrentDateTimeUTC() => DateTime.UtcNow;
 
-  public static string FormattedTimeSpan(in TimeSpan timeSpan)
+  public static string FormattedTimeSpan(this in TimeSpan timeSpan)
   {
     if (timeSpan >= TimeSpan.FromHours(1))
     {

@@ -141,7 +141,7 @@ namespace Tutorial
 		public Action<Control, InputEvent> Action { get; }
 
 		public SwipeStep(string name, Control target, Func<Control, Rect2> area, Func<Control, Vector2> from, Func<Control, Vector2> to,
-			Action<Control, InputEvent> action, Predicate<Control> condition, float delay)
+			Action<Control, InputEvent> action, Predicate<Control> condition, float delay = 0f)
 			: base(name, delay)
 		{
 			Target = target;
@@ -181,7 +181,7 @@ namespace Tutorial
 
 		public Vector3 Position3d => targetFunc(LevelManager.Layout).GlobalTranslation;
 
-		public Touch3dStep(string name, Func<LevelLayout, Spatial> target, Action<Spatial> complete, float delay)
+		public Touch3dStep(string name, Func<LevelLayout, Spatial> target, Action<Spatial> complete, float delay = 0f)
 			: base(name, delay)
 		{
 			targetFunc = target;

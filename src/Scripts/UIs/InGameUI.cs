@@ -174,8 +174,7 @@ public sealed class InGameUI : Control
                 TweenWorld3dView(Vector2.Zero);
                 break;
             }
-            case Toolbar.States.HalfCart:
-            case Toolbar.States.HalfTab:
+            case Toolbar.States.Half:
             {
                 InputOffset = DeviceInputOffset;
                 TweenWorld3dView(new Vector2(0, -DeviceInputOffset));

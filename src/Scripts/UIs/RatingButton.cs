@@ -33,7 +33,7 @@ public sealed class RatingButton : TextureButton
                 Show();
                 break;
             }
-            case LevelManager.Status.ClosingSoon: case LevelManager.Status.Closed:
+            case LevelManager.Status.Closing: case LevelManager.Status.Closed:
             {
                 Hide();
                 break;

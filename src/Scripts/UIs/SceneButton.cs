@@ -24,7 +24,7 @@ public class SceneButton : TextureButton
             case LevelManager.Status.Open:
                 Show();
                 break;
-            case LevelManager.Status.ClosingSoon: case LevelManager.Status.Closed:
+            case LevelManager.Status.Closing: case LevelManager.Status.Closed:
                 Hide();
                 break;
             default:

@@ -328,7 +328,7 @@ public abstract class Furniture : Spatial
     {
         (int Cost, int Slot0, int Slot1, int Slot2, int Slot3)[] slotLevel;
 
-        public SlotLevel((int, int, int, int, int)[] slots)
+        public SlotLevel(params (int, int, int, int, int)[] slots)
         {
             slotLevel = slots;
         }

@@ -112,8 +112,8 @@ public sealed class LevelManager : Spatial
     
     private void LoadPlayer()
     {
-        Gender gender = Game.PlayerInfo.PlayerSkin.Gender;
-        var scene = gender == Gender.Male ?
+        PlayerSkin.Genders gender = Game.PlayerInfo.PlayerSkin.Gender;
+        var scene = gender == PlayerSkin.Genders.Male ?
                 GD.Load<PackedScene>("res://Characters/PlayerMan/PlayerMan.tscn") :
                 GD.Load<PackedScene>("res://Characters/PlayerWoman/PlayerWoman.tscn");
 
@@ -328,7 +328,7 @@ public sealed class LevelManager : Spatial
         foreach (var node in customers.GetChildren())
         {
             var customer = node as Customer;
-            if (customer?.State == Customer.Status.Checkout)
+            if (customer?.State == Customer.Status.Shopping)
                 customer.Bill();
         }
     }

@@ -68,7 +68,7 @@ public sealed class Game : Node
 		loadingScreen = GetNode<LoadingScreen>("LoadingScreen");
 
 		CancelAllNotification();
-		Task.Run(LoadResources);
+		System.Threading.Tasks.Task.Run(LoadResources);
 	}
 
 	private void LoadResources()

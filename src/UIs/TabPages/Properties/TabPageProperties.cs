@@ -98,7 +98,7 @@ public sealed class TabPageProperties : VBoxContainer, ITabPage
 
     private void OnLevelManager_StateChanged(LevelManager.Status status)
     {
-        if (status == LevelManager.Status.Edit)
+        if (status == LevelManager.Status.Closed)
         {
             HideFloatButtons();
             return;
@@ -152,16 +152,16 @@ public sealed class TabPageProperties : VBoxContainer, ITabPage
 
     private void OnToolbar_StateChanged(Toolbar.States state)
     {
-        if (state == Toolbar.States.Half || state == Toolbar.States.Peek)
+        if (state == Toolbar.States.Half || state == Toolbar.States.Minimize)
         {
             HideItemSection();
-            if (state == Toolbar.States.Peek)
+            if (state == Toolbar.States.Minimize)
                 selectedFurniture?.Deselect();
             else if (Toolbar.Current.Page == this)
                 selectedFurniture?.Select();
         }
 
-        if (state == Toolbar.States.Full || state == Toolbar.States.Peek)
+        if (state == Toolbar.States.Full || state == Toolbar.States.Minimize)
         {
             HideFloatButtons();
             return;
@@ -211,7 +211,7 @@ public sealed class TabPageProperties : VBoxContainer, ITabPage
 
         itemSection.Visible = false;
 
-        if (LevelManager.Current.State == LevelManager.Status.Edit && LevelManager.Current.IsReady && selectedFurniture != null)
+        if (LevelManager.Current.State == LevelManager.Status.Closed && LevelManager.Current.IsReady && selectedFurniture != null)
             Game.UserLayout.Update(UserLayout.FurnitureInfo.From(selectedFurniture));
     }
 

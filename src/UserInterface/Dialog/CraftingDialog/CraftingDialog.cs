@@ -209,7 +209,9 @@ public sealed class CraftingDialog : BaseDialog
       InGameUI.Current.ShowHarvestEffect(
         amount: Mathf.Min(addAmount, 20),
         icon: result.Icon,
-        position: itemResultIcon.RectGlobalPosition
+        startPos: itemResultIcon.RectGlobalPosition,
+        notItem: false,
+        offset: Vector2.Zero
       );
       HideDialog();
     }

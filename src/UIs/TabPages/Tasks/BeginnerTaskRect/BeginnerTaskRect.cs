@@ -97,7 +97,7 @@ public sealed class BeginnerTaskRect : MarginContainer
         if (ticket > 0)
         {
             Game.PlayerInfo.GoldenTicket += ticket;
-            inGameUI.ShowRewardEffect(GameTasks.RewardType.Ticket, ticket, rewardBtn.RectGlobalPosition);
+            inGameUI.ShowRewardEffect(GameTasks.RewardType.Tickets, ticket, rewardBtn.RectGlobalPosition);
         }
 
         int xp = task.TaskRewards.Xp;

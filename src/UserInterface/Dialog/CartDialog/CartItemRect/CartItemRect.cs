@@ -31,7 +31,7 @@ public sealed class CartItemRect : NinePatchRect
     InGameUI.ItemPurchaseDialog.ShowDialogEdit(
       item: _item,
       unit: _unit,
-      onConfirm: (Item itm, int qty) =>
+      onEdited: (Item itm, int qty) =>
       {
         if (_unit == qty) return;
         _unit = qty;

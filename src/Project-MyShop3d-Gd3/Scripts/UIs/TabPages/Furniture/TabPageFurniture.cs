@@ -65,7 +65,7 @@ public sealed class TabPageFurniture : VBoxContainer, ITabPage
 
     private void OnToolbar_StateChanged(Toolbar.States state)
     {
-        if (state == Toolbar.States.Half || state == Toolbar.States.Top)
+        if (state == Toolbar.States.Half || state == Toolbar.States.Minimize)
         {
             header.Show();
             furnitureShop.Hide();

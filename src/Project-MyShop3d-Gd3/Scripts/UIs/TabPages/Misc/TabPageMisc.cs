@@ -146,13 +146,13 @@ public sealed class TabPageMisc : VBoxContainer, ITabPage
     {
         InGameUI.PurchaseConfirmDialog.ShowDialog(
             title: title,
-            previewHint: "PREVIEW_HINT",
-            confirmAction: "UNLOCK",
-            price: TexturePrice,
+            desc: "PREVIEW_HINT",
+            hint: "UNLOCK",
+            cost: TexturePrice,
             currency: Game.Currencies.GoldenTicket,
             icon: icon,
             tag: tag,
-            args: index);
+            arg: index);
     }
 
     private void OnPurchaseConfirmDialog_PreviewEnd(string tag, object arg)

@@ -1,0 +1,9 @@
+namespace GameTasks
+{
+    public enum RewardType
+    {
+        Cash,
+        Tickets,
+        Xp
+    }
+}

@@ -1,0 +1,61 @@
+// Stand-in for the Godot engine (see shared/STANDIN.md): written from what src/ calls.
+using System;
+
+namespace Godot
+{
+    public class UnhandledExceptionArgs : EventArgs
+    {
+        public UnhandledExceptionArgs(Exception exception)
+        {
+            Exception = exception;
+        }
+
+        public Exception Exception { get; }
+    }
+
+    public static class GD
+    {
+        private static readonly RandomNumberGenerator Rng = new RandomNumberGenerator();
+
+        static GD()
+        {
+            Rng.Randomize();
+        }
+
+        // An exception thrown from a callback that the engine made.
+        public static event EventHandler<UnhandledExceptionArgs> UnhandledException;
+
+        public static T Load<T>(string path) where T : class => ResourceLoader.Load<T>(path);
+
+        public static Resource Load(string path) => ResourceLoader.Load(path);
+
+        public static void Print(params object[] what) => Console.WriteLine(string.Concat(what));
+
+        public static void PrintErr(params object[] what) => Console.Error.WriteLine(string.Concat(what));
+
+        public static float Randf()
+        {
+            lock (Rng) return Rng.Randf();
+        }
+
+        public static uint Randi()
+        {
+            lock (Rng) return Rng.Randi();
+        }
+
+        public static void Randomize()
+        {
+            lock (Rng) Rng.Randomize();
+        }
+
+        public static float Linear2Db(float linear) => (float)(Math.Log(linear) * 8.6858896380650365530225783783321);
+
+        public static float Db2Linear(float db) => (float)Math.Exp(db * 0.11512925464970228420089957273422);
+
+        internal static void ReportUnhandled(Exception e)
+        {
+            PrintErr($"ERROR: {e.GetType().Name}: {e.Message}\n{e.StackTrace}");
+            UnhandledException?.Invoke(null, new UnhandledExceptionArgs(e));
+        }
+    }
+}
