@@ -1,0 +1,157 @@
+// Plays the part of the game's scenes, which the engine stand-in does not have (see shared/STANDIN.md):
+// what a scene held for its nodes (exported values, the children that scripts list, signal links) is set here
+// as each node enters the tree.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Godot;
+
+public sealed class Scenes : Godot.Object
+{
+    private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+    private static readonly Toolbar.Tabs[] Tabs = (Toolbar.Tabs[])Enum.GetValues(typeof(Toolbar.Tabs));
+
+    // The children that a scene holds and that scripts find by listing, not by name.
+    private static readonly Dictionary<Type, Action<Node>> Content = new Dictionary<Type, Action<Node>>
+    {
+        [typeof(ToolbarTabs)] = node =>
+        {
+            foreach (var tab in Tabs)
+                node.AddChild(Set(new TabButton { Name = "Tab" + tab }, "tab", tab));
+        },
+        [typeof(ToolbarPages)] = node =>
+        {
+            foreach (var tab in Tabs)
+                node.AddChild(NewScript("TabPage" + tab));
+        },
+        [typeof(FarmLand)] = node =>
+        {
+            var chunks = new Spatial { Name = "Chunks" };
+            for (int i = 0; i < ChunkInfo.Count; i++)
+                chunks.AddChild(new Chunk { Name = $"Chunk{i + 1}" });
+            node.AddChild(chunks);
+        },
+        [typeof(TabPageMisc)] = node =>
+        {
+            foreach (var list in new[] { "WallList", "FloorList" })
+            {
+                var grid = new GridContainer { Name = list };
+                for (int i = 0; i < 5; i++)
+                    grid.AddChild(new ItemRectSelect { Name = $"Item{i}", IsLocked = true });
+                node.AddChild(grid);
+            }
+        },
+        [typeof(TabPageCash)] = node =>
+        {
+            node.AddChild(List("CashList", ("FreeCash", TabPageCash.Product_FreeCash), ("Cash4000", TabPageCash.Product_Cash4000),
+                ("Cash8500", TabPageCash.Product_Cash8500), ("Cash20000", TabPageCash.Product_Cash20000)));
+            node.AddChild(List("TicketList", ("FreeTicket", TabPageCash.Product_TicketsFree), ("Tickets500", TabPageCash.Product_Tickets500),
+                ("Tickets1150", TabPageCash.Product_Tickets1150), ("Tickets2500", TabPageCash.Product_Tickets2500)));
+        },
+        [typeof(Selector)] = node => Set(node, "items", node.GetParent().Name switch
+        {
+            "GraphicsQuality" => Enum.GetNames(typeof(GameSettings.Quality)),
+            "FramesRate" => new[] { "30", "60" },
+            _ => new[] { "Off", "On" },
+        }),
+        [typeof(TabPageFarm)] = node =>
+        {
+            var tools = new HBoxContainer { Name = "Tools" };
+            foreach (var tool in new[] { "Watering Can", "Sickle", "Apple", "Orange", "Wheat" })
+                tools.AddChild(new ToolsRect { Name = tool.Replace(" ", string.Empty), ToolName = tool });
+            var scroll = new ScrollContainer { Name = "ScrollContainer" };
+            scroll.AddChild(tools);
+            node.AddChild(scroll);
+        },
+    };
+
+    public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));
+
+    private void OnTree_NodeAdded(Node node)
+    {
+        // Exported node paths point at the child named like the field: TestAreaPath -> "TestArea".
+        for (var type = node.GetType(); type != typeof(Node); type = type.BaseType)
+        {
+            foreach (var field in type.GetFields(Members).Where(f => f.FieldType == typeof(NodePath) && f.GetCustomAttribute<ExportAttribute>() != null))
+            {
+                if (field.GetValue(node) == null)
+                    field.SetValue(node, new NodePath(field.Name.Substring(0, field.Name.Length - "Path".Length)));
+            }
+        }
+
+        if (Content.TryGetValue(node.GetType(), out var addContent) && node.GetChildCount() == 0)
+            addContent(node);
+
+        node.Connect("ready", new Linker(node), nameof(Linker.Link));
+    }
+
+    private static Node NewScript(string name)
+    {
+        var node = (Node)Activator.CreateInstance(typeof(Game).Assembly.GetType(name));
+        node.Name = name;
+        return node;
+    }
+
+    private static T Set<T>(T node, string field, object value) where T : Node
+    {
+        node.GetType().GetField(field, Members).SetValue(node, value);
+        return node;
+    }
+
+    private static GridContainer List(string name, params (string Name, string Id)[] items)
+    {
+        var grid = new GridContainer { Name = name };
+        foreach (var (itemName, id) in items)
+            grid.AddChild(Set(new ItemRectLarge { Name = itemName }, "ItemId", id));
+        return grid;
+    }
+
+    // Links each On<Node>_<Signal> handler of a node to the signal of the node of that name, as the scenes did.
+    private sealed class Linker : Godot.Object
+    {
+        private readonly Node _node;
+
+        public Linker(Node node)
+        {
+            _node = node;
+        }
+
+        public void Link()
+        {
+            for (var type = _node.GetType(); type != typeof(Node); type = type.BaseType)
+            {
+                foreach (var method in type.GetMethods(Members))
+                {
+                    var match = Regex.Match(method.Name, @"^On(\w+?)_(\w+)$");
+                    if (!match.Success) continue;
+                    var source = Find(_node, match.Groups[1].Value);
+                    string signal = SignalName(match.Groups[2].Value);
+                    if (source != null && !source.IsConnected(signal, _node, method.Name))
+                        source.Connect(signal, _node, method.Name);
+                }
+            }
+        }
+
+        private static Node Find(Node node, string name)
+        {
+            if (node.Name == name) return node;
+            foreach (Node child in node.GetChildren())
+            {
+                var found = Find(child, name);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        private static string SignalName(string handler) => handler switch
+        {
+            "Down" => "button_down",
+            "Up" => "button_up",
+            "GUI_Input" => "gui_input",
+            _ => Regex.Replace(handler, "(?<=[a-z0-9])([A-Z])", "_$1").ToLowerInvariant(),
+        };
+    }
+}
