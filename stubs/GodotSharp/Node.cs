@@ -166,12 +166,19 @@ namespace Godot
 
         internal void EnterAsRoot(SceneTree tree) => EnterTree(tree);
 
-        internal IEnumerable<Node> SelfAndDescendants()
+        internal List<Node> SelfAndDescendants()
         {
-            yield return this;
-            foreach (var child in _children.ToArray())
-                foreach (var n in child.SelfAndDescendants())
-                    yield return n;
+            var nodes = new List<Node>();
+            var stack = new Stack<Node>();
+            stack.Push(this);
+            while (stack.Count > 0)
+            {
+                var node = stack.Pop();
+                nodes.Add(node);
+                for (int i = node._children.Count - 1; i >= 0; i--)
+                    stack.Push(node._children[i]);
+            }
+            return nodes;
         }
 
         internal void FreeNode()
@@ -182,8 +189,18 @@ namespace Godot
                 n.Freed = true;
         }
 
+        private static readonly Dictionary<Type, bool> ProcessOverrides = new Dictionary<Type, bool>();
+
         private bool OverridesProcess()
-            => GetType().GetMethod(nameof(_Process), new[] { typeof(float) }).DeclaringType != typeof(Node);
+        {
+            var type = GetType();
+            lock (ProcessOverrides)
+            {
+                if (!ProcessOverrides.TryGetValue(type, out bool overrides))
+                    ProcessOverrides[type] = overrides = type.GetMethod(nameof(_Process), new[] { typeof(float) }).DeclaringType != typeof(Node);
+                return overrides;
+            }
+        }
 
         private void EnterTree(SceneTree tree)
         {
@@ -195,7 +212,7 @@ namespace Godot
                 Guard(node._EnterTree);
                 tree.EmitSignal("node_added", node);
             }
-            foreach (var n in nodes.Reverse())
+            foreach (var n in Enumerable.Reverse(nodes))
             {
                 if (n._ready || !n.IsInsideTree()) continue;
                 n._ready = true;
@@ -207,7 +224,7 @@ namespace Godot
 
         private void ExitTree()
         {
-            foreach (var n in SelfAndDescendants().Reverse().ToArray())
+            foreach (var n in Enumerable.Reverse(SelfAndDescendants()))
             {
                 var node = n;
                 Guard(node._ExitTree);
