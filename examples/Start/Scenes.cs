@@ -33,6 +33,7 @@ public sealed class Scenes : Godot.Object
             for (int i = 0; i < ChunkInfo.Count; i++)
                 chunks.AddChild(new Chunk { Name = $"Chunk{i + 1}" });
             node.AddChild(chunks);
+            node.AddChild(new Timer { Name = "Timer", Autostart = true }); // FarmLand's growth tick (OnTimer_Timeout)
         },
         [typeof(TabPageMisc)] = node =>
         {

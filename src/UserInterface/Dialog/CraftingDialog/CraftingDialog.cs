@@ -223,6 +223,9 @@ public sealed class CraftingDialog : BaseDialog
     {
       Game.Inventory.AddMaterialQuantity(item.Name, -amount);
     }
-    Game.Inventory.AddItemQuantity(item.Name, -amount);
+    else
+    {
+      Game.Inventory.AddItemQuantity(item.Name, -amount);
+    }
   }
 }

@@ -1,0 +1,139 @@
+using System;
+using System.Linq;
+using Godot;
+using Xunit;
+
+public class FarmTests
+{
+    [Fact]
+    public void FarmButtonThenPlantWaterGrowAndHarvest()
+    {
+        var host = Host.Shop();
+        var farmButton = new SceneButton { Name = "SceneButton" }; // InGameUI's scene held the Farm button
+        InGameUI.Current.AddChild(farmButton);
+        InGameUI.Dialog.Visible = false; // the dialog starts hidden in its scene
+        Assert.False(farmButton.Visible);
+        LevelManager.Current.OpenShop(); // the Farm button shows while the shop is open (opening: issue on running the shop)
+        Assert.True(farmButton.Visible);
+        farmButton.EmitSignal("pressed");
+        Assert.True(LevelManager.Current.InFarmLand);
+        var tabs = InGameUI.Toolbar.TabBar;
+        Assert.All(new[] { Toolbar.Tabs.Plant, Toolbar.Tabs.Farm, Toolbar.Tabs.Craft }, t => Assert.True(tabs.GetTabButton(t).Visible));
+        Assert.All(new[] { Toolbar.Tabs.Furniture, Toolbar.Tabs.Misc, Toolbar.Tabs.Properties }, t => Assert.False(tabs.GetTabButton(t).Visible));
+
+        var plot = FarmLand.Current.Chunks[0];
+        var dry = FarmLand.Current.Chunks[1];
+        UseTool(host, "Wheat", plot);
+        Assert.Equal("Wheat", Game.Chunks.Data[0].Plant);
+        UseTool(host, "Apple", plot);
+        Assert.IsType<Wheat>(plot.Plant);
+        Assert.Equal("Wheat", Game.Chunks.Data[0].Plant);
+        UseTool(host, "Wheat", dry);
+        foreach (var water in new[] { 0.4f, 0.8f, 1f })
+        {
+            UseTool(host, "Watering Can", plot);
+            Assert.Equal(water, plot.Data.Water, 4);
+        }
+
+        // Three ticks of FarmLand's timer reach every plot once (12 plots a tick).
+        host.Frames(3, FarmLand.Current.GetNode<Timer>("Timer").WaitTime);
+        Assert.InRange(plot.Data.Progress, 0.01f, 0.1f);
+        Assert.Equal(plot.Data.Progress, plot.Plant.Progress);
+        Assert.True(plot.Data.Water < 1f);
+        Assert.Equal(0f, dry.Data.Progress);
+
+        plot.Data.Progress = 1f; // ripe, as some 75 growth ticks would make it
+        UseTool(host, "Sickle", plot);
+        Assert.InRange(Game.Inventory.GetMaterialQuantity("Wheat"), 2, 3);
+        Assert.Equal(0, Game.Inventory.GetItemQuantity("Wheat"));
+        Assert.Equal("Farmland", Game.Chunks.Data[0].Plant);
+        Assert.Null(plot.Plant);
+
+        // The Plant tab: a tap on a plot shows it; Collect puts fruit into the stock.
+        var tree = FarmLand.Current.Chunks[2];
+        var apples = Game.Inventory.GetItemQuantity("Apple");
+        UseTool(host, "Apple", tree);
+        tree.Data.Progress = 1f;
+        Tap(tree);
+        PlantTabButton("CollectButton").EmitSignal("pressed");
+        Assert.InRange(Game.Inventory.GetItemQuantity("Apple") - apples, 1, 2);
+        Assert.Equal("Farmland", Game.Chunks.Data[2].Plant);
+
+        // Remove asks first; the plant goes on Yes.
+        UseTool(host, "Orange", tree);
+        Tap(tree);
+        PlantTabButton("RemoveButton").EmitSignal("pressed");
+        Assert.Equal("Orange", Game.Chunks.Data[2].Plant);
+        InGameUI.Dialog.GetNode<BaseButton>("DialogContainer/ContentContainer/VBox/Buttons/AcceptButton").EmitSignal("pressed");
+        Assert.Equal("Farmland", Game.Chunks.Data[2].Plant);
+        Assert.Null(tree.Plant);
+    }
+
+    [Fact]
+    public void WateredPlantGrowsWhileTheGameIsClosed()
+    {
+        var host = Host.Shop(h =>
+        {
+            Game.Chunks.Data[0].Plant = "Wheat";
+            Game.Chunks.Data[0].Water = 1f;
+            Game.Chunks.Data[1].Plant = "Apple";
+            Game.Chunks.InfoUpdate();
+            Game.Data.QuitTime = DateTime.UtcNow - TimeSpan.FromHours(2);
+        });
+
+        // At least the first 20 of the tries grow it: its water stays at 0.8 or above until then.
+        Assert.True(Game.Chunks.Data[0].Progress >= 0.2f);
+        Assert.Equal(Game.Chunks.Data[0].Progress, FarmLand.Current.Chunks[0].Plant.Progress);
+        Assert.Equal(0f, Game.Chunks.Data[1].Progress);
+        Assert.IsType<FruitTree>(FarmLand.Current.Chunks[1].Plant);
+    }
+
+    [Fact]
+    public void CraftingUsesUpTheIngredientsAndStopsAtWhatTheyAllow()
+    {
+        Host.Shop();
+        Game.Inventory.AddMaterialQuantity("Wheat", 2);
+        Game.Inventory.AddItemQuantity("Milk", 2);
+        Game.Inventory.AddItemQuantity("Eggs", 3);
+        int bread = Game.Inventory.GetItemQuantity("Bread");
+        var dialog = InGameUI.CraftingDialog;
+        dialog.Visible = false; // the dialog starts hidden in its scene
+        // A recipe of the Craft tab, with the values its scene exported.
+        var recipe = new CraftRect { Name = "BreadRecipe", Item1 = "C_Wheat", Item2 = "Milk", Item3 = "Eggs", Result = "Bread", Amount = 5 };
+        InGameUI.Toolbar.GetNode("BackPanel/FrontPanel/ToolbarPages/TabPageCraft").AddChild(recipe);
+
+        recipe.Call("OnCraftButton_Pressed"); // its CraftButton's "pressed", as the scene linked it
+        dialog.Call("OnPlusButton_Pressed"); // the Plus button's "pressed": two units
+        dialog.Call("OnPlusButton_Pressed"); // a third: only two wheat
+        dialog.GetNode<BaseButton>("DialogContainer/ContentContainer/VBox/CraftButton").EmitSignal("pressed");
+
+        Assert.Equal(bread + 2 * 5, Game.Inventory.GetItemQuantity("Bread"));
+        Assert.Equal(0, Game.Inventory.GetMaterialQuantity("Wheat"));
+        Assert.Equal(0, Game.Inventory.GetItemQuantity("Milk"));
+        Assert.Equal(1, Game.Inventory.GetItemQuantity("Eggs"));
+        Assert.Equal(0, Game.Inventory.GetItemQuantity("Wheat")); // no negative wheat entry in the stock
+    }
+
+    // Drags a Farm tool from its rect up onto a plot. The test plays the physics' part: the picker's ray hits
+    // the plot's mesh, a node the plot owns, as its scene's body was.
+    private static void UseTool(Host host, string tool, Chunk plot)
+    {
+        var rect = TabPageFarm.Current.GetNode("ScrollContainer/Tools").GetChildren().Cast<ToolsRect>().Single(r => r.ToolName == tool);
+        LevelManager.World3dController.GetNode<RayCast>("ObjectPicker").Collider = plot.GetNode("Chunk");
+        rect.Call("OnToolsRect_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = true }); // the rect's own gui_input
+        host.Tree.Root.MousePosition = rect.RectGlobalPosition - new Vector2(0, 100);
+        host.Frames(1);
+        rect.Call("OnToolsRect_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = false });
+    }
+
+    // A tap on a plot through InGameUI's input area (the picker's ray hits the plot, as above).
+    private static void Tap(Chunk plot)
+    {
+        LevelManager.World3dController.GetNode<RayCast>("ObjectPicker").Collider = plot.GetNode("Chunk");
+        var area = InGameUI.Current.GetNode("InputArea3D");
+        area.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        area.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+    }
+
+    private static BaseButton PlantTabButton(string name) => TabPagePlant.Current.GetNode<BaseButton>("HBox/Functions/VBox/" + name);
+}
