@@ -97,7 +97,6 @@ public class FarmTests
         Game.Inventory.AddItemQuantity("Eggs", 3);
         int bread = Game.Inventory.GetItemQuantity("Bread");
         var dialog = InGameUI.CraftingDialog;
-        dialog.Visible = false; // the dialog starts hidden in its scene
         // A recipe of the Craft tab, with the values its scene exported.
         var recipe = new CraftRect { Name = "BreadRecipe", Item1 = "C_Wheat", Item2 = "Milk", Item3 = "Eggs", Result = "Bread", Amount = 5 };
         InGameUI.Toolbar.GetNode("BackPanel/FrontPanel/ToolbarPages/TabPageCraft").AddChild(recipe);
