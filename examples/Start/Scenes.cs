@@ -57,6 +57,8 @@ public sealed class Scenes : Godot.Object
             "FramesRate" => new[] { "30", "60" },
             _ => new[] { "Off", "On" },
         }),
+        // The rating button that InGameUI's scene held; nothing asks for it by name (RatingButton.Current).
+        [typeof(InGameUI)] = node => node.AddChild(new RatingButton { Name = "RatingButton" }),
         [typeof(TabPageFarm)] = node =>
         {
             var tools = new HBoxContainer { Name = "Tools" };

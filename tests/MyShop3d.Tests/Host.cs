@@ -47,6 +47,7 @@ public sealed class Host
     // Quits this tree and starts a new Game on the same user folder.
     public Host Restart()
     {
+        Frames(1); // the engine ends the frame (its deferred calls) before it quits: none is left for the next tree
         Tree.Quit();
         var host = new Host(UserDir);
         host.Start();
