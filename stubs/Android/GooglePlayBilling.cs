@@ -3,11 +3,11 @@ using Godot;
 
 namespace AndroidIAP
 {
-    public enum PurchaseType { InApp, Subs }
+    public enum PurchaseType { InApp }
 
     public static class BillingClient
     {
-        public enum ConnectionState { Disconnected, Connecting, Connected, Closed }
+        public enum ConnectionState { Disconnected, Connected }
     }
 
     public class ProductDetails
@@ -22,13 +22,11 @@ namespace AndroidIAP
     public class Purchase
     {
         public string[] Products { get; set; }
-
-        public string PurchaseToken { get; set; }
     }
 
     public class BillingResult
     {
-        public enum Result { Ok = 0, BillingUnavailable = 3, ItemUnavailable = 4, Error = 6 }
+        public enum Result { Ok = 0, ItemUnavailable = 4 }
 
         public Result Status { get; set; }
 

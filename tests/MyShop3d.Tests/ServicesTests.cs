@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Godot;
 using Xunit;
@@ -51,7 +52,7 @@ public class ServicesTests
         Assert.True(button.Disabled); // once until the market's next refresh
 
         Game.Data.MarketRefresh = DateTime.UtcNow.AddSeconds(-1);
-        InGameUI.Toolbar.ShowTab(Toolbar.Tabs.Stock);
+        // The Stock tab's Timer times out: the market refreshes and the reward limit resets.
         InGameUI.Current.GetNode("Toolbar/BackPanel/FrontPanel/ToolbarPages/TabPageStock").Call("OnTimer_Timeout");
         InGameUI.Toolbar.ShowTab(Toolbar.Tabs.Cash);
         Assert.False(button.Disabled);
@@ -71,6 +72,19 @@ public class ServicesTests
         Game.AdMob.LoadTestRewardedVideo();
         Press(sold.GetNode("DialogContainer/ContentContainer/VBox/Buttons/ClaimXtraButton"));
         Assert.Equal(cash + Mathf.CeilToInt(earned * 0.25f), Game.PlayerInfo.Cash);
+
+        // The free speed-up of an order: an hour off, or delivered with an hour or less left.
+        var order = new PurchaseOrder { DeliveryTimeUTC = DateTime.UtcNow.AddHours(2), Items = new KeyValuePair<string, int>[0] };
+        var details = InGameUI.OrderDetailsDialog;
+        details.ShowDialog(order, null);
+        Assert.True(details.GetNode<ToolboxButton>("DialogContainer/ContentContainer/VBox/Buttons/FreeArriveNowButton").Disabled);
+        Game.AdMob.LoadTestRewardedVideo();
+        details.Call("OnFreeArrivedNowButton_Pressed"); // the scene linked FreeArriveNowButton's "pressed" to it
+        Assert.InRange(order.TimeLeft(), TimeSpan.FromMinutes(59), TimeSpan.FromHours(1));
+        Assert.False(order.Delivered);
+        Game.AdMob.LoadTestRewardedVideo();
+        details.Call("OnFreeArrivedNowButton_Pressed");
+        Assert.True(order.Delivered);
     }
 
     private sealed class Failing : Node
@@ -146,7 +160,6 @@ public class ServicesTests
         foreach (var (button, rated) in new[] { ("OnLaterButton_Pressed", false), ("OnNeverButton_Pressed", true), ("OnRateButton_Pressed", true) })
         {
             Game.Data.IsUserRated = false;
-            Game.Data.IsModified = true;
             var saved = File.ReadAllBytes(file);
             Press(InGameUI.Current.GetNode("RatingButton"));
             dialog.Call(button);
