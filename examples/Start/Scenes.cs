@@ -66,6 +66,9 @@ public sealed class Scenes : Godot.Object
             scroll.AddChild(tools);
             node.AddChild(scroll);
         },
+        // The market's refresh countdown and an order's delivery countdown tick on a timer of their scenes.
+        [typeof(TabPageStock)] = node => node.AddChild(new Timer { Name = "Timer", Autostart = true }),
+        [typeof(OrderBlob)] = node => node.AddChild(new Timer { Name = "Timer", Autostart = true }),
     };
 
     public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));
