@@ -69,6 +69,18 @@ public sealed class Scenes : Godot.Object
         // The market's refresh countdown and an order's delivery countdown tick on a timer of their scenes.
         [typeof(TabPageStock)] = node => node.AddChild(new Timer { Name = "Timer", Autostart = true }),
         [typeof(OrderBlob)] = node => node.AddChild(new Timer { Name = "Timer", Autostart = true }),
+        // Ten tiles for the received items (the last row ends with the "+N" tile that ReceivedScreen asks for by name).
+        [typeof(ReceivedScreen)] = node =>
+        {
+            var content = new Control { Name = "Content" };
+            var row1 = new HBoxContainer { Name = "Row1" };
+            var row2 = new HBoxContainer { Name = "Row2" };
+            for (int i = 1; i <= 10; i++)
+                (i <= 5 ? row1 : row2).AddChild(new ItemReceivedRect { Name = "Item" + i });
+            content.AddChild(row1);
+            content.AddChild(row2);
+            node.AddChild(content);
+        },
     };
 
     public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));

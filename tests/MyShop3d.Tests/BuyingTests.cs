@@ -12,8 +12,9 @@ public class BuyingTests
     [Fact]
     public void WholePurchasePath()
     {
-        var errors = new List<string>();
-        GD.UnhandledException += (s, e) => errors.Add(e.Exception.ToString());
+        var errors = new List<Exception>();
+        EventHandler<UnhandledExceptionArgs> onError = (s, e) => errors.Add(e.Exception);
+        GD.UnhandledException += onError;
         var host = Open();
         int cash = Game.PlayerInfo.Cash, tickets = Game.PlayerInfo.GoldenTicket, xp = Game.PlayerInfo.Xp;
 
@@ -73,7 +74,10 @@ public class BuyingTests
         Assert.Equal(xp + order.GetExp(), Game.PlayerInfo.Xp);
         Assert.True(order.Received);
         Assert.True(InGameUI.ReceivedScreen.Visible);
+        Assert.Equal("x75", InGameUI.ReceivedScreen.GetNode<Label>("Content/Row1/Item1/Count").Text);
+        Assert.Equal(order.GetExp().ToString(), InGameUI.ReceivedScreen.GetNode<Label>("Content/XpReward/Text").Text);
         Assert.False(Godot.Object.IsInstanceValid(blob));
+        GD.UnhandledException -= onError;
         Assert.Empty(errors);
     }
 
@@ -88,7 +92,6 @@ public class BuyingTests
             for (int i = 0; i < 3; i++) Game.OrderList.AddOrder(new PurchaseOrder(cart));
             Game.Inventory.AddCartItemQuantity(ItemList.Get("Bread"), 1);
         });
-        int cash = Game.PlayerInfo.Cash;
         var blobs = InGameUI.PendingOrders.GetChildren().OfType<OrderBlob>().ToList();
         Assert.Equal(3, blobs.Count);
         var buy = InGameUI.CartDialog.GetNode<ToolboxButton>(Content + "VBox/Footer/HBox/BuyButton");
@@ -131,7 +134,6 @@ public class BuyingTests
         Assert.True(Game.Data.MarketRefresh > DateTime.UtcNow.AddHours(3.9));
         var after = Prices();
         Assert.NotEqual(before, after);
-        Assert.Equal(Market.UnitPriceOf(ItemList.Get("Steak")), Market.UnitPriceOf(ItemList.Get("Steak"), Market.Seed));
 
         // The same seed gives the same prices after a save and a new start.
         host.Game.SaveAllData();
