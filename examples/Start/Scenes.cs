@@ -69,7 +69,8 @@ public sealed class Scenes : Godot.Object
         // The market's refresh countdown and an order's delivery countdown tick on a timer of their scenes.
         [typeof(TabPageStock)] = node => node.AddChild(new Timer { Name = "Timer", Autostart = true }),
         [typeof(OrderBlob)] = node => node.AddChild(new Timer { Name = "Timer", Autostart = true }),
-        // Ten tiles for the received items (the last row ends with the "+N" tile that ReceivedScreen asks for by name).
+        // The ten tiles that ReceivedScreen lists for the received items (Item10 it also asks for by name; the "+N" tile
+        // "Items" is made on request).
         [typeof(ReceivedScreen)] = node =>
         {
             var content = new Control { Name = "Content" };
