@@ -69,6 +69,22 @@ public sealed class Scenes : Godot.Object
             scroll.AddChild(tools);
             node.AddChild(scroll);
         },
+        // The market's refresh countdown and an order's delivery countdown tick on a timer of their scenes.
+        [typeof(TabPageStock)] = node => node.AddChild(new Timer { Name = "Timer", Autostart = true }),
+        [typeof(OrderBlob)] = node => node.AddChild(new Timer { Name = "Timer", Autostart = true }),
+        // The ten tiles that ReceivedScreen lists for the received items (Item10 it also asks for by name; the "+N" tile
+        // "Items" is made on request).
+        [typeof(ReceivedScreen)] = node =>
+        {
+            var content = new Control { Name = "Content" };
+            var row1 = new HBoxContainer { Name = "Row1" };
+            var row2 = new HBoxContainer { Name = "Row2" };
+            for (int i = 1; i <= 10; i++)
+                (i <= 5 ? row1 : row2).AddChild(new ItemReceivedRect { Name = "Item" + i });
+            content.AddChild(row1);
+            content.AddChild(row2);
+            node.AddChild(content);
+        },
     };
 
     public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));
