@@ -39,8 +39,11 @@ public sealed class Scenes : Godot.Object
             foreach (var list in new[] { "WallList", "FloorList" })
             {
                 var grid = new GridContainer { Name = list };
+                // The textures' names that TabPageMisc turns into indexes.
+                var names = list == "WallList" ? new[] { "Default", "Bricks", "Black Stripe", "Wave", "Wooden Stripe" }
+                    : new[] { "Default", "Checker", "Grey Tiles", "Carpet", "Wooden" };
                 for (int i = 0; i < 5; i++)
-                    grid.AddChild(new ItemRectSelect { Name = $"Item{i}", IsLocked = true });
+                    grid.AddChild(new ItemRectSelect { Name = $"Item{i}", IsLocked = true, ItemName = names[i] });
                 node.AddChild(grid);
             }
         },
@@ -66,6 +69,13 @@ public sealed class Scenes : Godot.Object
             scroll.AddChild(tools);
             node.AddChild(scroll);
         },
+        [typeof(TabPageFurniture)] = node =>
+        {
+            // FurnitureDisplay asks for the list's scroll as its grandparent.
+            var header = new HBoxContainer { Name = "Header" };
+            header.AddChild(new ScrollContainer { Name = "ScrollContainer" });
+            node.AddChild(header);
+        },
     };
 
     public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));
@@ -81,6 +91,14 @@ public sealed class Scenes : Godot.Object
                     field.SetValue(node, new NodePath(field.Name.Substring(0, field.Name.Length - "Path".Length)));
             }
         }
+
+        // A scene's nodes are owned by its root: a node made on the way by a plain node belongs to that node's owner.
+        if (node.Owner?.Owner != null && node.Owner.GetType().Assembly == typeof(Node).Assembly)
+            node.Owner = node.Owner.Owner;
+
+        // The 3D view's overlay holds the outline shader (CameraController.ToggleOutlineColor).
+        if (node is ViewportContainer overlay && overlay.Material == null)
+            overlay.Material = new ShaderMaterial();
 
         if (Content.TryGetValue(node.GetType(), out var addContent) && node.GetChildCount() == 0)
             addContent(node);

@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Godot;
+using Xunit;
+
+// Furniture: buy, place, rotate, save/load, upgrade, remove, sell; the shop's walls and floors.
+public class FurnitureTests : IDisposable
+{
+    private readonly List<Exception> errors = new List<Exception>();
+
+    public FurnitureTests() => GD.UnhandledException += OnUnhandled;
+
+    public void Dispose() => GD.UnhandledException -= OnUnhandled;
+
+    private void OnUnhandled(object sender, UnhandledExceptionArgs e) => errors.Add(e.Exception);
+
+    [Fact]
+    public void BuyPlaceRotateThenLayoutSavesAndLoads()
+    {
+        var host = Host.Shop(h => Game.PlayerInfo.Cash = 2000);
+        var page = TabPageFurniture.Current;
+        page.Call("OnShopButton_Pressed");
+        var rects = page.GetNode("FurnitureShop/VBox/Unlocked").GetChildren().Cast<ItemRectFurniture>().ToList();
+
+        // A level-2 furniture at level 1: the dialog's button is disabled, nothing is bought.
+        Press(rects.First(r => r.FurnitureType == "Plant").GetNode("VBox/BuyButton"));
+        Press(Content(InGameUI.FurniturePurchaseDialog, "VBox/PurchaseButton"));
+        Assert.Equal(2000, Game.PlayerInfo.Cash);
+
+        Press(rects.First(r => r.FurnitureType == "Shelf").GetNode("VBox/BuyButton"));
+        Press(Content(InGameUI.FurniturePurchaseDialog, "VBox/PurchaseButton"));
+        Assert.Equal(2000 - Shelf.MetaData.BasePrice, Game.PlayerInfo.Cash);
+        Assert.Equal(1, Game.Inventory.Furniture["Shelf"][1]);
+        Assert.False(Game.Inventory.Furniture.ContainsKey("Plant"));
+
+        // Drag the shelf from the inventory list up into the shop: the list sits at the bottom of the screen,
+        // and the ground picker's ray hits the floor at the touch (physics is not simulated).
+        host.Frames(1);
+        var display = page.GetNode("Header/ScrollContainer/FurnitureContainer").GetChildren().OfType<FurnitureDisplay>().Single();
+        display.RectPosition = new Vector2(0, 1100);
+        var ground = LevelManager.World3dController.GetNode<RayCast>("GroundPicker");
+        ground.Collider = LevelManager.Layout;
+        ground.CollisionPoint = new Vector3(1.1f, 0, -0.4f);
+        host.Tree.Root.MousePosition = new Vector2(300, 500);
+        display.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        host.Frames(2);
+        display.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        var shelf = (Shelf)LevelManager.Layout.GetFurnitures().Single();
+        Assert.Equal(new Vector3(1f, 0, -0.5f), shelf.Translation);
+        Assert.False(Game.Inventory.Furniture.ContainsKey("Shelf"));
+
+        Tap(shelf);
+        Assert.Equal(Toolbar.Tabs.Properties, InGameUI.Toolbar.CurrentTab);
+        FloatButtons().Call("OnRotateRightButton_Pressed");
+        host.Frames(15);
+        Assert.Equal(Mathf.Pi / 2, shelf.Rotation.y, 3);
+
+        // Stocking the shelf is the shop-running path (ItemSection): put the items in its slot here.
+        shelf.ItemSlots[0].Item = ItemList.Get("Bread");
+        shelf.ItemSlots[0].Quantity = 5;
+
+        // The system pauses the app: the layout is saved; then the game starts again.
+        host.Game._Notification(MainLoop.NotificationApplicationPaused);
+        host = host.Restart();
+        var loaded = LevelManager.Layout.GetFurnitures().Single();
+        Assert.IsType<Shelf>(loaded);
+        Assert.Equal(new Vector3(1f, 0, -0.5f), loaded.GlobalTranslation);
+        Assert.Equal(Mathf.Pi / 2, loaded.Rotation.y, 3);
+        Assert.Equal("Bread", loaded.ItemSlots[0].Item.Name);
+        Assert.Equal(5, loaded.ItemSlots[0].Quantity);
+        Assert.Equal(200, Game.PlayerInfo.Cash);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void UpgradeCostsItsSlotLevelAndIsRefusedWithoutCashOrAtMaxLevel()
+    {
+        var host = Host.Shop(h =>
+        {
+            Game.PlayerInfo.Cash = 300;
+            Game.UserLayout.Add(Info(1, Vector3.Zero));
+        });
+        var shelf = LevelManager.Layout.GetFurnitures().Single();
+        Tap(shelf);
+        var upgradeButton = (BaseButton)Content(InGameUI.UpgradeDialog, "VBox/UpgradeButton");
+
+        Press(TabPageProperties.Current.GetNode("TopBar/Margin/HBox/UpgradeButton"));
+        Press(upgradeButton);
+        Assert.Equal(2, shelf.Level);
+        Assert.Equal(0, Game.PlayerInfo.Cash);
+        Assert.Equal(23, shelf.ItemSlots[0].MaxSize);
+
+        // Level 2 costs 500: with no cash the button is disabled.
+        Press(TabPageProperties.Current.GetNode("TopBar/Margin/HBox/UpgradeButton"));
+        Assert.True(upgradeButton.Disabled);
+        Press(upgradeButton);
+        Assert.Equal(2, shelf.Level);
+
+        Game.PlayerInfo.Cash = 3000;
+        for (int i = 0; i < 4; i++)
+        {
+            Press(TabPageProperties.Current.GetNode("TopBar/Margin/HBox/UpgradeButton"));
+            Press(upgradeButton);
+        }
+        Assert.Equal(5, shelf.Level);
+        Assert.True(shelf.IsMaxLevel);
+        Assert.Equal(3000 - 500 - 800 - 1200, Game.PlayerInfo.Cash);
+        Assert.Equal(20 + 3 + 4 + 5 + 6, shelf.ItemSlots[2].MaxSize);
+        InGameUI.UpgradeDialog.ShowDialog(shelf);
+        Assert.True(upgradeButton.Disabled);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void RemovedFurnitureGoesBackToTheInventoryAndIsSold()
+    {
+        var host = Host.Shop(h =>
+        {
+            Game.UserLayout.Add(Info(2, new Vector3(0.5f, 0, 0.5f), ("Bread", 5)));
+            Game.UserLayout.Add(Info(1, new Vector3(-0.5f, 0, 0.5f)));
+        });
+        InGameUI.Dialog.Visible = false; // hidden in its scene
+        int bread = Game.Inventory.GetItemQuantity("Bread");
+        var shelves = LevelManager.Layout.GetFurnitures().ToList();
+
+        Tap(shelves[0]);
+        FloatButtons().Call("OnRemoveButton_Pressed");
+        host.Frames(15);
+        Assert.Equal(new[] { shelves[1] }, LevelManager.Layout.GetFurnitures());
+        Assert.Equal(1, Game.Inventory.Furniture["Shelf"][2]);
+        Assert.Equal(bread + 5, Game.Inventory.GetItemQuantity("Bread"));
+
+        var page = TabPageFurniture.Current;
+        page.Call("OnRemoveAllButton_Pressed");
+        Press(Content(InGameUI.Dialog, "VBox/Buttons/AcceptButton"));
+        host.Frames(1);
+        Assert.Empty(LevelManager.Layout.GetFurnitures());
+        Assert.Equal(1, Game.Inventory.Furniture["Shelf"][1]);
+
+        int cash = Game.PlayerInfo.Cash;
+        page.Call("OnInventoryButton_Pressed");
+        var grid = Content(InGameUI.FurnitureManageDialog, "VBox/ItemContainer/Scroll/Margin/Furnitures");
+        var rect = grid.GetChildren().Cast<Node>().Single(r => r.GetNode<Label>("Background/VBox/VBox/Level").Text == "Level.2");
+        Press(rect.GetNode("Background/VBox/SellButton"));
+        Press(Content(InGameUI.Dialog, "VBox/Buttons/AcceptButton"));
+        Assert.Equal(cash + (int)(Shelf.MetaData.BasePrice * 0.3f) + 200, Game.PlayerInfo.Cash);
+        Assert.False(Game.Inventory.Furniture["Shelf"].ContainsKey(2));
+        Assert.Single(grid.GetChildren());
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void WallAndFloorAreUnlockedWithTicketsAndSelected()
+    {
+        var host = Host.Shop(h => Game.PlayerInfo.GoldenTicket = 400);
+        var misc = InGameUI.Toolbar.GetNode("BackPanel/FrontPanel/ToolbarPages/TabPageMisc");
+        var scene = LevelManager.Current.Scene;
+        var dialog = InGameUI.PurchaseConfirmDialog;
+        var bricks = misc.GetNode("WallList/Item1");
+
+        Press(bricks.GetNode("Body/ContentMargin/Content/Margin/SelectButton"));
+        // Holding the dialog's icon previews the texture; releasing it puts the selected one back.
+        dialog.Call("OnIcon_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        Assert.Same(MiniShop.WallTextures[1], ((MeshInstance)scene.WallA).MaterialOverride);
+        dialog.Call("OnIcon_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        Assert.Same(MiniShop.WallTextures[0], ((MeshInstance)scene.WallA).MaterialOverride);
+        Press(Content(dialog, "VBox/BuyButton"));
+        Assert.Equal(250, Game.PlayerInfo.GoldenTicket);
+        Assert.Equal(new[] { 0, 1 }, Game.Data.UnlockedWalls);
+        Assert.Equal(0, Game.Data.SelectedWall);
+
+        Press(bricks.GetNode("Body/ContentMargin/Content/Margin/SelectButton"));
+        Assert.Equal(1, Game.Data.SelectedWall);
+        Assert.Same(MiniShop.WallTextures[1], ((MeshInstance)scene.WallD).MaterialOverride);
+
+        var carpet = misc.GetNode("FloorList/Item3");
+        Press(carpet.GetNode("Body/ContentMargin/Content/Margin/SelectButton"));
+        Press(Content(dialog, "VBox/BuyButton"));
+        Press(carpet.GetNode("Body/ContentMargin/Content/Margin/SelectButton"));
+        Assert.Equal(new[] { 0, 3 }, Game.Data.UnlockedFloors);
+        Assert.Equal(3, Game.Data.SelectedFloor);
+        Assert.Equal(100, Game.PlayerInfo.GoldenTicket);
+
+        // 100 tickets do not unlock another: the buy button is disabled.
+        Press(misc.GetNode("WallList/Item2/Body/ContentMargin/Content/Margin/SelectButton"));
+        Press(Content(dialog, "VBox/BuyButton"));
+        Assert.Equal(new[] { 0, 1 }, Game.Data.UnlockedWalls);
+        Assert.Equal(100, Game.PlayerInfo.GoldenTicket);
+
+        host.Game._Notification(MainLoop.NotificationApplicationPaused);
+        host = host.Restart();
+        Assert.Same(MiniShop.WallTextures[1], ((MeshInstance)LevelManager.Current.Scene.WallB).MaterialOverride);
+        Assert.Same(MiniShop.FloorTextures[3], ((Node)LevelManager.Current.Scene).GetNode<MeshInstance>("Floor").MaterialOverride);
+        Assert.Empty(errors);
+    }
+
+    // The engine emits "pressed" only for an enabled button.
+    private static void Press(Node button)
+    {
+        if (button is not BaseButton { Disabled: true }) button.EmitSignal("pressed");
+    }
+
+    private static Node Content(BaseDialog dialog, string path) => dialog.GetNode("DialogContainer/ContentContainer/" + path);
+
+    private static FloatButtons FloatButtons() => InGameUI.Toolbar.GetNode<FloatButtons>("BackPanel/FloatButtons");
+
+    // A tap on the furniture in the 3D view: the object picker's ray hits its mesh (physics is not simulated).
+    private static void Tap(Furniture furniture)
+    {
+        LevelManager.World3dController.GetNode<RayCast>("ObjectPicker").Collider = furniture.GetNode("MeshInstance");
+        var inputArea = InGameUI.Current.GetNode("InputArea3D");
+        inputArea.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        inputArea.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+    }
+
+    private static UserLayout.FurnitureInfo Info(int level, Vector3 at, params (string Name, int Quantity)[] items)
+    {
+        var slots = Enumerable.Range(0, 3).Select(i => i < items.Length
+            ? new UserLayout.ItemInfo(items[i].Name, items[i].Quantity) : new UserLayout.ItemInfo("No Item", 0));
+        return new UserLayout.FurnitureInfo("Shelf", level, 0f, at, slots.ToArray());
+    }
+}
