@@ -20,10 +20,10 @@ public class FurnitureTests : IDisposable
     {
         var host = Host.Shop(h => Game.PlayerInfo.Cash = 2000);
         var page = TabPageFurniture.Current;
-        page.Call("OnShopButton_Pressed");
+        page.Call("OnShopButton_Pressed"); // a button the script does not fetch: its handler by name
         var rects = page.GetNode("FurnitureShop/VBox/Unlocked").GetChildren().Cast<ItemRectFurniture>().ToList();
 
-        // A level-2 furniture at level 1: the dialog's button is disabled, nothing is bought.
+        // Plant unlocks at level 2: the dialog's button is disabled, nothing is bought.
         Press(rects.First(r => r.FurnitureType == "Plant").GetNode("VBox/BuyButton"));
         Press(Content(InGameUI.FurniturePurchaseDialog, "VBox/PurchaseButton"));
         Assert.Equal(2000, Game.PlayerInfo.Cash);
@@ -34,23 +34,20 @@ public class FurnitureTests : IDisposable
         Assert.Equal(1, Game.Inventory.Furniture["Shelf"][1]);
         Assert.False(Game.Inventory.Furniture.ContainsKey("Plant"));
 
-        // Drag the shelf from the inventory list up into the shop: the list sits at the bottom of the screen,
-        // and the ground picker's ray hits the floor at the touch (physics is not simulated).
+        // Dragged from the inventory list off the shop's floor, the shelf is not placed; then onto the floor.
         host.Frames(1);
         var display = page.GetNode("Header/ScrollContainer/FurnitureContainer").GetChildren().OfType<FurnitureDisplay>().Single();
-        display.RectPosition = new Vector2(0, 1100);
-        var ground = LevelManager.World3dController.GetNode<RayCast>("GroundPicker");
-        ground.Collider = LevelManager.Layout;
-        ground.CollisionPoint = new Vector3(1.1f, 0, -0.4f);
-        host.Tree.Root.MousePosition = new Vector2(300, 500);
-        display.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
-        host.Frames(2);
-        display.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        Drag(host, display, new Vector3(2f, 0, 0));
+        Assert.Empty(LevelManager.Layout.GetFurnitures());
+        Assert.Equal(1, Game.Inventory.Furniture["Shelf"][1]);
+        Drag(host, display, new Vector3(1.1f, 0, -0.4f));
         var shelf = (Shelf)LevelManager.Layout.GetFurnitures().Single();
         Assert.Equal(new Vector3(1f, 0, -0.5f), shelf.Translation);
         Assert.False(Game.Inventory.Furniture.ContainsKey("Shelf"));
 
-        Tap(shelf);
+        // Touched and dragged along the floor, it moves and is selected.
+        Tap(shelf, new Vector3(-0.1f, 0, 0.6f));
+        Assert.Equal(new Vector3(0f, 0, 0.5f), shelf.Translation);
         Assert.Equal(Toolbar.Tabs.Properties, InGameUI.Toolbar.CurrentTab);
         FloatButtons().Call("OnRotateRightButton_Pressed");
         host.Frames(15);
@@ -65,7 +62,7 @@ public class FurnitureTests : IDisposable
         host = host.Restart();
         var loaded = LevelManager.Layout.GetFurnitures().Single();
         Assert.IsType<Shelf>(loaded);
-        Assert.Equal(new Vector3(1f, 0, -0.5f), loaded.GlobalTranslation);
+        Assert.Equal(new Vector3(0f, 0, 0.5f), loaded.GlobalTranslation);
         Assert.Equal(Mathf.Pi / 2, loaded.Rotation.y, 3);
         Assert.Equal("Bread", loaded.ItemSlots[0].Item.Name);
         Assert.Equal(5, loaded.ItemSlots[0].Quantity);
@@ -107,8 +104,10 @@ public class FurnitureTests : IDisposable
         Assert.True(shelf.IsMaxLevel);
         Assert.Equal(3000 - 500 - 800 - 1200, Game.PlayerInfo.Cash);
         Assert.Equal(20 + 3 + 4 + 5 + 6, shelf.ItemSlots[2].MaxSize);
-        InGameUI.UpgradeDialog.ShowDialog(shelf);
+        Press(TabPageProperties.Current.GetNode("TopBar/Margin/HBox/UpgradeButton"));
         Assert.True(upgradeButton.Disabled);
+        Press(upgradeButton);
+        Assert.Equal(5, shelf.Level);
         Assert.Empty(errors);
     }
 
@@ -132,14 +131,14 @@ public class FurnitureTests : IDisposable
         Assert.Equal(bread + 5, Game.Inventory.GetItemQuantity("Bread"));
 
         var page = TabPageFurniture.Current;
-        page.Call("OnRemoveAllButton_Pressed");
+        Press(page.GetNode("Header/ButtonsContainer/RemoveAllButton"));
         Press(Content(InGameUI.Dialog, "VBox/Buttons/AcceptButton"));
         host.Frames(1);
         Assert.Empty(LevelManager.Layout.GetFurnitures());
         Assert.Equal(1, Game.Inventory.Furniture["Shelf"][1]);
 
         int cash = Game.PlayerInfo.Cash;
-        page.Call("OnInventoryButton_Pressed");
+        Press(page.GetNode("Header/ButtonsContainer/InventoryButton"));
         var grid = Content(InGameUI.FurnitureManageDialog, "VBox/ItemContainer/Scroll/Margin/Furnitures");
         var rect = grid.GetChildren().Cast<Node>().Single(r => r.GetNode<Label>("Background/VBox/VBox/Level").Text == "Level.2");
         Press(rect.GetNode("Background/VBox/SellButton"));
@@ -203,15 +202,41 @@ public class FurnitureTests : IDisposable
 
     private static Node Content(BaseDialog dialog, string path) => dialog.GetNode("DialogContainer/ContentContainer/" + path);
 
+    // Its buttons are not fetched by the script: their handlers are called by name.
     private static FloatButtons FloatButtons() => InGameUI.Toolbar.GetNode<FloatButtons>("BackPanel/FloatButtons");
 
-    // A tap on the furniture in the 3D view: the object picker's ray hits its mesh (physics is not simulated).
-    private static void Tap(Furniture furniture)
+    // A touch on the furniture in the 3D view, dragged to a point on the floor if given: the pickers' rays
+    // hit its mesh and the floor (physics is not simulated).
+    private static void Tap(Furniture furniture, Vector3? dragTo = null)
     {
-        LevelManager.World3dController.GetNode<RayCast>("ObjectPicker").Collider = furniture.GetNode("MeshInstance");
+        var world = LevelManager.World3dController;
+        world.GetNode<RayCast>("ObjectPicker").Collider = furniture.GetNode("MeshInstance");
+        var ground = world.GetNode<RayCast>("GroundPicker");
+        ground.Collider = LevelManager.Layout;
+        ground.CollisionPoint = furniture.Translation;
         var inputArea = InGameUI.Current.GetNode("InputArea3D");
         inputArea.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        if (dragTo != null)
+        {
+            ground.CollisionPoint = dragTo.Value;
+            inputArea.EmitSignal("gui_input", new InputEventScreenDrag { Index = 0, Relative = new Vector2(0, 40) });
+        }
         inputArea.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+    }
+
+    // Drags the display up from the list at the bottom of the screen into the shop, where the ground picker's ray
+    // hits the floor at the given point.
+    private static void Drag(Host host, FurnitureDisplay display, Vector3 ground)
+    {
+        var picker = LevelManager.World3dController.GetNode<RayCast>("GroundPicker");
+        picker.Collider = LevelManager.Layout;
+        picker.CollisionPoint = ground;
+        display.RectPosition = new Vector2(0, 1100);
+        host.Tree.Root.MousePosition = new Vector2(300, 500);
+        display.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        host.Frames(2);
+        display.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        host.Frames(1);
     }
 
     private static UserLayout.FurnitureInfo Info(int level, Vector3 at, params (string Name, int Quantity)[] items)

@@ -22,7 +22,8 @@ public sealed class MiniShop : Spatial, ILevelScene
 
     private static readonly float DoorOpenTime = 0.5f;
 
-    // The shop's floor, where customers walk (Customer.WalkToRandomLocation).
+    // The shop's floor: customers walk x -1.1..1.6, z -1.6..1.6 (Customer.WalkToRandomLocation);
+    // LevelManager.InRange takes one range for both axes.
     public float MinPlaceableRange => -1.6f;
     public float MaxPlaceableRange => 1.6f;
 
