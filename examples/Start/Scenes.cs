@@ -66,6 +66,8 @@ public sealed class Scenes : Godot.Object
             scroll.AddChild(tools);
             node.AddChild(scroll);
         },
+        // The countdown to the next day's tasks ticks on the page's timer.
+        [typeof(TabPageTasks)] = node => node.AddChild(new Timer { Name = "Timer", WaitTime = 1f, Autostart = true }),
     };
 
     public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));

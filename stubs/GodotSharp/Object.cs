@@ -170,8 +170,8 @@ namespace Godot
 
         public static void Flush()
         {
-            int count = Queue.Count;
-            for (int i = 0; i < count && Queue.TryDequeue(out var action); i++)
+            // Calls deferred while flushing run in the same flush, as in the engine's message queue.
+            while (Queue.TryDequeue(out var action))
                 Object.Guard(action);
         }
 

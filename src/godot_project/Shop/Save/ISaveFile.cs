@@ -20,7 +20,7 @@ public interface ISaveFile
     {
         if (IsModified && !string.IsNullOrWhiteSpace(FileName))
         {
-            Game.SaveFile(this, Path, "YOUR_SAVE_FILE_KEY");
+            Game.SaveFile(this, Path, Game.EncryptPass);
             IsModified = false;
         }
     }
