@@ -66,8 +66,14 @@ public sealed class Scenes : Godot.Object
             scroll.AddChild(tools);
             node.AddChild(scroll);
         },
-        // The countdown to the next day's tasks ticks on the page's timer.
-        [typeof(TabPageTasks)] = node => node.AddChild(new Timer { Name = "Timer", WaitTime = 1f, Autostart = true }),
+        // The countdown to the next day's tasks ticks on the page's timer; the reward buttons start disabled.
+        [typeof(TabPageTasks)] = node =>
+        {
+            node.AddChild(new Timer { Name = "Timer", WaitTime = 1f, Autostart = true });
+            node.AddChild(Along("HBox/BonusReward/Background/HBox/RewardButton", DisabledButton()));
+        },
+        [typeof(TaskItemRect)] = node => node.AddChild(Along("Background/HBox/RewardButton", DisabledButton())),
+        [typeof(BeginnerTaskRect)] = node => node.AddChild(Along("Background/HBox/RewardButton", DisabledButton())),
     };
 
     public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));
@@ -100,6 +106,28 @@ public sealed class Scenes : Godot.Object
     private static T Set<T>(T node, string field, object value) where T : Node
     {
         node.GetType().GetField(field, Members).SetValue(node, value);
+        return node;
+    }
+
+    private static ToolboxButton DisabledButton()
+    {
+        var button = new ToolboxButton();
+        ((BaseButton)button).Disabled = true; // the scene's value, set before the script's _Ready
+        return button;
+    }
+
+    // The given node at the end of a path of plain nodes (as GetNode would create them); returns the path's first node.
+    private static Node Along(string path, Node last)
+    {
+        var names = path.Split('/');
+        last.Name = names[names.Length - 1];
+        Node node = last;
+        for (int i = names.Length - 2; i >= 0; i--)
+        {
+            var parent = new Node { Name = names[i] };
+            parent.AddChild(node);
+            node = parent;
+        }
         return node;
     }
 

@@ -60,7 +60,7 @@ public class TaskTests
         host = host.Restart();
         host.Frames(2);
         Assert.True(Game.TaskTracker.Tasks.Single().RewardCollected);
-        Assert.True(CollectButton(0).Disabled);
+        Assert.Equal("TASK_COMPLETED", Page.GetNode("HBox/Tasks").GetChild(0).GetNode<Label>("Background/HBox/Details/Name").Text);
     }
 
     [Fact]
@@ -72,6 +72,8 @@ public class TaskTests
             new SpendCashTask { Goal = 100, Reward = 100, RewardType = RewardType.Cash }));
         var bonus = Page.GetNode<ToolboxButton>("HBox/BonusReward/Background/HBox/RewardButton");
         var lblOpen = bonus.GetNode<Label>("Text");
+        host.Frames(70); // the page's timer counts down to the next day's tasks
+        Assert.StartsWith("59m ", Page.GetNode<Label>("Topbar/HBox/TaskTitle/Margin/HBox/ResetButton/HBox/Label").Text);
 
         // The hooks that OrderDetailsDialog and UpgradeDialog call; the cash is spent through PlayerInfo.
         Game.TaskTracker.OrderSpeedUp();
@@ -160,7 +162,9 @@ public class TaskTests
         Assert.Equal((cash + 300, tickets + 5, xp + 5), (Game.PlayerInfo.Cash, Game.PlayerInfo.GoldenTicket, Game.PlayerInfo.Xp));
         Assert.True(Game.TaskTracker.BeginnerTaskStatus[2].RewardCollected);
 
-        host.Frames(60); // the rect slides out and the list is loaded again without task 2
+        host.Frames(150); // the rewards fly to the status bar; the rect slides out and the list is loaded again without task 2
+        Assert.Equal(Game.PlayerInfo.Cash.ToString("N0"), StatusLabel("HBox/CashDisplay/HBox/Cash").Text);
+        Assert.Equal(Game.PlayerInfo.GoldenTicket.ToString("N0"), StatusLabel("HBox/TicketDisplay/HBox/Ticket").Text);
         var shown = Page.GetNode("BeginnerTasks").GetChildren().Cast<Node>()
             .Select(r => r.GetNode<Label>("Background/HBox/Details/Description").Text);
         Assert.DoesNotContain(Game.TaskTracker.GetBeginnerTask(2).Description, shown);
@@ -179,7 +183,6 @@ public class TaskTests
         Assert.Equal((2, 5), (Game.PlayerInfo.Level, Game.PlayerInfo.Xp));
         Assert.Equal("2", StatusLabel("HBox/LevelDisplay/HBox/IconOffset/Icon/Level").Text);
         Assert.Equal("5/20", StatusLabel("HBox/LevelDisplay/HBox/Exp").Text);
-        host.Frames(1);
         Assert.False(Plant().IsLocked);
 
         Game.PlayerInfo.Level = 19;
