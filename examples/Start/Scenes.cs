@@ -17,6 +17,14 @@ public sealed class Scenes : Godot.Object
     // The children that a scene holds and that scripts find by listing, not by name.
     private static readonly Dictionary<Type, Action<Node>> Content = new Dictionary<Type, Action<Node>>
     {
+        // The countdown to the next day's tasks ticks on the page's timer; the reward buttons start disabled.
+        [typeof(TabPageTasks)] = node =>
+        {
+            node.AddChild(new Timer { Name = "Timer", WaitTime = 1f, Autostart = true });
+            node.AddChild(Along("HBox/BonusReward/Background/HBox/RewardButton", DisabledButton()));
+        },
+        [typeof(TaskItemRect)] = node => node.AddChild(Along("Background/HBox/RewardButton", DisabledButton())),
+        [typeof(BeginnerTaskRect)] = node => node.AddChild(Along("Background/HBox/RewardButton", DisabledButton())),
         [typeof(ToolbarTabs)] = node =>
         {
             foreach (var tab in Tabs)
@@ -66,14 +74,6 @@ public sealed class Scenes : Godot.Object
             scroll.AddChild(tools);
             node.AddChild(scroll);
         },
-        // The countdown to the next day's tasks ticks on the page's timer; the reward buttons start disabled.
-        [typeof(TabPageTasks)] = node =>
-        {
-            node.AddChild(new Timer { Name = "Timer", WaitTime = 1f, Autostart = true });
-            node.AddChild(Along("HBox/BonusReward/Background/HBox/RewardButton", DisabledButton()));
-        },
-        [typeof(TaskItemRect)] = node => node.AddChild(Along("Background/HBox/RewardButton", DisabledButton())),
-        [typeof(BeginnerTaskRect)] = node => node.AddChild(Along("Background/HBox/RewardButton", DisabledButton())),
     };
 
     public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));
