@@ -66,6 +66,13 @@ public sealed class Scenes : Godot.Object
             scroll.AddChild(tools);
             node.AddChild(scroll);
         },
+        // The status bar holds the panel with the open-shop button, which no script asks for.
+        [typeof(InGameUI)] = node =>
+        {
+            var statusBar = new StatusBar { Name = "StatusBar" };
+            statusBar.AddChild(new OpenShopPanel { Name = "OpenShopPanel" });
+            node.AddChild(statusBar);
+        },
     };
 
     public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));

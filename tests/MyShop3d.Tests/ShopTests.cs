@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Godot;
+using Xunit;
+
+// Running the shop: stocking shelves, opening, customers, offline sales.
+public class ShopTests
+{
+    private static readonly Vector3 ShelfPosition = new Vector3(-1f, 0f, -1f);
+
+    [Fact]
+    public void StockingFillsFromTheInventoryAndClearPutsItBack()
+    {
+        var host = Host.Shop(h =>
+        {
+            Game.UserLayout.Add(Furniture("Shelf", ShelfPosition, "No Item", "No Item", "No Item"));
+            Game.UserLayout.Add(Furniture("IceCreamMachine", new Vector3(1f, 0f, -1f), "Cone", "Fresh Milk", "Vanilla Ice-Cream", "Chocolate Ice-Cream"));
+            Game.Inventory.AddItemQuantity("Peanut Butter", 4);
+            Game.PlayerInfo.Cash = 1000;
+        });
+        var (shelf, machine) = (Placed<Shelf>(), Placed<IceCreamMachine>());
+        var tab = TabPageProperties.Current;
+        var slot = tab.SlotItemDisplays[0];
+
+        // Edit, then drag the item from the list up onto the shelf's first slot.
+        Tap(shelf);
+        tab.GetNode("TopBar/Margin/HBox/EditButton").EmitSignal("pressed");
+        var rect = FindAll<ItemRect>(tab).Single(r => r.Item.Name == "Peanut Butter");
+        host.Tree.Root.MousePosition = slot.IconGlobalPosition + new Vector2(0f, 300f);
+        rect.GetNode("Body").EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        host.Tree.Root.MousePosition = slot.IconGlobalPosition;
+        host.Frames(1);
+        rect.GetNode("Body").EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+
+        Assert.Equal("Peanut Butter", shelf.ItemSlots[0].Item.Name);
+        Assert.Equal(4, shelf.ItemSlots[0].Quantity);
+        Assert.Equal(0, Game.Inventory.GetItemQuantity("Peanut Butter"));
+        Assert.True(LevelManager.PlacedItems.HasItem("Peanut Butter"));
+
+        // Done editing; Fill with an empty inventory, then after a delivery.
+        tab.GetNode("TopBar/Margin/HBox/EditButton").EmitSignal("pressed");
+        slot.GetNode("ContentBox/FillButton").EmitSignal("pressed");
+        Assert.Equal("OUT_OF_STOCK", Flyout());
+        Assert.Equal(4, shelf.ItemSlots[0].Quantity);
+
+        Game.Inventory.AddItemQuantity("Peanut Butter", 10);
+        slot.GetNode("ContentBox/FillButton").EmitSignal("pressed");
+        int max = shelf.ItemSlots[0].MaxQuantity;
+        Assert.Equal(max, shelf.ItemSlots[0].Quantity);
+        Assert.Equal(14 - max, Game.Inventory.GetItemQuantity("Peanut Butter"));
+
+        // Clear (while editing) puts the slot's items back.
+        tab.GetNode("TopBar/Margin/HBox/EditButton").EmitSignal("pressed");
+        slot.GetNode("ContentBox/ClearButton").EmitSignal("pressed");
+        Assert.Equal(Item.NoItem, shelf.ItemSlots[0].Item);
+        Assert.Equal(0, shelf.ItemSlots[0].Quantity);
+        Assert.Equal(14, Game.Inventory.GetItemQuantity("Peanut Butter"));
+        Assert.False(LevelManager.PlacedItems.HasItem("Peanut Butter"));
+
+        // A machine's pinned items are refilled for half their base prices: 30 cones, 6 milk, 15 + 15 ice-creams.
+        Tap(machine);
+        tab.GetNode("TopBar/Margin/HBox/FillButton").EmitSignal("pressed");
+        InGameUI.PurchaseConfirmDialog.GetNode("DialogContainer/ContentContainer/VBox/BuyButton").EmitSignal("pressed");
+        Assert.Equal(1000 - (1 * 30 + 3 * 6 + 2 * 15 + 2 * 15) / 2, Game.PlayerInfo.Cash);
+        Assert.True(machine.ItemSlots.IsFull);
+    }
+
+    [Fact]
+    public void OpenServeAndClose()
+    {
+        var host = Host.Shop(h => Game.UserLayout.Add(Furniture("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10)));
+        var lm = LevelManager.Current;
+        var shelf = Placed<Shelf>();
+        var animations = new CustomerAnimations(host.Tree);
+        int cash = Game.PlayerInfo.Cash;
+        uint sold = Game.Stats.ItemSold;
+
+        OpenShop();
+        host.Frames(2);
+        Assert.Equal(LevelManager.Status.Open, lm.State);
+        Assert.Equal(LevelManager.Status.Open, Game.Data.LevelStatus);
+
+        // Customers come in on the spawn timer, walk to the shelf and pick from it.
+        Assert.True(Run(host, () => Customers().Any(c => c.Cart.TotalItem > 0), 240f));
+        var customer = Customers().First(c => c.Cart.TotalItem > 0);
+        Assert.True(customer.GlobalTranslation.DistanceTo(ShelfPosition) < 0.2f);
+
+        // Closing sends the shoppers to pay and waits for them.
+        Assert.Equal(Customer.Status.Shopping, customer.State);
+        CloseButton().EmitSignal("pressed");
+        Assert.Equal(LevelManager.Status.Closing, lm.State);
+        Assert.Equal(Customer.Status.Billing, customer.State);
+        host.Frames(2);
+        Assert.Equal(LevelManager.Status.Closing, lm.State);
+        Assert.True(Run(host, () => lm.State != LevelManager.Status.Closing, 60f));
+        Assert.False(Godot.Object.IsInstanceValid(customer));
+        Assert.Empty(Customers());
+        Assert.Equal(LevelManager.Status.Closed, lm.State);
+
+        // What was picked from the shelf was paid for at the counter.
+        int picked = 16 - shelf.ItemSlots[0].Quantity - shelf.ItemSlots[1].Quantity;
+        int price = 4 * (6 - shelf.ItemSlots[0].Quantity) + 5 * (10 - shelf.ItemSlots[1].Quantity);
+        Assert.True(animations.Paid > 0);
+        Assert.Equal(price, animations.Paid);
+        Assert.Equal(cash + price, Game.PlayerInfo.Cash);
+        Assert.Equal(sold + (uint)picked, Game.Stats.ItemSold);
+    }
+
+    [Fact]
+    public void ForcedClosingChargesEveryBasket()
+    {
+        var host = Host.Shop(h => Game.UserLayout.Add(Furniture("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10)));
+        var lm = LevelManager.Current;
+        // The customers at the counter do not reach their animation's pay call before the countdown ends.
+        var animations = new CustomerAnimations(host.Tree) { Pays = false };
+        int cash = Game.PlayerInfo.Cash;
+
+        OpenShop();
+        Assert.True(Run(host, () => Customers().Any(c => c.Cart.TotalItem > 0), 240f));
+        CloseButton().EmitSignal("pressed");
+        Assert.True(Run(host, () => !CloseButton().Disabled, 40f));
+        Assert.Equal(LevelManager.Status.Closing, lm.State);
+
+        int baskets = Customers().Sum(c => c.Cart.TotalPrice());
+        Assert.True(baskets > 0);
+        CloseButton().EmitSignal("pressed");
+        host.Frames(1);
+        Assert.Equal(LevelManager.Status.Closed, lm.State);
+        Assert.Equal(0, lm.CustomerCount);
+        Assert.Empty(Customers());
+        Assert.Equal(cash + baskets, Game.PlayerInfo.Cash);
+        Assert.Equal(0, animations.Paid);
+    }
+
+    [Fact]
+    public void NoCustomersComeWithoutFurniture()
+    {
+        var host = Host.Shop();
+        OpenShop();
+        Run(host, () => false, 60f);
+        Assert.Equal(LevelManager.Status.Open, LevelManager.Current.State);
+        Assert.Equal(0, LevelManager.Current.CustomerCount);
+        Assert.Empty(Customers());
+    }
+
+    [Fact]
+    public void OfflineSalesAfterAnHourAwayPay85Percent()
+    {
+        var host = Host.Shop(h =>
+        {
+            Game.UserLayout.Add(Furniture("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10));
+            Game.Data.LevelStatus = LevelManager.Status.Open;
+            Game.Data.QuitTime = DateTime.UtcNow - TimeSpan.FromHours(1);
+            Game.PlayerInfo.Cash = 1000;
+        });
+        var shelf = Placed<Shelf>();
+        var dialog = InGameUI.SoldItemsDialog;
+
+        int bread = 6 - shelf.ItemSlots[0].Quantity, cake = 10 - shelf.ItemSlots[1].Quantity;
+        int earned = Mathf.CeilToInt((4 * bread + 5 * cake) * 0.85f);
+        Assert.True(bread + cake > 0);
+        Assert.Equal(1000 + earned, Game.PlayerInfo.Cash);
+        Assert.Equal((bread > 0 ? 1 : 0) + (cake > 0 ? 1 : 0), FindAll<ItemSoldRect>(dialog).Count());
+        host.Frames(180);
+        Assert.Equal("EARNINGS" + earned.ToString("N0"), dialog.GetNode<Label>("DialogContainer/ContentContainer/VBox/EarnDisplay/HBox/Total").Text);
+        Assert.Equal(LevelManager.Status.Open, LevelManager.Current.State);
+    }
+
+    // Plays the method calls that the customers' animations make (the stand-in's animations have no tracks):
+    // the pick animations call PickRandomAmount; "Bill" and "Pay" call Pay, then Leave (nothing else sends a paid customer out).
+    private sealed class CustomerAnimations : Godot.Object
+    {
+        public bool Pays { get; set; } = true;
+
+        public int Paid { get; private set; }
+
+        public CustomerAnimations(SceneTree tree)
+        {
+            tree.Connect("node_added", this, nameof(OnTree_NodeAdded));
+        }
+
+        private void OnTree_NodeAdded(Node node)
+        {
+            if (node is AnimationPlayer player && node.GetParent() is Customer customer)
+                player.Connect("animation_finished", this, nameof(OnAnimationFinished), new Godot.Collections.Array { customer });
+        }
+
+        private void OnAnimationFinished(string animation, Customer customer)
+        {
+            if (animation.StartsWith("Pick") || animation == "FillContainer")
+            {
+                customer.Call("PickRandomAmount");
+            }
+            else if ((animation == "Bill" || animation == "Pay") && Pays)
+            {
+                Paid += customer.Cart.TotalPrice();
+                customer.Call("Pay");
+                customer.Call("Leave");
+            }
+        }
+    }
+
+    // A furniture in the saved layout, its slots holding the items named (with the quantities given, else none).
+    private static UserLayout.FurnitureInfo Furniture(string type, Vector3 at, params object[] items)
+    {
+        var names = items.OfType<string>().ToArray();
+        var quantities = items.OfType<int>().ToArray();
+        var infos = names.Select((n, i) => new UserLayout.ItemInfo(n, i < quantities.Length ? quantities[i] : 0)).ToArray();
+        return new UserLayout.FurnitureInfo(type, 1, 0f, at, infos);
+    }
+
+    private static T Placed<T>() where T : Furniture => LevelManager.Layout.GetFurnitures().OfType<T>().Single();
+
+    // A tap on the furniture: the stand-in's ray hits it, as the physics would.
+    private static void Tap(Furniture furniture)
+    {
+        var picker = LevelManager.World3dController.GetNode<RayCast>("ObjectPicker");
+        picker.Collider = furniture.GetNode("TestArea");
+        var input = InGameUI.Current.GetNode("InputArea3D");
+        input.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        input.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        picker.Collider = null;
+    }
+
+    // The open-shop button and the Yes of its dialog (which the scene starts hidden).
+    private static void OpenShop()
+    {
+        InGameUI.Dialog.Visible = false;
+        InGameUI.Current.GetNode("StatusBar/OpenShopPanel/VBox/OpenShopButton").EmitSignal("pressed");
+        InGameUI.Dialog.GetNode("DialogContainer/ContentContainer/VBox/Buttons/AcceptButton").EmitSignal("pressed");
+    }
+
+    private static ToolboxButton CloseButton()
+        => TabPageFurniture.Current.GetNode<ToolboxButton>("Header/ScrollContainer/FurnitureContainer/CloseShopPanel/Panel/Control/CloseShopButton");
+
+    private static Customer[] Customers() => LevelManager.Current.GetNode("Customers").GetChildren().OfType<Customer>().ToArray();
+
+    private static string Flyout() => InGameUI.Current.GetNode<Label>("Flyout/Message").Text;
+
+    // Steps 20 frames a second of game time until the condition holds or the time is up.
+    private static bool Run(Host host, Func<bool> condition, float seconds)
+    {
+        for (float t = 0f; t < seconds && !condition(); t += 0.05f)
+            host.Frames(1, 0.05f);
+        return condition();
+    }
+
+    private static IEnumerable<T> FindAll<T>(Node node) where T : class
+    {
+        if (node is T found) yield return found;
+        foreach (Node child in node.GetChildren())
+            foreach (var descendant in FindAll<T>(child))
+                yield return descendant;
+    }
+}
