@@ -14,8 +14,8 @@ public class ShopTests
     {
         var host = Host.Shop(h =>
         {
-            Game.UserLayout.Add(Furniture("Shelf", ShelfPosition, "No Item", "No Item", "No Item"));
-            Game.UserLayout.Add(Furniture("IceCreamMachine", new Vector3(1f, 0f, -1f), "Cone", "Fresh Milk", "Vanilla Ice-Cream", "Chocolate Ice-Cream"));
+            Game.UserLayout.Add(InLayout("Shelf", ShelfPosition, "No Item", "No Item", "No Item"));
+            Game.UserLayout.Add(InLayout("IceCreamMachine", new Vector3(1f, 0f, -1f), "Cone", "Fresh Milk", "Vanilla Ice-Cream", "Chocolate Ice-Cream"));
             Game.Inventory.AddItemQuantity("Peanut Butter", 4);
             Game.PlayerInfo.Cash = 1000;
         });
@@ -69,7 +69,7 @@ public class ShopTests
     [Fact]
     public void OpenServeAndClose()
     {
-        var host = Host.Shop(h => Game.UserLayout.Add(Furniture("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10)));
+        var host = Host.Shop(h => Game.UserLayout.Add(InLayout("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10)));
         var lm = LevelManager.Current;
         var shelf = Placed<Shelf>();
         var animations = new CustomerAnimations(host.Tree);
@@ -98,7 +98,7 @@ public class ShopTests
         Assert.Empty(Customers());
         Assert.Equal(LevelManager.Status.Closed, lm.State);
 
-        // What was picked from the shelf was paid for at the counter.
+        // What was picked from the shelf was paid for at the counter (Bread at 4, Cake at 5).
         int picked = 16 - shelf.ItemSlots[0].Quantity - shelf.ItemSlots[1].Quantity;
         int price = 4 * (6 - shelf.ItemSlots[0].Quantity) + 5 * (10 - shelf.ItemSlots[1].Quantity);
         Assert.True(animations.Paid > 0);
@@ -110,7 +110,7 @@ public class ShopTests
     [Fact]
     public void ForcedClosingChargesEveryBasket()
     {
-        var host = Host.Shop(h => Game.UserLayout.Add(Furniture("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10)));
+        var host = Host.Shop(h => Game.UserLayout.Add(InLayout("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10)));
         var lm = LevelManager.Current;
         // The customers at the counter do not reach their animation's pay call before the countdown ends.
         var animations = new CustomerAnimations(host.Tree) { Pays = false };
@@ -149,7 +149,7 @@ public class ShopTests
     {
         var host = Host.Shop(h =>
         {
-            Game.UserLayout.Add(Furniture("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10));
+            Game.UserLayout.Add(InLayout("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10));
             Game.Data.LevelStatus = LevelManager.Status.Open;
             Game.Data.QuitTime = DateTime.UtcNow - TimeSpan.FromHours(1);
             Game.PlayerInfo.Cash = 1000;
@@ -157,6 +157,7 @@ public class ShopTests
         var shelf = Placed<Shelf>();
         var dialog = InGameUI.SoldItemsDialog;
 
+        // What left the shelf was sold at 85 % of its price (Bread at 4, Cake at 5).
         int bread = 6 - shelf.ItemSlots[0].Quantity, cake = 10 - shelf.ItemSlots[1].Quantity;
         int earned = Mathf.CeilToInt((4 * bread + 5 * cake) * 0.85f);
         Assert.True(bread + cake > 0);
@@ -202,7 +203,7 @@ public class ShopTests
     }
 
     // A furniture in the saved layout, its slots holding the items named (with the quantities given, else none).
-    private static UserLayout.FurnitureInfo Furniture(string type, Vector3 at, params object[] items)
+    private static UserLayout.FurnitureInfo InLayout(string type, Vector3 at, params object[] items)
     {
         var names = items.OfType<string>().ToArray();
         var quantities = items.OfType<int>().ToArray();
