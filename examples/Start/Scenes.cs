@@ -70,7 +70,14 @@ public sealed class Scenes : Godot.Object
             _ => new[] { "Off", "On" },
         }),
         // The rating button that InGameUI's scene held; nothing asks for it by name (RatingButton.Current).
-        [typeof(InGameUI)] = node => node.AddChild(new RatingButton { Name = "RatingButton" }),
+        // The rating button, and the status bar's panel with the open-shop button: no script asks for them.
+        [typeof(InGameUI)] = node =>
+        {
+            node.AddChild(new RatingButton { Name = "RatingButton" });
+            var statusBar = new StatusBar { Name = "StatusBar" };
+            statusBar.AddChild(new OpenShopPanel { Name = "OpenShopPanel" });
+            node.AddChild(statusBar);
+        },
         [typeof(TabPageFarm)] = node =>
         {
             var tools = new HBoxContainer { Name = "Tools" };
