@@ -143,7 +143,7 @@ public sealed class Inventory : ISaveFile
         this.UserCartUpdated?.Invoke("*", 0);
     }
 
-    // Drops empty entries.
+    // Drops empty entries (furniture drops its own in AddFurnitureQuantity).
     public void CleanUpInventory()
     {
         foreach (string name in this.Stock.Where(p => p.Value <= 0).Select(p => p.Key).ToArray())
@@ -154,19 +154,6 @@ public sealed class Inventory : ISaveFile
         foreach (string name in this.Materials.Where(p => p.Value <= 0).Select(p => p.Key).ToArray())
         {
             this.Materials.Remove(name);
-        }
-
-        foreach (Dictionary<int, int> levels in this.Furniture.Values)
-        {
-            foreach (int level in levels.Where(p => p.Value <= 0).Select(p => p.Key).ToArray())
-            {
-                levels.Remove(level);
-            }
-        }
-
-        foreach (string type in this.Furniture.Where(p => p.Value.Count == 0).Select(p => p.Key).ToArray())
-        {
-            this.Furniture.Remove(type);
         }
 
         this.IsModified = true;
