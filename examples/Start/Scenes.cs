@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Godot;
 
@@ -66,7 +67,29 @@ public sealed class Scenes : Godot.Object
             scroll.AddChild(tools);
             node.AddChild(scroll);
         },
+        // The overlay's scene: its timers are one-shot, the BeginTimer starts the first tutorial.
+        [typeof(Tutorial.TutorialOverlay)] = node =>
+        {
+            node.AddChild(new Timer { Name = "BeginTimer", OneShot = true, Autostart = true });
+            node.AddChild(new Timer { Name = "Timer", OneShot = true });
+        },
+        // The furniture list scrolls in the page's header.
+        [typeof(TabPageFurniture)] = node =>
+        {
+            var header = new HBoxContainer { Name = "Header" };
+            header.AddChild(new ScrollContainer { Name = "ScrollContainer" });
+            node.AddChild(header);
+        },
+        // The 3d view's overlay draws the selection outline with a shader.
+        [typeof(CameraController)] = node =>
+        {
+            var viewport = new Viewport { Name = "Viewport3D" };
+            viewport.AddChild(new ViewportContainer { Name = "SubViewport", Material = new ShaderMaterial() });
+            node.AddChild(viewport);
+        },
     };
+
+    private static readonly ConditionalWeakTable<Node, Linker> Linkers = new ConditionalWeakTable<Node, Linker>();
 
     public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));
 
@@ -86,6 +109,13 @@ public sealed class Scenes : Godot.Object
             addContent(node);
 
         node.Connect("ready", new Linker(node), nameof(Linker.Link));
+
+        // A node of a scene that a script first asks for after the scene was ready is linked as the scene had it.
+        for (var parent = node.GetParent(); parent != null; parent = parent.GetParent())
+        {
+            if (Linkers.TryGetValue(parent, out var linker))
+                linker.LinkLate(node);
+        }
     }
 
     private static Node NewScript(string name)
@@ -114,6 +144,9 @@ public sealed class Scenes : Godot.Object
     {
         private readonly Node _node;
 
+        // Handlers whose node did not exist yet: (node name, signal, method).
+        private readonly List<(string Source, string Signal, string Method)> _unlinked = new List<(string, string, string)>();
+
         public Linker(Node node)
         {
             _node = node;
@@ -129,9 +162,21 @@ public sealed class Scenes : Godot.Object
                     if (!match.Success) continue;
                     var source = Find(_node, match.Groups[1].Value);
                     string signal = SignalName(match.Groups[2].Value);
-                    if (source != null && !source.IsConnected(signal, _node, method.Name))
+                    if (source == null)
+                        _unlinked.Add((match.Groups[1].Value, signal, method.Name));
+                    else if (!source.IsConnected(signal, _node, method.Name))
                         source.Connect(signal, _node, method.Name);
                 }
+            }
+            Linkers.AddOrUpdate(_node, this);
+        }
+
+        public void LinkLate(Node source)
+        {
+            foreach (var handler in _unlinked.Where(h => h.Source == source.Name).ToList())
+            {
+                source.Connect(handler.Signal, _node, handler.Method);
+                _unlinked.Remove(handler);
             }
         }
 

@@ -22,8 +22,8 @@ public sealed class MiniShop : Spatial, ILevelScene
 
     private static readonly float DoorOpenTime = 0.5f;
 
-    // The shop's floor, where customers walk (Customer.WalkToRandomLocation).
-    public float MinPlaceableRange => -1.6f;
+    // The shop's floor, where customers walk (Customer.WalkToRandomLocation), and the tutorial's red area at x -2 (Tutorial.cs).
+    public float MinPlaceableRange => -2f;
     public float MaxPlaceableRange => 1.6f;
 
     public Vector3 DoorPosition => doorPosition.GlobalTranslation;
