@@ -80,6 +80,15 @@ public sealed class Scenes : Godot.Object
             header.AddChild(new ScrollContainer { Name = "ScrollContainer" });
             node.AddChild(header);
         },
+        // The status bar in InGameUI's scene holds the open-shop panel.
+        [typeof(InGameUI)] = node =>
+        {
+            var statusBar = new StatusBar { Name = "StatusBar" };
+            statusBar.AddChild(new OpenShopPanel { Name = "OpenShopPanel" });
+            node.AddChild(statusBar);
+        },
+        // The item section's nodes belong to the Properties page's scene.
+        [typeof(ItemSection)] = node => node.AddChild(new ScrollPage { Name = "ScrollPage", Owner = node.Owner }),
         // The 3d view's overlay draws the selection outline with a shader.
         [typeof(CameraController)] = node =>
         {
@@ -87,6 +96,13 @@ public sealed class Scenes : Godot.Object
             viewport.AddChild(new ViewportContainer { Name = "SubViewport", Material = new ShaderMaterial() });
             node.AddChild(viewport);
         },
+    };
+
+    // Handlers that the scenes linked to a node of another name: handler's name -> node's name.
+    private static readonly Dictionary<string, string> LinkedNodes = new Dictionary<string, string>
+    {
+        ["ArrivedNowButton"] = "ArriveNowButton",
+        ["FreeArrivedNowButton"] = "FreeArriveNowButton",
     };
 
     private static readonly ConditionalWeakTable<Node, Linker> Linkers = new ConditionalWeakTable<Node, Linker>();
@@ -160,10 +176,11 @@ public sealed class Scenes : Godot.Object
                 {
                     var match = Regex.Match(method.Name, @"^On(\w+?)_(\w+)$");
                     if (!match.Success) continue;
-                    var source = Find(_node, match.Groups[1].Value);
+                    string name = LinkedNodes.TryGetValue(match.Groups[1].Value, out var linked) ? linked : match.Groups[1].Value;
+                    var source = Find(_node, name);
                     string signal = SignalName(match.Groups[2].Value);
                     if (source == null)
-                        _unlinked.Add((match.Groups[1].Value, signal, method.Name));
+                        _unlinked.Add((name, signal, method.Name));
                     else if (!source.IsConnected(signal, _node, method.Name))
                         source.Connect(signal, _node, method.Name);
                 }

@@ -21,21 +21,26 @@ public class NewGameTests
         GD.UnhandledException += (_, e) => output.WriteLine("UNHANDLED " + e.Exception);
         var host = Start("OnMale_Pressed");
         var overlay = TutorialOverlay.Current;
-        var first = TutorialList.Tutorials.Count > 0 ? null : (Tutorial.Tutorial)null;
+        InGameUI.Dialog.Visible = false; // hidden in its scene
+        TabPageProperties.Current.GetNode<Control>("ItemSection").RectPosition = new Vector2(0, 200); // the page's layout: items under the slots
         host.Until(() => overlay.GetNode<Timer>("BeginTimer").IsStopped());
-        first = TutorialList.Tutorials[0];
+        foreach (var first in TutorialList.Tutorials)
+        {
         int guard = 0;
         while (first.CurrentStep != null && guard++ < 20)
         {
             var step = first.CurrentStep;
             host.Until(() => overlay.GetNode<Timer>("Timer").IsStopped());
             host.Frames(2);
-            output.WriteLine($"step {first.StepCount}: {step.GetType().Name} {step.Name}");
+            output.WriteLine($"{first.Name} step {first.StepCount}: {step.GetType().Name} {step.Name}");
             Play(host, overlay, step);
             if (step is Swipe3dStep) output.WriteLine("shelf at " + LevelManager.Layout.GetChild<Spatial>(0).Translation);
             host.Until(() => first.CurrentStep != step, 300);
         }
-        output.WriteLine("layout " + LevelManager.Layout.GetChildCount());
+        output.WriteLine($"layout {LevelManager.Layout.GetChildCount()} cash {Game.PlayerInfo.Cash} cart {Game.Inventory.Cart.TotalItem} orders {Game.OrderList.Orders.Count} pending {InGameUI.PendingOrders.GetChildCount()} dialog {InGameUI.Dialog.Visible} cartdlg {InGameUI.CartDialog.Visible}");
+        }
+        host.Frames(60);
+        output.WriteLine($"new {host.Game.IsNewGame} end {Game.TaskTracker.BeginnerTaskEnd} files {string.Join(",", Directory.GetFiles(host.UserDir).Select(Path.GetFileName))}");
     }
 
     private void Play(Host host, TutorialOverlay overlay, Step step)
@@ -43,11 +48,20 @@ public class NewGameTests
         switch (step)
         {
             case TouchStep _:
+            case Touch3dStep _:
                 overlay.GetNode<Button>("PointerBox/TouchButton").EmitSignal("pressed");
                 break;
             case SatisfyStep s when s.Target is TipsDialog tips:
                 while (!tips.IsCompleted)
                     tips.GetNode<Button>("DialogContainer/ContentContainer/VBox/NextButton").EmitSignal("pressed");
+                break;
+            case SatisfyStep _:
+                // The customer's pick animation calls PickRandomAmount, as the engine plays it.
+                var customers = LevelManager.Current.GetNode("Customers");
+                host.Until(() => customers.GetChildCount() > 0, 1200);
+                var customer = customers.GetChild<Customer>(0);
+                customer.GetNode("AnimationPlayer").Connect("animation_finished", new AnimationCalls(customer), nameof(AnimationCalls.Finished));
+                host.Until(() => ((SatisfyStep)step).IsSatisfied(), 1200);
                 break;
             case SwipeStep s:
                 // The physics' part: the touch falls on the shop's floor at the centre.
@@ -65,6 +79,19 @@ public class NewGameTests
                 Hand(overlay, new InputEventScreenDrag { Index = 0, Relative = new Vector2(-40, 10) });
                 Hand(overlay, new InputEventScreenTouch { Index = 0, Pressed = false });
                 break;
+        }
+    }
+
+    // Plays the method calls that a customer's animations make.
+    private sealed class AnimationCalls : Godot.Object
+    {
+        private readonly Customer customer;
+
+        public AnimationCalls(Customer customer) => this.customer = customer;
+
+        public void Finished(string animation)
+        {
+            if (animation.StartsWith("Pick")) customer.Call("PickRandomAmount");
         }
     }
 
