@@ -1,50 +1,170 @@
-using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Godot;
 using Tutorial;
 using Xunit;
-using Xunit.Abstractions;
 
 public class NewGameTests
 {
-    private readonly ITestOutputHelper output;
-
-    public NewGameTests(ITestOutputHelper output)
+    [Fact]
+    public void ProfileStartsTheShopWithTheChosenPlayerAndTheTutorialAndSavesNothing()
     {
-        this.output = output;
+        var host = StartNewGame(PlayerSkin.Genders.Female, "Ann");
+
+        Assert.True(host.Game.GameStarted);
+        Assert.True(host.Game.IsNewGame);
+        Assert.Null(host.Game.GetNodeOrNull("Profile"));
+        Assert.Equal("Ann", Game.PlayerInfo.Name);
+        var player = LevelManager.Current.GetNode("Player").GetChild(0);
+        Assert.IsType<PlayerWoman>(player);
+        var shirt = player.GetNode<MeshInstance>("Armature/Skeleton/Upper").Mesh.SurfaceGetMaterial(0) as SpatialMaterial;
+        Assert.Equal(Game.PlayerInfo.PlayerSkin.ShirtColor, shirt.AlbedoColor);
+        Assert.IsType<TutorialOverlay>(InGameUI.Current.GetNodeOrNull("TutorialOverlay"));
+        Assert.Empty(Directory.GetFiles(host.UserDir));
+    }
+
+    // TutorialList is built once per process, from the game whose overlay begins first: this test must be the
+    // only one that lets a new game's tutorial begin (its BeginTimer runs out 1 s after the start).
+    [Fact]
+    public void TutorialsPlayedAsTheOverlayAsksBuyAndPlaceAShelfAndEndTheNewGame()
+    {
+        var errors = new List<string>();
+        void OnError(object sender, UnhandledExceptionArgs e) => errors.Add(e.Exception.ToString());
+        GD.UnhandledException += OnError;
+        try
+        {
+            var host = StartNewGame(PlayerSkin.Genders.Male, "Bob");
+            var overlay = TutorialOverlay.Current;
+            InGameUI.Dialog.Visible = false; // hidden in its scene
+            TabPageProperties.Current.GetNode<Control>("ItemSection").RectPosition = new Vector2(0, 200); // the page's layout: the items under the slots
+            int cash = Game.PlayerInfo.Cash;
+
+            host.Until(() => overlay.GetNode<Timer>("BeginTimer").IsStopped());
+            var tutorials = TutorialList.Tutorials;
+            Assert.Same(InGameUI.Toolbar.TabBar.GetTabButton(Toolbar.Tabs.Furniture), ((TouchStep)tutorials[0].CurrentStep).Target);
+
+            PlayTutorial(host, overlay, tutorials[0]);
+            var shelf = Assert.IsType<Shelf>(LevelManager.Layout.GetChild(0));
+            Assert.Equal(new Vector3(-2, 0, 0.5f), shelf.Translation);
+            Assert.Equal(cash - Shelf.MetaData.BasePrice, Game.PlayerInfo.Cash);
+            Assert.DoesNotContain(Game.Inventory.Furniture.Values.SelectMany(levels => levels.Values), quantity => quantity > 0);
+            Assert.True(host.Game.IsNewGame);
+
+            foreach (var tutorial in tutorials.Skip(1))
+                PlayTutorial(host, overlay, tutorial);
+            host.Until(() => !overlay.Visible); // the overlay ends the last tutorial after its timer
+            host.Frames(1);
+
+            Assert.False(host.Game.IsNewGame);
+            Assert.False(Game.TaskTracker.BeginnerTaskEnd);
+            foreach (var file in new[] { GameData.DefaultName, PlayerInfo.DefaultName, Inventory.DefaultName, UserLayout.DefaultName,
+                ChunkInfo.DefaultName, OrderList.DefaultName, GameTasks.TaskTracker.DefaultName, Stats.DefaultName })
+                Assert.True(System.IO.File.Exists(Path.Combine(host.UserDir, file)), file);
+            Assert.Empty(errors);
+        }
+        finally
+        {
+            GD.UnhandledException -= OnError;
+        }
     }
 
     [Fact]
-    public void FirstTutorialBuysAndPlacesAShelf()
+    public void ToolbarShowsPagesByTabAndChangesStateByDragDistance()
     {
-        GD.UnhandledException += (_, e) => output.WriteLine("UNHANDLED " + e.Exception);
-        var host = Start("OnMale_Pressed");
-        var overlay = TutorialOverlay.Current;
-        InGameUI.Dialog.Visible = false; // hidden in its scene
-        TabPageProperties.Current.GetNode<Control>("ItemSection").RectPosition = new Vector2(0, 200); // the page's layout: items under the slots
-        host.Until(() => overlay.GetNode<Timer>("BeginTimer").IsStopped());
-        foreach (var first in TutorialList.Tutorials)
-        {
-        int guard = 0;
-        while (first.CurrentStep != null && guard++ < 20)
-        {
-            var step = first.CurrentStep;
-            host.Until(() => overlay.GetNode<Timer>("Timer").IsStopped());
-            host.Frames(2);
-            output.WriteLine($"{first.Name} step {first.StepCount}: {step.GetType().Name} {step.Name}");
-            Play(host, overlay, step);
-            if (step is Swipe3dStep) output.WriteLine("shelf at " + LevelManager.Layout.GetChild<Spatial>(0).Translation);
-            host.Until(() => first.CurrentStep != step, 300);
-        }
-        output.WriteLine($"layout {LevelManager.Layout.GetChildCount()} cash {Game.PlayerInfo.Cash} cart {Game.Inventory.Cart.TotalItem} orders {Game.OrderList.Orders.Count} pending {InGameUI.PendingOrders.GetChildCount()} dialog {InGameUI.Dialog.Visible} cartdlg {InGameUI.CartDialog.Visible}");
-        }
-        host.Frames(60);
-        output.WriteLine($"new {host.Game.IsNewGame} end {Game.TaskTracker.BeginnerTaskEnd} files {string.Join(",", Directory.GetFiles(host.UserDir).Select(Path.GetFileName))}");
+        var host = Host.Shop();
+        var toolbar = InGameUI.Toolbar;
+        var furniture = toolbar.GetNode<TabPageFurniture>("BackPanel/FrontPanel/ToolbarPages/TabPageFurniture");
+        var stock = toolbar.GetNode<TabPageStock>("BackPanel/FrontPanel/ToolbarPages/TabPageStock");
+        Assert.Equal(Toolbar.States.Minimize, toolbar.State);
+
+        PressTab(host, toolbar, Toolbar.Tabs.Furniture);
+        Assert.Same(furniture, toolbar.Page);
+        Assert.True(furniture.Visible);
+        Assert.False(stock.Visible);
+        Assert.Equal(Toolbar.States.Half, toolbar.State);
+        Assert.Equal(InGameUI.DeviceInputOffset, InGameUI.InputOffset);
+
+        DragToolbar(host, toolbar, -30); // less than the drag force: stays
+        Assert.Equal(Toolbar.States.Half, toolbar.State);
+        DragToolbar(host, toolbar, -60);
+        Assert.Equal(Toolbar.States.Full, toolbar.State);
+        Assert.Equal(0, InGameUI.InputOffset);
+        Assert.True(furniture.GetNode<Control>("FurnitureShop").Visible);
+        DragToolbar(host, toolbar, 60);
+        Assert.Equal(Toolbar.States.Half, toolbar.State);
+        DragToolbar(host, toolbar, 60);
+        Assert.Equal(Toolbar.States.Minimize, toolbar.State);
+        Assert.True(furniture.GetNode<Control>("Header").Visible);
+        Assert.False(furniture.GetNode<Control>("FurnitureShop").Visible);
+        DragToolbar(host, toolbar, -60);
+        Assert.Equal(Toolbar.States.Half, toolbar.State);
+
+        PressTab(host, toolbar, Toolbar.Tabs.Stock);
+        Assert.Same(stock, toolbar.Page);
+        Assert.False(furniture.Visible);
+
+        // The Properties page locks the full state: a drag up stays half.
+        PressTab(host, toolbar, Toolbar.Tabs.Properties);
+        Assert.True(toolbar.Page.FullStateLocked);
+        DragToolbar(host, toolbar, -100);
+        Assert.Equal(Toolbar.States.Half, toolbar.State);
     }
 
-    private void Play(Host host, TutorialOverlay overlay, Step step)
+    [Fact]
+    public void DragOnTheInputAreaTurnsTheCameraAndHidesTheWallsOnItsSideAndTheWheelZoomsInRange()
     {
+        var host = Host.Shop();
+        var camera = LevelManager.CameraController;
+        var shop = LevelManager.Current.Scene;
+        var inputArea = InGameUI.Current.GetNode("InputArea3D");
+
+        // 400 px to the left turns the view by 110° (RotateRate -0.275°/px): walls B and C face the camera.
+        inputArea.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        inputArea.EmitSignal("gui_input", new InputEventScreenDrag { Index = 0, Relative = new Vector2(-400, 0) });
+        inputArea.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        host.Frames(30);
+        Assert.Equal(110f, camera.CameraPivot.RotationDegrees.y, 1);
+        Assert.Equal(new[] { true, false, false, true }, new[] { shop.WallA.Visible, shop.WallB.Visible, shop.WallC.Visible, shop.WallD.Visible });
+        Assert.Equal(new[] { false, false, false, true }, new[] { shop.CornerA.Visible, shop.CornerB.Visible, shop.CornerC.Visible, shop.CornerD.Visible });
+
+        var main = camera.GetNode<Camera>("Viewport3D/CamPivot/MainCamera");
+        for (int i = 0; i < 10; i++)
+            inputArea.EmitSignal("gui_input", new InputEventMouseButton { ButtonIndex = (int)ButtonList.WheelUp, Pressed = true });
+        Assert.Equal(32f, main.Fov);
+        Assert.Equal(32f, camera.CameraPick.Fov);
+        for (int i = 0; i < 10; i++)
+            inputArea.EmitSignal("gui_input", new InputEventMouseButton { ButtonIndex = (int)ButtonList.WheelDown, Pressed = true });
+        Assert.Equal(47f, main.Fov);
+    }
+
+    private static Host StartNewGame(PlayerSkin.Genders gender, string name)
+    {
+        var host = Host.NewGame();
+        host.Until(() => host.Game.GetNodeOrNull("Profile") != null);
+        var profile = host.Game.GetNode<Profile>("Profile");
+        profile.GetNode<LineEdit>("NameEdit").Text = name;
+        profile.Call(gender == PlayerSkin.Genders.Male ? "OnMale_Pressed" : "OnFemale_Pressed");
+        profile.Call("OnStartButton_Pressed");
+        host.Frames(2);
+        return host;
+    }
+
+    // Each step is done as the overlay shows it: a tap in its pointer box, a swipe in its swipe area, the tips read.
+    private static void PlayTutorial(Host host, TutorialOverlay overlay, Tutorial.Tutorial tutorial)
+    {
+        while (tutorial.CurrentStep is Step step)
+        {
+            host.Until(() => overlay.GetNode<Timer>("Timer").IsStopped() && overlay.GetNode<Timer>("BeginTimer").IsStopped());
+            host.Frames(1);
+            PlayStep(host, overlay, step);
+            host.Until(() => tutorial.CurrentStep != step, 600);
+        }
+    }
+
+    private static void PlayStep(Host host, TutorialOverlay overlay, Step step)
+    {
+        var ground = LevelManager.World3dController.GetNode<RayCast>("GroundPicker");
         switch (step)
         {
             case TouchStep _:
@@ -58,28 +178,62 @@ public class NewGameTests
             case SatisfyStep _:
                 // The customer's pick animation calls PickRandomAmount, as the engine plays it.
                 var customers = LevelManager.Current.GetNode("Customers");
-                host.Until(() => customers.GetChildCount() > 0, 1200);
+                host.Until(() => customers.GetChildCount() > 0, 600);
                 var customer = customers.GetChild<Customer>(0);
                 customer.GetNode("AnimationPlayer").Connect("animation_finished", new AnimationCalls(customer), nameof(AnimationCalls.Finished));
-                host.Until(() => ((SatisfyStep)step).IsSatisfied(), 1200);
                 break;
             case SwipeStep s:
-                // The physics' part: the touch falls on the shop's floor at the centre.
-                LevelManager.World3dController.GetNode<RayCast>("GroundPicker").Collider = LevelManager.Current.GetNode("NavigationMesh/MiniShop/Floor");
+                // The physics' part: the touch falls on the shop's floor, at its centre.
+                ground.Collider = LevelManager.Current.GetNode("NavigationMesh/MiniShop/Floor");
                 Swipe(host, overlay, s.From, s.To);
                 break;
-            case Swipe3dStep s:
+            case Swipe3dStep _:
+                // The physics' part: the touch falls on the shelf, then on the floor of the red area.
                 var shelf = LevelManager.Layout.GetChild<Furniture>(0);
-                var picker = LevelManager.World3dController.GetNode<RayCast>("ObjectPicker");
-                picker.Collider = shelf.GetNode("TestArea");
-                var ground = LevelManager.World3dController.GetNode<RayCast>("GroundPicker");
+                LevelManager.World3dController.GetNode<RayCast>("ObjectPicker").Collider = shelf.GetNode("TestArea");
                 ground.CollisionPoint = shelf.GlobalTranslation;
-                Hand(overlay, new InputEventScreenTouch { Index = 0, Pressed = true });
+                SwipeArea(overlay, new InputEventScreenTouch { Index = 0, Pressed = true });
                 ground.CollisionPoint = new Vector3(-2, 0, 0.5f);
-                Hand(overlay, new InputEventScreenDrag { Index = 0, Relative = new Vector2(-40, 10) });
-                Hand(overlay, new InputEventScreenTouch { Index = 0, Pressed = false });
+                SwipeArea(overlay, new InputEventScreenDrag { Index = 0, Relative = new Vector2(-40, 10) });
+                SwipeArea(overlay, new InputEventScreenTouch { Index = 0, Pressed = false });
                 break;
         }
+    }
+
+    private static void Swipe(Host host, TutorialOverlay overlay, Vector2 from, Vector2 to)
+    {
+        host.Tree.Root.MousePosition = from;
+        SwipeArea(overlay, new InputEventScreenTouch { Index = 0, Pressed = true, Position = from });
+        host.Frames(1);
+        for (int i = 1; i <= 4; i++)
+        {
+            host.Tree.Root.MousePosition = from + (to - from) * i / 4f;
+            SwipeArea(overlay, new InputEventScreenDrag { Index = 0, Position = host.Tree.Root.MousePosition, Relative = (to - from) / 4f });
+            host.Frames(1);
+        }
+        SwipeArea(overlay, new InputEventScreenTouch { Index = 0, Pressed = false, Position = to });
+    }
+
+    private static void SwipeArea(TutorialOverlay overlay, InputEvent ev) => overlay.GetNode("SwipeArea").EmitSignal("gui_input", ev);
+
+    // A tap on a tab button: touch down and up.
+    private static void PressTab(Host host, Toolbar toolbar, Toolbar.Tabs tab)
+    {
+        var button = toolbar.TabBar.GetTabButton(tab);
+        button.Call("OnTabButton_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        button.Call("OnTabButton_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        host.Frames(30);
+    }
+
+    // A drag on the tab bar by dy pixels (up is negative), then the toolbar's tween.
+    private static void DragToolbar(Host host, Toolbar toolbar, float dy)
+    {
+        var tabs = toolbar.TabBar;
+        tabs.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        tabs.EmitSignal("gui_input", new InputEventScreenDrag { Index = 0, Relative = new Vector2(0, dy / 2) });
+        tabs.EmitSignal("gui_input", new InputEventScreenDrag { Index = 0, Relative = new Vector2(0, dy / 2) });
+        tabs.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        host.Frames(30);
     }
 
     // Plays the method calls that a customer's animations make.
@@ -93,33 +247,5 @@ public class NewGameTests
         {
             if (animation.StartsWith("Pick")) customer.Call("PickRandomAmount");
         }
-    }
-
-    private static void Hand(TutorialOverlay overlay, InputEvent ev) => overlay.GetNode("SwipeArea").EmitSignal("gui_input", ev);
-
-    private static void Swipe(Host host, TutorialOverlay overlay, Vector2 from, Vector2 to)
-    {
-        host.Tree.Root.MousePosition = from;
-        Hand(overlay, new InputEventScreenTouch { Index = 0, Pressed = true, Position = from });
-        host.Frames(1);
-        for (int i = 1; i <= 4; i++)
-        {
-            var pos = from + (to - from) * i / 4f;
-            host.Tree.Root.MousePosition = pos;
-            Hand(overlay, new InputEventScreenDrag { Index = 0, Position = pos, Relative = (to - from) / 4f });
-            host.Frames(1);
-        }
-        Hand(overlay, new InputEventScreenTouch { Index = 0, Pressed = false, Position = to });
-    }
-
-    private static Host Start(string gender)
-    {
-        var host = Host.NewGame();
-        host.Until(() => host.Game.GetNodeOrNull("Profile") != null);
-        var profile = host.Game.GetNode<Profile>("Profile");
-        profile.Call(gender);
-        profile.Call("OnStartButton_Pressed");
-        host.Frames(2);
-        return host;
     }
 }

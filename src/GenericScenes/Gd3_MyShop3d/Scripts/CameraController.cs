@@ -76,11 +76,11 @@ public sealed class CameraController : Spatial
             switch (eventMouseButton.ButtonIndex)
             {
                 case (int)ButtonList.WheelUp when fov >= minCamFov:
-                    cameraMain.Fov -= 3f;
+                    cameraMain.Fov = Mathf.Clamp(fov - 3f, minCamFov, maxCamFov);
                     cameraPick.Fov = cameraFx.Fov = cameraMain.Fov;
                     break;
                 case (int)ButtonList.WheelDown when fov <= maxCamFov:
-                    cameraMain.Fov += 3f;
+                    cameraMain.Fov = Mathf.Clamp(fov + 3f, minCamFov, maxCamFov);
                     cameraPick.Fov = cameraFx.Fov = cameraMain.Fov;
                     break;
             }
