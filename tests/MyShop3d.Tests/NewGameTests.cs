@@ -83,12 +83,14 @@ public class NewGameTests
         Assert.True(furniture.Visible);
         Assert.False(stock.Visible);
         Assert.Equal(Toolbar.States.Half, toolbar.State);
+        Assert.Equal(furniture.HalfSizeY, toolbar.RectSize.y);
         Assert.Equal(InGameUI.DeviceInputOffset, InGameUI.InputOffset);
 
         DragToolbar(host, toolbar, -30); // less than the drag force: stays
         Assert.Equal(Toolbar.States.Half, toolbar.State);
         DragToolbar(host, toolbar, -60);
         Assert.Equal(Toolbar.States.Full, toolbar.State);
+        Assert.Equal(furniture.FullSizeY, toolbar.RectSize.y);
         Assert.Equal(0, InGameUI.InputOffset);
         Assert.True(furniture.GetNode<Control>("FurnitureShop").Visible);
         DragToolbar(host, toolbar, 60);
@@ -129,11 +131,11 @@ public class NewGameTests
         Assert.Equal(new[] { false, false, false, true }, new[] { shop.CornerA.Visible, shop.CornerB.Visible, shop.CornerC.Visible, shop.CornerD.Visible });
 
         var main = camera.GetNode<Camera>("Viewport3D/CamPivot/MainCamera");
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < 20; i++)
             inputArea.EmitSignal("gui_input", new InputEventMouseButton { ButtonIndex = (int)ButtonList.WheelUp, Pressed = true });
         Assert.Equal(32f, main.Fov);
         Assert.Equal(32f, camera.CameraPick.Fov);
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < 20; i++)
             inputArea.EmitSignal("gui_input", new InputEventMouseButton { ButtonIndex = (int)ButtonList.WheelDown, Pressed = true });
         Assert.Equal(47f, main.Fov);
     }
