@@ -42,6 +42,7 @@ public class NewGameTests
 
             host.Until(() => overlay.GetNode<Timer>("BeginTimer").IsStopped());
             var tutorials = TutorialList.Tutorials;
+            // The list was built from this game's nodes.
             Assert.Same(InGameUI.Toolbar.TabBar.GetTabButton(Toolbar.Tabs.Furniture), ((TouchStep)tutorials[0].CurrentStep).Target);
 
             PlayTutorial(host, overlay, tutorials[0]);
@@ -49,10 +50,13 @@ public class NewGameTests
             Assert.Equal(new Vector3(-2, 0, 0.5f), shelf.Translation);
             Assert.Equal(cash - Shelf.MetaData.BasePrice, Game.PlayerInfo.Cash);
             Assert.DoesNotContain(Game.Inventory.Furniture.Values.SelectMany(levels => levels.Values), quantity => quantity > 0);
-            Assert.True(host.Game.IsNewGame);
 
             foreach (var tutorial in tutorials.Skip(1))
+            {
+                Assert.True(host.Game.IsNewGame);
+                Assert.Empty(Directory.GetFiles(host.UserDir));
                 PlayTutorial(host, overlay, tutorial);
+            }
             host.Until(() => !overlay.Visible); // the overlay ends the last tutorial after its timer
             host.Frames(1);
 
