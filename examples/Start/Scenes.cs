@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Godot;
 
@@ -69,7 +70,6 @@ public sealed class Scenes : Godot.Object
             "FramesRate" => new[] { "30", "60" },
             _ => new[] { "Off", "On" },
         }),
-        // The rating button that InGameUI's scene held; nothing asks for it by name (RatingButton.Current).
         // The rating button, and the status bar's panel with the open-shop button: no script asks for them.
         [typeof(InGameUI)] = node =>
         {
@@ -103,14 +103,31 @@ public sealed class Scenes : Godot.Object
             content.AddChild(row2);
             node.AddChild(content);
         },
+        // The overlay's scene: its timers are one-shot, the BeginTimer starts the first tutorial.
+        [typeof(Tutorial.TutorialOverlay)] = node =>
+        {
+            node.AddChild(new Timer { Name = "BeginTimer", OneShot = true, Autostart = true });
+            node.AddChild(new Timer { Name = "Timer", OneShot = true });
+        },
+        // The furniture list scrolls in the page's header.
         [typeof(TabPageFurniture)] = node =>
         {
-            // FurnitureDisplay asks for the list's scroll as its grandparent.
             var header = new HBoxContainer { Name = "Header" };
             header.AddChild(new ScrollContainer { Name = "ScrollContainer" });
             node.AddChild(header);
         },
+        // The item section's nodes belong to the Properties page's scene.
+        [typeof(ItemSection)] = node => node.AddChild(new ScrollPage { Name = "ScrollPage", Owner = node.Owner }),
     };
+
+    // Handlers that the scenes linked to a node of another name: handler's name -> node's name.
+    private static readonly Dictionary<string, string> LinkedNodes = new Dictionary<string, string>
+    {
+        ["ArrivedNowButton"] = "ArriveNowButton",
+        ["FreeArrivedNowButton"] = "FreeArriveNowButton",
+    };
+
+    private static readonly ConditionalWeakTable<Node, Linker> Linkers = new ConditionalWeakTable<Node, Linker>();
 
     public static void Attach(SceneTree tree) => tree.Connect("node_added", new Scenes(), nameof(OnTree_NodeAdded));
 
@@ -138,6 +155,13 @@ public sealed class Scenes : Godot.Object
             addContent(node);
 
         node.Connect("ready", new Linker(node), nameof(Linker.Link));
+
+        // A node of a scene that a script first asks for after the scene was ready is linked as the scene had it.
+        for (var parent = node.GetParent(); parent != null; parent = parent.GetParent())
+        {
+            if (Linkers.TryGetValue(parent, out var linker))
+                linker.LinkLate(node);
+        }
     }
 
     private static Node NewScript(string name)
@@ -188,6 +212,9 @@ public sealed class Scenes : Godot.Object
     {
         private readonly Node _node;
 
+        // Handlers whose node did not exist yet: (node name, signal, method).
+        private readonly List<(string Source, string Signal, string Method)> _unlinked = new List<(string, string, string)>();
+
         public Linker(Node node)
         {
             _node = node;
@@ -201,11 +228,24 @@ public sealed class Scenes : Godot.Object
                 {
                     var match = Regex.Match(method.Name, @"^On(\w+?)_(\w+)$");
                     if (!match.Success) continue;
-                    var source = Find(_node, match.Groups[1].Value);
+                    string name = LinkedNodes.TryGetValue(match.Groups[1].Value, out var linked) ? linked : match.Groups[1].Value;
+                    var source = Find(_node, name);
                     string signal = SignalName(match.Groups[2].Value);
-                    if (source != null && !source.IsConnected(signal, _node, method.Name))
+                    if (source == null)
+                        _unlinked.Add((name, signal, method.Name));
+                    else if (!source.IsConnected(signal, _node, method.Name))
                         source.Connect(signal, _node, method.Name);
                 }
+            }
+            Linkers.AddOrUpdate(_node, this);
+        }
+
+        public void LinkLate(Node source)
+        {
+            foreach (var handler in _unlinked.Where(h => h.Source == source.Name).ToList())
+            {
+                source.Connect(handler.Signal, _node, handler.Method);
+                _unlinked.Remove(handler);
             }
         }
 
