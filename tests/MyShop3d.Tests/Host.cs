@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Threading;
 using Godot;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Host+FirstTests", "MyShop3d.Tests")]
 
 // Plays the engine's part for a test: a stand-in SceneTree with Game as its autoload, in a user folder of its own.
 public sealed class Host
@@ -79,5 +83,12 @@ public sealed class Host
         Scenes.Attach(Tree);
         Game = new Game { Name = "Game" };
         Tree.Root.AddChild(Game);
+    }
+
+    // Runs NewGameTests first: the static TutorialList is built from the first game whose tutorial begins.
+    public sealed class FirstTests : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+            => testCollections.OrderBy(c => c.DisplayName.Contains(nameof(NewGameTests)) ? 0 : 1);
     }
 }

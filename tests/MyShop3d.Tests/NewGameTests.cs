@@ -24,8 +24,8 @@ public class NewGameTests
         Assert.Empty(Directory.GetFiles(host.UserDir));
     }
 
-    // TutorialList is built once per process, from the game whose overlay begins first: this test must be the
-    // only one that lets a new game's tutorial begin (its BeginTimer runs out 1 s after the start).
+    // TutorialList is built once per process, from the game whose overlay begins first (its BeginTimer runs out 1 s
+    // after the start), as in a run of the engine with its one game: these tests run first (Host.FirstTests).
     [Fact]
     public void TutorialsPlayedAsTheOverlayAsksBuyAndPlaceAShelfAndEndTheNewGame()
     {

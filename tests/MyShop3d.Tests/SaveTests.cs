@@ -49,8 +49,6 @@ public class SaveTests
     {
         var host = Host.NewGame();
         host.Until(() => host.Game.GetNodeOrNull("Profile") != null);
-        host.Game.GetNode<Profile>("Profile").Call("OnStartButton_Pressed");
-        host.Until(() => host.Game.GameStarted);
         host.Frames(16 * 60);
 
         Assert.True(host.Game.IsNewGame);
