@@ -16,13 +16,6 @@ namespace Godot
 
         public void Hide() => Visible = false;
 
-        public bool IsVisibleInTree()
-        {
-            for (Node n = this; n != null; n = n.GetParent())
-                if (n is CanvasItem c && !c.Visible) return false;
-            return true;
-        }
-
         public void Update() { }
 
         public RID GetCanvasItem() => new RID(this);
@@ -84,17 +77,9 @@ namespace Godot
             set => RectPosition = value - ParentGlobalPosition();
         }
 
-        public Rect2 GetRect() => new Rect2(RectPosition, RectSize);
-
         public Rect2 GetGlobalRect() => new Rect2(RectGlobalPosition, RectSize);
 
-        public void GrabFocus() => HasFocusNow = true;
-
-        public bool HasFocus() => HasFocusNow;
-
-        public void ReleaseFocus() => HasFocusNow = false;
-
-        private bool HasFocusNow { get; set; }
+        public void GrabFocus() { }
 
         private Vector2 ParentGlobalPosition()
             => !Toplevel && GetParent() is Control parent ? parent.RectGlobalPosition : Vector2.Zero;
@@ -129,11 +114,6 @@ namespace Godot
     public class Panel : Control { }
 
     public class ReferenceRect : Control { }
-
-    public class ColorRect : Control
-    {
-        public Color Color { get; set; } = new Color(1, 1, 1);
-    }
 
     public class Label : Control
     {

@@ -4,7 +4,6 @@ namespace Godot
     public static class Colors
     {
         public static Color White => new Color(1f, 1f, 1f, 1f);
-        public static Color Black => new Color(0f, 0f, 0f, 1f);
         public static Color Transparent => new Color(1f, 1f, 1f, 0f);
     }
 }

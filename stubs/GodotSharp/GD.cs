@@ -50,8 +50,6 @@ namespace Godot
 
         public static float Linear2Db(float linear) => (float)(Math.Log(linear) * 8.6858896380650365530225783783321);
 
-        public static float Db2Linear(float db) => (float)Math.Exp(db * 0.11512925464970228420089957273422);
-
         internal static void ReportUnhandled(Exception e)
         {
             PrintErr($"ERROR: {e.GetType().Name}: {e.Message}\n{e.StackTrace}");

@@ -7,7 +7,6 @@ namespace Godot
     {
         public const float Pi = (float)Math.PI;
         public const float Tau = (float)(Math.PI * 2.0);
-        public const float Epsilon = 1e-06f;
 
         private const float Deg2RadConst = (float)(Math.PI / 180.0);
         private const float Rad2DegConst = (float)(180.0 / Math.PI);
@@ -20,17 +19,7 @@ namespace Godot
         public static float Wrap(float value, float min, float max)
         {
             float range = max - min;
-            if (IsZeroApprox(range))
-            {
-                return min;
-            }
-            return min + ((((value - min) % range) + range) % range);
-        }
-
-        public static int Wrap(int value, int min, int max)
-        {
-            int range = max - min;
-            if (range == 0)
+            if (range == 0f)
             {
                 return min;
             }
@@ -55,29 +44,11 @@ namespace Godot
 
         public static float Ceil(float s) => (float)Math.Ceiling(s);
 
-        public static float Floor(float s) => (float)Math.Floor(s);
-
-        public static float Round(float s) => (float)Math.Round(s);
-
         public static int CeilToInt(float s) => (int)Math.Ceiling(s);
 
         public static int FloorToInt(float s) => (int)Math.Floor(s);
 
-        public static int RoundToInt(float s) => (int)Math.Round(s);
-
-        public static int Sign(int s) => s < 0 ? -1 : s > 0 ? 1 : 0;
-
-        public static int Sign(float s) => s < 0f ? -1 : s > 0f ? 1 : 0;
-
         public static float Sqrt(float s) => (float)Math.Sqrt(s);
-
-        public static float Pow(float x, float y) => (float)Math.Pow(x, y);
-
-        public static float Sin(float s) => (float)Math.Sin(s);
-
-        public static float Cos(float s) => (float)Math.Cos(s);
-
-        public static float Asin(float s) => (float)Math.Asin(s);
 
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
 
@@ -95,25 +66,9 @@ namespace Godot
         {
             if (step != 0f)
             {
-                return Floor(s / step + 0.5f) * step;
+                return (float)Math.Floor(s / step + 0.5f) * step;
             }
             return s;
-        }
-
-        public static bool IsZeroApprox(float s) => Abs(s) < Epsilon;
-
-        public static bool IsEqualApprox(float a, float b)
-        {
-            if (a == b)
-            {
-                return true;
-            }
-            float tolerance = Epsilon * Abs(a);
-            if (tolerance < Epsilon)
-            {
-                tolerance = Epsilon;
-            }
-            return Abs(a - b) < tolerance;
         }
     }
 }

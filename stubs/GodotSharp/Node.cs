@@ -137,8 +137,6 @@ namespace Godot
             return node as T;
         }
 
-        public bool HasNode(NodePath path) => GetNodeOrNull<Node>(path) != null;
-
         public void QueueFree()
         {
             if (IsQueuedForDeletion()) return;

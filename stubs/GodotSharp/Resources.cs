@@ -79,8 +79,6 @@ namespace Godot
 
         public int GetStageCount() => Stages;
 
-        public int GetStage() => _stage;
-
         public Error Poll()
         {
             if (_stage >= Stages) return Error.FileEof;
@@ -135,18 +133,12 @@ namespace Godot
         private readonly Dictionary<string, object> _params = new Dictionary<string, object>();
 
         public void SetShaderParam(string param, object value) => _params[param] = value;
-
-        public object GetShaderParam(string param) => _params.TryGetValue(param, out var v) ? v : null;
-
-        internal override void CopyInto() { }
     }
 
     // Keeps one SpatialMaterial per surface.
     public class Mesh : Resource
     {
         private Material[] _materials = { new SpatialMaterial(), new SpatialMaterial() };
-
-        public int GetSurfaceCount() => _materials.Length;
 
         public Material SurfaceGetMaterial(int surfIdx) => _materials[surfIdx];
 

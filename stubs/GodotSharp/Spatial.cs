@@ -54,8 +54,6 @@ namespace Godot
 
         public void SetLayerMaskBit(int layer, bool enabled)
             => Layers = enabled ? Layers | (1u << layer) : Layers & ~(1u << layer);
-
-        public bool GetLayerMaskBit(int layer) => (Layers & (1u << layer)) != 0;
     }
 
     public class GeometryInstance : VisualInstance
@@ -123,8 +121,6 @@ namespace Godot
 
     public class PhysicsBody : CollisionObject { }
 
-    public class StaticBody : PhysicsBody { }
-
     // MoveAndSlide moves the body by velocity * the frame's time.
     public class KinematicBody : PhysicsBody
     {
@@ -189,7 +185,7 @@ namespace Godot
         private Vector3 _target;
         private bool _navigating;
 
-        public float TargetDesiredDistance { get; set; } = 0.05f;
+        private const float TargetDesiredDistance = 0.05f;
 
         public void SetTargetLocation(Vector3 location)
         {
@@ -197,13 +193,9 @@ namespace Godot
             _navigating = true;
         }
 
-        public Vector3 GetTargetLocation() => _target;
-
         public Vector3 GetNextLocation() => _target;
 
         public bool IsTargetReachable() => true;
-
-        public bool IsNavigationFinished() => !_navigating;
 
         internal override void InternalProcess(float delta)
         {

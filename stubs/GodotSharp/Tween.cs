@@ -62,8 +62,6 @@ namespace Godot
             return true;
         }
 
-        public bool IsActive() => _active;
-
         internal override void InternalProcess(float delta)
         {
             if (!_active) return;

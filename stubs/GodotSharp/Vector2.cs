@@ -21,35 +21,10 @@ namespace Godot
 
         public float LengthSquared() => x * x + y * y;
 
-        public Vector2 Normalized()
-        {
-            float lengthsq = LengthSquared();
-            if (lengthsq == 0f)
-            {
-                return Zero;
-            }
-            float length = Mathf.Sqrt(lengthsq);
-            return new Vector2(x / length, y / length);
-        }
-
-        public float DistanceTo(Vector2 to) => (to - this).Length();
-
         public float DistanceSquaredTo(Vector2 to) => (to - this).LengthSquared();
-
-        public Vector2 DirectionTo(Vector2 b) => (b - this).Normalized();
 
         // Angle in radians of the vector against the positive x axis.
         public float Angle() => Mathf.Atan2(y, x);
-
-        public Vector2 LinearInterpolate(Vector2 to, float weight)
-        {
-            return new Vector2(Mathf.Lerp(x, to.x, weight), Mathf.Lerp(y, to.y, weight));
-        }
-
-        public Vector2 Snapped(Vector2 step)
-        {
-            return new Vector2(Mathf.Stepify(x, step.x), Mathf.Stepify(y, step.y));
-        }
 
         public static Vector2 operator +(Vector2 left, Vector2 right) => new Vector2(left.x + right.x, left.y + right.y);
 

@@ -36,11 +36,7 @@ namespace Godot
 
         public float DistanceTo(Vector3 to) => (to - this).Length();
 
-        public float DistanceSquaredTo(Vector3 to) => (to - this).LengthSquared();
-
         public Vector3 DirectionTo(Vector3 b) => (b - this).Normalized();
-
-        public float Dot(Vector3 b) => x * b.x + y * b.y + z * b.z;
 
         public Vector3 LinearInterpolate(Vector3 to, float weight)
         {
