@@ -139,11 +139,9 @@ namespace Godot
 
         public void QueueFree()
         {
-            if (IsQueuedForDeletion()) return;
+            if (MessageQueue.IsQueuedForDeletion(this)) return;
             MessageQueue.PushFree(this);
         }
-
-        public bool IsQueuedForDeletion() => MessageQueue.IsQueuedForDeletion(this);
 
         public bool IsInsideTree() => _tree != null;
 

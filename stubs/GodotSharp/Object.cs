@@ -201,11 +201,9 @@ namespace Godot
     {
         Ok = 0,
         Failed = 1,
-        Unavailable = 2,
         InvalidParameter = 31,
         FileNotFound = 7,
         FileCantOpen = 12,
         FileEof = 18,
-        Busy = 44,
     }
 }

@@ -26,8 +26,6 @@ namespace Godot
 
         public bool Quitting { get; private set; }
 
-        public float Time { get; private set; }
-
         internal float FrameDelta { get; private set; }
 
         public void Quit(int exitCode = -1) => Quitting = true;
@@ -35,7 +33,6 @@ namespace Godot
         // One frame of `delta` seconds.
         public void Step(float delta)
         {
-            Time += delta;
             FrameDelta = delta;
             foreach (var node in Root.SelfAndDescendants().ToArray())
             {

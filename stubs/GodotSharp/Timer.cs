@@ -13,8 +13,6 @@ namespace Godot
 
         public bool Autostart { get; set; }
 
-        public float TimeLeft => _started ? _timeLeft : 0f;
-
         public void Start(float timeSec = -1f)
         {
             if (timeSec > 0) WaitTime = timeSec;

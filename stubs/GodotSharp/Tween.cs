@@ -56,12 +56,6 @@ namespace Godot
             return true;
         }
 
-        public bool RemoveAll()
-        {
-            _tracks.Clear();
-            return true;
-        }
-
         internal override void InternalProcess(float delta)
         {
             if (!_active) return;
