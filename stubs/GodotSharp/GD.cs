@@ -48,6 +48,14 @@ namespace Godot
             lock (Rng) Rng.Randomize();
         }
 
+        // The engine's hash of a value: for a string, the same in every run (djb2 over its characters).
+        public static int Hash(object var)
+        {
+            uint hash = 5381;
+            foreach (char c in var.ToString()) hash = (hash << 5) + hash + c;
+            return (int)hash;
+        }
+
         public static float Linear2Db(float linear) => (float)(Math.Log(linear) * 8.6858896380650365530225783783321);
 
         internal static void ReportUnhandled(Exception e)

@@ -133,10 +133,10 @@ public abstract class Customer : KinematicBody
 
             var p = furniture.GetAvailablePosition();
 
+            SetStandPosition(p);
+
             if (p.Marker.Name == "StandPosition2")
                 c.SetQueueCustomer(this);
-
-            SetStandPosition(p);
         }
         else
         {
@@ -396,6 +396,7 @@ public abstract class Customer : KinematicBody
     public void Stop()
     {
         walking = false;
+        ReleasePosition();
     }
 
     private void Leave()

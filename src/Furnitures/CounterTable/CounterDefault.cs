@@ -52,6 +52,13 @@ public sealed class CounterDefault : Furniture
         queueCustomer = customer;
     }
 
+    public override void ReleasePosition(Customer customer)
+    {
+        if (queueCustomer == customer) queueCustomer = null;
+
+        base.ReleasePosition(customer);
+    }
+
     public override bool IsAvailable()
     {
         if (queueCustomer is not null) return false;

@@ -49,6 +49,7 @@ public sealed class OrderDetailsDialog : BaseDialog
         if (purchaseOrder.TimeLeft() <= TimeSpan.FromHours(1))
         {
             purchaseOrder.Delivered = true;
+            Game.OrderList.IsModified = true;
             btnArrive.Disabled = true;
             btnFreeArrive.Disabled = true;
             HideDialog();
@@ -81,6 +82,7 @@ public sealed class OrderDetailsDialog : BaseDialog
         if (Game.PlayerInfo.TryUse(cost))
         {
             purchaseOrder.Delivered = true;
+            Game.OrderList.IsModified = true;
             btnArrive.Disabled = true;
             btnFreeArrive.Disabled = true;
             Game.TaskTracker.OrderSpeedUp();

@@ -180,6 +180,11 @@ public sealed class Game : Node
 			return;
 		}
 
+		foreach (Customer customer in LevelManager.Current.GetNode("Customers").GetChildren())
+		{
+			customer.Stop();
+			LevelManager.Current.NotifyCustomerLeft();
+		}
 		LevelManager.Current.GetNode("Customers").RemoveAllChild();
 		LevelManager.Current.CalculateOffTimeItemSold();
 	}

@@ -98,7 +98,7 @@ public sealed class TabPageProperties : VBoxContainer, ITabPage
 
     private void OnLevelManager_StateChanged(LevelManager.Status status)
     {
-        if (status == LevelManager.Status.Closed)
+        if (status != LevelManager.Status.Closed)
         {
             HideFloatButtons();
             return;

@@ -60,6 +60,7 @@ public sealed class CraftingDialog : BaseDialog
     lblResultName.Text = result.Name;
     lblItem2.Visible = item2 != Item.NoItem;
     lblItem3.Visible = item3 != Item.NoItem;
+    itemsAmount.Clear();
     itemsAmount.TryAdd(item1, GetItemCount(item1));
     itemsAmount.TryAdd(item2, GetItemCount(item2));
     itemsAmount.TryAdd(item3, GetItemCount(item3));

@@ -50,6 +50,6 @@ public static class Market
 
     private static ulong GetSeed(Item item, in uint seed)
     {
-        return Convert.ToUInt64(Math.Abs(item.GetHashCode()) + seed);
+        return Convert.ToUInt64(Math.Abs(GD.Hash(item.Name)) + seed);
     }
 }
