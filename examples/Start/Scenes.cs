@@ -57,6 +57,7 @@ public sealed class Scenes : Godot.Object
                 node.AddChild(grid);
             }
         },
+        // The products start disabled: their product details (paid) or a loaded ad (free) enable them.
         [typeof(TabPageCash)] = node =>
         {
             node.AddChild(List("CashList", ("FreeCash", TabPageCash.Product_FreeCash), ("Cash4000", TabPageCash.Product_Cash4000),
@@ -64,16 +65,22 @@ public sealed class Scenes : Godot.Object
             node.AddChild(List("TicketList", ("FreeTicket", TabPageCash.Product_TicketsFree), ("Tickets500", TabPageCash.Product_Tickets500),
                 ("Tickets1150", TabPageCash.Product_Tickets1150), ("Tickets2500", TabPageCash.Product_Tickets2500)));
         },
-        [typeof(Selector)] = node => Set(node, "items", node.GetParent().Name switch
+        [typeof(Selector)] = node =>
         {
-            "GraphicsQuality" => Enum.GetNames(typeof(GameSettings.Quality)),
-            "FramesRate" => new[] { "30", "60" },
-            _ => new[] { "Off", "On" },
-        }),
-        // The rating button, and the status bar's panel with the open-shop button: no script asks for them.
+            Set(node, "items", node.GetParent().Name switch
+            {
+                "GraphicsQuality" => Enum.GetNames(typeof(GameSettings.Quality)),
+                "FramesRate" => new[] { "30", "60" },
+                _ => new[] { "Off", "On" },
+            });
+            node.AddChild(new TextureButton { Name = "ArrowBtnL" });
+            node.AddChild(new TextureButton { Name = "ArrowBtnR" });
+        },
+        // The rating button, the Farm button, and the status bar's panel with the open-shop button: no script asks for them.
         [typeof(InGameUI)] = node =>
         {
             node.AddChild(new RatingButton { Name = "RatingButton" });
+            node.AddChild(new SceneButton { Name = "SceneButton" });
             var statusBar = new StatusBar { Name = "StatusBar" };
             statusBar.AddChild(new OpenShopPanel { Name = "OpenShopPanel" });
             node.AddChild(statusBar);
@@ -116,15 +123,38 @@ public sealed class Scenes : Godot.Object
             header.AddChild(new ScrollContainer { Name = "ScrollContainer" });
             node.AddChild(header);
         },
-        // The item section's nodes belong to the Properties page's scene.
-        [typeof(ItemSection)] = node => node.AddChild(new ScrollPage { Name = "ScrollPage", Owner = node.Owner }),
+        // The item section's nodes belong to the Properties page's scene, which lays the items out under the slots.
+        [typeof(ItemSection)] = node =>
+        {
+            ((Control)node).RectPosition = new Vector2(0, 200);
+            node.AddChild(new ScrollPage { Name = "ScrollPage", Owner = node.Owner });
+        },
+        // The Craft tab's recipe cards: the farm's wheat with stock items into bakery items.
+        [typeof(TabPageCraft)] = node =>
+        {
+            node.AddChild(new CraftRect { Name = "Bread", Item1 = "C_Wheat", Item2 = "Milk", Item3 = "Eggs", Result = "Bread", Amount = 5 });
+            node.AddChild(new CraftRect { Name = "Biscuit", Item1 = "C_Wheat", Item2 = "Butter", Item3 = "Eggs", Result = "Biscuit", Amount = 5 });
+            node.AddChild(new CraftRect { Name = "Cake", Item1 = "C_Wheat", Item2 = "Butter", Item3 = "Milk", Result = "Cake", Amount = 2 });
+        },
     };
 
-    // Handlers that the scenes linked to a node of another name: handler's name -> node's name.
-    private static readonly Dictionary<string, string> LinkedNodes = new Dictionary<string, string>
+    // Buttons that a tap shows start hidden in their scenes: (the scene's script, the button's name).
+    private static readonly (Type Owner, string Name)[] HiddenButtons =
     {
-        ["ArrivedNowButton"] = "ArriveNowButton",
-        ["FreeArrivedNowButton"] = "FreeArriveNowButton",
+        (typeof(ItemRectManage), "BuyButton"),
+        (typeof(SlotItemDisplay), "FillButton"),
+        (typeof(SlotItemDisplay), "ClearButton"),
+    };
+
+    // Handlers that the scenes linked to nodes of other names: handler's name -> the nodes' names (or ends of paths).
+    private static readonly Dictionary<string, string[]> LinkedNodes = new Dictionary<string, string[]>
+    {
+        ["ArrivedNowButton"] = new[] { "ArriveNowButton" },
+        ["FreeArrivedNowButton"] = new[] { "FreeArriveNowButton" },
+        ["AcceptButton"] = new[] { "AcceptButton", "OkayButton" }, // the Dialog's Okay accepts its message
+        ["MusicSlider"] = new[] { "MusicVolume/HSlider" },
+        ["SoundSlider"] = new[] { "SoundVolume/HSlider" },
+        ["ArrowBtn"] = new[] { "ArrowBtnL", "ArrowBtnR" },
     };
 
     private static readonly ConditionalWeakTable<Node, Linker> Linkers = new ConditionalWeakTable<Node, Linker>();
@@ -154,6 +184,16 @@ public sealed class Scenes : Godot.Object
         if (Content.TryGetValue(node.GetType(), out var addContent) && node.GetChildCount() == 0)
             addContent(node);
 
+        if (!Linkers.TryGetValue(node, out _)) // the node enters the tree for the first time
+        {
+            // The dialogs and the received screen start hidden, as do the buttons that a tap shows.
+            if (node is CanvasItem item && (item is BaseDialog || item is BubbleDialog || item is ReceivedScreen || HiddenButtons.Contains((item.Owner?.GetType(), item.Name))))
+                item.Visible = false;
+
+            if (node is AnimationPlayer && node.GetParent() is var owner && (owner is Customer || owner is BaseDialog))
+                node.Connect("animation_finished", this, nameof(OnAnimationPlayer_AnimationFinished), new Godot.Collections.Array { owner });
+        }
+
         node.Connect("ready", new Linker(node), nameof(Linker.Link));
 
         // A node of a scene that a script first asks for after the scene was ready is linked as the scene had it.
@@ -161,6 +201,28 @@ public sealed class Scenes : Godot.Object
         {
             if (Linkers.TryGetValue(parent, out var linker))
                 linker.LinkLate(node);
+        }
+    }
+
+    // What the animations' tracks did (the stand-in's animations have none), as each animation ends: a dialog's
+    // "Show" and "Hide" show and hide it; a customer's pick animations pick from the slot, "Bill" and "Pay" pay and leave.
+    private void OnAnimationPlayer_AnimationFinished(string animation, Node owner)
+    {
+        switch (owner)
+        {
+            case BaseDialog dialog when animation == "Show":
+                dialog.Show();
+                break;
+            case BaseDialog dialog when animation == "Hide":
+                dialog.Hide();
+                break;
+            case Customer customer when animation.StartsWith("Pick") || animation == "FillContainer":
+                customer.Call("PickRandomAmount");
+                break;
+            case Customer customer when animation == "Bill" || animation == "Pay":
+                customer.Call("Pay");
+                customer.Call("Leave");
+                break;
         }
     }
 
@@ -203,7 +265,7 @@ public sealed class Scenes : Godot.Object
     {
         var grid = new GridContainer { Name = name };
         foreach (var (itemName, id) in items)
-            grid.AddChild(Set(new ItemRectLarge { Name = itemName }, "ItemId", id));
+            grid.AddChild(Set(new ItemRectLarge { Name = itemName, ButtonDisabled = true }, "ItemId", id));
         return grid;
     }
 
@@ -228,13 +290,22 @@ public sealed class Scenes : Godot.Object
                 {
                     var match = Regex.Match(method.Name, @"^On(\w+?)_(\w+)$");
                     if (!match.Success) continue;
-                    string name = LinkedNodes.TryGetValue(match.Groups[1].Value, out var linked) ? linked : match.Groups[1].Value;
-                    var source = Find(_node, name);
+                    string name = match.Groups[1].Value;
                     string signal = SignalName(match.Groups[2].Value);
-                    if (source == null)
-                        _unlinked.Add((name, signal, method.Name));
-                    else if (!source.IsConnected(signal, _node, method.Name))
-                        source.Connect(signal, _node, method.Name);
+                    // A handler named after the node's own scene is linked to the node itself, whatever it is called.
+                    if (name == type.Name)
+                    {
+                        Connect(_node, signal, method.Name);
+                        continue;
+                    }
+                    foreach (var path in LinkedNodes.TryGetValue(name, out var linked) ? linked : new[] { name })
+                    {
+                        var source = Find(_node, path);
+                        if (source == null)
+                            _unlinked.Add((path, signal, method.Name));
+                        else
+                            Connect(source, signal, method.Name);
+                    }
                 }
             }
             Linkers.AddOrUpdate(_node, this);
@@ -242,22 +313,43 @@ public sealed class Scenes : Godot.Object
 
         public void LinkLate(Node source)
         {
-            foreach (var handler in _unlinked.Where(h => h.Source == source.Name).ToList())
+            foreach (var handler in _unlinked.Where(h => IsAt(source, h.Source)).ToList())
             {
                 source.Connect(handler.Signal, _node, handler.Method);
                 _unlinked.Remove(handler);
             }
         }
 
-        private static Node Find(Node node, string name)
+        private void Connect(Node source, string signal, string method)
         {
-            if (node.Name == name) return node;
-            foreach (Node child in node.GetChildren())
+            if (!source.IsConnected(signal, _node, method))
+                source.Connect(signal, _node, method);
+        }
+
+        // The nearest node at the end of the path: the node itself, then its children, then theirs.
+        private static Node Find(Node node, string path)
+        {
+            var nodes = new Queue<Node>();
+            nodes.Enqueue(node);
+            while (nodes.Count > 0)
             {
-                var found = Find(child, name);
-                if (found != null) return found;
+                var next = nodes.Dequeue();
+                if (IsAt(next, path)) return next;
+                foreach (Node child in next.GetChildren())
+                    nodes.Enqueue(child);
             }
             return null;
+        }
+
+        // Whether the node's name is the path's last name, its parent's the one before, and so on.
+        private static bool IsAt(Node node, string path)
+        {
+            foreach (var name in path.Split('/').Reverse())
+            {
+                if (node?.Name != name) return false;
+                node = node.GetParent();
+            }
+            return true;
         }
 
         private static string SignalName(string handler) => handler switch

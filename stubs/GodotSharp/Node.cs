@@ -55,9 +55,15 @@ namespace Godot
         public void RemoveChild(Node node)
         {
             if (node._parent != this) return;
-            if (node.IsInsideTree()) node.ExitTree();
+            bool inside = node.IsInsideTree();
+            if (inside) node.ExitTree();
             _children.Remove(node);
             node._parent = null;
+
+            // Once out of its parent, the node and its children (these first) tell that they left the tree.
+            if (inside)
+                foreach (var n in Enumerable.Reverse(node.SelfAndDescendants()))
+                    n.EmitSignal("tree_exited");
         }
 
         public void MoveChild(Node childNode, int toPosition)

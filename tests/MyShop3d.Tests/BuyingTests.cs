@@ -53,21 +53,27 @@ public class BuyingTests
         Assert.Equal(0, Game.Inventory.Cart.TotalItem);
         Assert.False(cartBlob.Visible);
         var order = Assert.Single(Game.OrderList.Orders);
-        var blob = Assert.Single(InGameUI.PendingOrders.GetChildren().OfType<OrderBlob>());
+        host.Game.SaveAllData(); // the autosave
 
-        // The order's blob opens its details; speeding up costs GetBoostCost tickets (the scene links ArriveNowButton to this handler).
-        Press(host, blob);
+        // The order's blob opens its details; speeding up costs GetBoostCost tickets.
+        Press(host, Blob());
         int boost = order.GetBoostCost();
         Assert.True(boost > 0);
         Assert.Equal(boost.ToString("N0"), InGameUI.OrderDetailsDialog.GetNode<Label>(Content + "VBox/Buttons/ArriveNowButton/Cost/Label").Text);
-        InGameUI.OrderDetailsDialog.Call("OnArrivedNowButton_Pressed");
-        host.Frames(1);
+        Press(host, InGameUI.OrderDetailsDialog.GetNode(Content + "VBox/Buttons/ArriveNowButton"));
         Assert.Equal(tickets - boost, Game.PlayerInfo.GoldenTicket);
         Assert.True(order.Delivered);
+
+        // The next autosave keeps the speed-up for the next start.
+        host.Game.SaveAllData();
+        host = host.Restart();
+        order = Assert.Single(Game.OrderList.Orders);
+        Assert.True(order.Delivered);
+        var blob = Blob();
+        host.Frames(70);
         Assert.Equal("RECEIVE", blob.GetNode<Label>("TimePanel/Margin/Left").Text);
 
         // Receiving: 25 per unit into the inventory, GetExp XP, the received screen.
-        InGameUI.ReceivedScreen.Visible = false; // hidden in its scene
         Press(host, blob);
         Assert.Equal(3 * Item.MinPurchase, Game.Inventory.GetItemQuantity("Bread"));
         Assert.Equal("x75", StockRect("Bread").GetNode<Label>("Body/ContentMargin/Content/ImageFrame/LabelCount").Text);
@@ -99,6 +105,8 @@ public class BuyingTests
         Press(host, InGameUI.PendingOrders.GetNode("CartBlob"));
         Press(host, buy);
         Assert.Equal("OVER_ORDER_MSG", Message());
+        Press(host, InGameUI.Dialog.GetNode(Content + "VBox/Buttons/OkayButton"));
+        Assert.False(InGameUI.Dialog.Visible);
 
         // An order's delivery time passes (the test moves it, in place of minutes of waiting): its blob's timer
         // marks it delivered, and a new order goes on to the confirmation.
@@ -140,16 +148,20 @@ public class BuyingTests
         host = host.Restart();
         host.Frames(2);
         Assert.Equal(after, Prices());
+
+        // A seed gives the same prices in every run of the program.
+        var names = new[] { "Bread", "Biscuit", "Cake", "Choco Bar" };
+        Assert.Equal(new[] { 39, 33, 52, 73 }, names.Select(n => Market.UnitPriceOf(ItemList.Get(n), 862487604u)));
     }
 
-    // A game with the shop open and its dialogs hidden, as their scenes have them.
     private static Host Open(Action<Host> beforeSave = null)
     {
         var host = Host.Shop(beforeSave);
         host.Frames(2);
-        InGameUI.Dialog.Visible = false;
         return host;
     }
+
+    private static OrderBlob Blob() => Assert.Single(InGameUI.PendingOrders.GetChildren().OfType<OrderBlob>());
 
     private static void Press(Host host, Node button)
     {

@@ -40,10 +40,14 @@ public class FurnitureTests : IDisposable
         Drag(host, display, new Vector3(2f, 0, 0));
         Assert.Empty(LevelManager.Layout.GetFurnitures());
         Assert.Equal(1, Game.Inventory.Furniture["Shelf"][1]);
+        var noItem = page.GetNode<Control>("Header/ScrollContainer/FurnitureContainer/NoItemPanel");
+        Assert.False(noItem.Visible);
         Drag(host, display, new Vector3(1.1f, 0, -0.4f));
         var shelf = (Shelf)LevelManager.Layout.GetFurnitures().Single();
         Assert.Equal(new Vector3(1f, 0, -0.5f), shelf.Translation);
         Assert.False(Game.Inventory.Furniture.ContainsKey("Shelf"));
+        host.Frames(15); // the emptied display fades out and leaves the list, which shows its hint
+        Assert.True(noItem.Visible);
 
         // Touched and dragged along the floor, it moves and is selected.
         Tap(shelf, new Vector3(-0.1f, 0, 0.6f));
@@ -119,11 +123,26 @@ public class FurnitureTests : IDisposable
             Game.UserLayout.Add(Info(2, new Vector3(0.5f, 0, 0.5f), ("Bread", 5)));
             Game.UserLayout.Add(Info(1, new Vector3(-0.5f, 0, 0.5f)));
         });
-        InGameUI.Dialog.Visible = false; // hidden in its scene
         int bread = Game.Inventory.GetItemQuantity("Bread");
         var shelves = LevelManager.Layout.GetFurnitures().ToList();
 
+        // The float buttons go down while the shop is open, and their Remove does nothing; they are back once it is closed.
         Tap(shelves[0]);
+        host.Frames(15);
+        Assert.True(FloatButtons().Visible);
+        Press(InGameUI.Current.GetNode("StatusBar/OpenShopPanel/VBox/OpenShopButton"));
+        host.Frames(1);
+        Press(Content(InGameUI.Dialog, "VBox/Buttons/AcceptButton"));
+        host.Frames(15);
+        Assert.Equal(LevelManager.Status.Open, LevelManager.Current.State);
+        Assert.False(FloatButtons().Visible);
+        FloatButtons().Call("OnRemoveButton_Pressed");
+        Assert.Equal(2, LevelManager.Layout.GetFurnitures().Count());
+        Press(TabPageFurniture.Current.GetNode("Header/ScrollContainer/FurnitureContainer/CloseShopPanel/Panel/Control/CloseShopButton"));
+        host.Frames(15);
+        Assert.Equal(LevelManager.Status.Closed, LevelManager.Current.State);
+        Assert.True(FloatButtons().Visible);
+
         FloatButtons().Call("OnRemoveButton_Pressed");
         host.Frames(15);
         Assert.Equal(new[] { shelves[1] }, LevelManager.Layout.GetFurnitures());
@@ -132,6 +151,7 @@ public class FurnitureTests : IDisposable
 
         var page = TabPageFurniture.Current;
         Press(page.GetNode("Header/ButtonsContainer/RemoveAllButton"));
+        host.Frames(1);
         Press(Content(InGameUI.Dialog, "VBox/Buttons/AcceptButton"));
         host.Frames(1);
         Assert.Empty(LevelManager.Layout.GetFurnitures());
@@ -142,6 +162,7 @@ public class FurnitureTests : IDisposable
         var grid = Content(InGameUI.FurnitureManageDialog, "VBox/ItemContainer/Scroll/Margin/Furnitures");
         var rect = grid.GetChildren().Cast<Node>().Single(r => r.GetNode<Label>("Background/VBox/VBox/Level").Text == "Level.2");
         Press(rect.GetNode("Background/VBox/SellButton"));
+        host.Frames(1);
         Press(Content(InGameUI.Dialog, "VBox/Buttons/AcceptButton"));
         Assert.Equal(cash + (int)(Shelf.MetaData.BasePrice * 0.3f) + 200, Game.PlayerInfo.Cash);
         Assert.False(Game.Inventory.Furniture["Shelf"].ContainsKey(2));
@@ -160,9 +181,10 @@ public class FurnitureTests : IDisposable
 
         Press(bricks.GetNode("Body/ContentMargin/Content/Margin/SelectButton"));
         // Holding the dialog's icon previews the texture; releasing it puts the selected one back.
-        dialog.Call("OnIcon_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        var icon = Content(dialog, "VBox/Frame/Icon");
+        icon.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
         Assert.Same(MiniShop.WallTextures[1], ((MeshInstance)scene.WallA).MaterialOverride);
-        dialog.Call("OnIcon_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        icon.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
         Assert.Same(MiniShop.WallTextures[0], ((MeshInstance)scene.WallA).MaterialOverride);
         Press(Content(dialog, "VBox/BuyButton"));
         Assert.Equal(250, Game.PlayerInfo.GoldenTicket);

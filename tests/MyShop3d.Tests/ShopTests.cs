@@ -72,12 +72,10 @@ public class ShopTests
         var host = Host.Shop(h => Game.UserLayout.Add(InLayout("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10)));
         var lm = LevelManager.Current;
         var shelf = Placed<Shelf>();
-        var animations = new CustomerAnimations(host.Tree);
         int cash = Game.PlayerInfo.Cash;
         uint sold = Game.Stats.ItemSold;
 
-        OpenShop();
-        host.Frames(2);
+        OpenShop(host);
         Assert.Equal(LevelManager.Status.Open, lm.State);
         Assert.Equal(LevelManager.Status.Open, Game.Data.LevelStatus);
 
@@ -101,8 +99,7 @@ public class ShopTests
         // What was picked from the shelf was paid for at the counter (Bread at 4, Cake at 5).
         int picked = 16 - shelf.ItemSlots[0].Quantity - shelf.ItemSlots[1].Quantity;
         int price = 4 * (6 - shelf.ItemSlots[0].Quantity) + 5 * (10 - shelf.ItemSlots[1].Quantity);
-        Assert.True(animations.Paid > 0);
-        Assert.Equal(price, animations.Paid);
+        Assert.True(price > 0);
         Assert.Equal(cash + price, Game.PlayerInfo.Cash);
         Assert.Equal(sold + (uint)picked, Game.Stats.ItemSold);
     }
@@ -112,13 +109,14 @@ public class ShopTests
     {
         var host = Host.Shop(h => Game.UserLayout.Add(InLayout("Shelf", ShelfPosition, "Bread", "Cake", "No Item", 6, 10)));
         var lm = LevelManager.Current;
-        // The customers at the counter do not reach their animation's pay call before the countdown ends.
-        var animations = new CustomerAnimations(host.Tree) { Pays = false };
         int cash = Game.PlayerInfo.Cash;
 
-        OpenShop();
+        OpenShop(host);
         Assert.True(Run(host, () => Customers().Any(c => c.Cart.TotalItem > 0), 240f));
         CloseButton().EmitSignal("pressed");
+        // Their way to the counter is blocked (the stand-in walks them in _Process): they are still in the shop,
+        // holding their places at the counter, when the countdown ends.
+        foreach (var customer in Customers()) customer.SetProcess(false);
         Assert.True(Run(host, () => !CloseButton().Disabled, 40f));
         Assert.Equal(LevelManager.Status.Closing, lm.State);
 
@@ -130,14 +128,18 @@ public class ShopTests
         Assert.Equal(0, lm.CustomerCount);
         Assert.Empty(Customers());
         Assert.Equal(cash + baskets, Game.PlayerInfo.Cash);
-        Assert.Equal(0, animations.Paid);
+
+        // They gave up their places: at the next opening, customers pay at the counter again.
+        cash = Game.PlayerInfo.Cash;
+        OpenShop(host);
+        Assert.True(Run(host, () => Game.PlayerInfo.Cash > cash, 240f));
     }
 
     [Fact]
     public void NoCustomersComeWithoutFurniture()
     {
         var host = Host.Shop();
-        OpenShop();
+        OpenShop(host);
         Run(host, () => false, 60f);
         Assert.Equal(LevelManager.Status.Open, LevelManager.Current.State);
         Assert.Equal(0, LevelManager.Current.CustomerCount);
@@ -166,40 +168,18 @@ public class ShopTests
         host.Frames(180);
         Assert.Equal("EARNINGS" + earned.ToString("N0"), dialog.GetNode<Label>("DialogContainer/ContentContainer/VBox/EarnDisplay/HBox/Total").Text);
         Assert.Equal(LevelManager.Status.Open, LevelManager.Current.State);
-    }
 
-    // Plays the method calls that the customers' animations make (the stand-in's animations have no tracks):
-    // the pick animations call PickRandomAmount; "Bill" and "Pay" call Pay, then Leave (nothing else sends a paid customer out).
-    private sealed class CustomerAnimations : Godot.Object
-    {
-        public bool Pays { get; set; } = true;
-
-        public int Paid { get; private set; }
-
-        public CustomerAnimations(SceneTree tree)
-        {
-            tree.Connect("node_added", this, nameof(OnTree_NodeAdded));
-        }
-
-        private void OnTree_NodeAdded(Node node)
-        {
-            if (node is AnimationPlayer player && node.GetParent() is Customer customer)
-                player.Connect("animation_finished", this, nameof(OnAnimationFinished), new Godot.Collections.Array { customer });
-        }
-
-        private void OnAnimationFinished(string animation, Customer customer)
-        {
-            if (animation.StartsWith("Pick") || animation == "FillContainer")
-            {
-                customer.Call("PickRandomAmount");
-            }
-            else if ((animation == "Bill" || animation == "Pay") && Pays)
-            {
-                Paid += customer.Cart.TotalPrice();
-                customer.Call("Pay");
-                customer.Call("Leave");
-            }
-        }
+        // A customer stands at the shelf when the app goes to the background for 12 minutes: coming back, the
+        // customers are gone with their places and their count, and Close closes the shop at once.
+        Assert.True(Run(host, () => !shelf.IsAvailable(), 240f));
+        host.Game._Notification(MainLoop.NotificationApplicationPaused);
+        Game.Data.QuitTime = DateTime.UtcNow - TimeSpan.FromMinutes(12);
+        host.Game._Notification(MainLoop.NotificationApplicationResumed);
+        host.Frames(1);
+        Assert.Empty(Customers());
+        Assert.True(shelf.IsAvailable());
+        CloseButton().EmitSignal("pressed");
+        Assert.Equal(LevelManager.Status.Closed, LevelManager.Current.State);
     }
 
     // A furniture in the saved layout, its slots holding the items named (with the quantities given, else none).
@@ -224,12 +204,13 @@ public class ShopTests
         picker.Collider = null;
     }
 
-    // The open-shop button and the Yes of its dialog (which the scene starts hidden).
-    private static void OpenShop()
+    // The open-shop button and, once its dialog shows, the dialog's Yes.
+    private static void OpenShop(Host host)
     {
-        InGameUI.Dialog.Visible = false;
         InGameUI.Current.GetNode("StatusBar/OpenShopPanel/VBox/OpenShopButton").EmitSignal("pressed");
+        host.Frames(1);
         InGameUI.Dialog.GetNode("DialogContainer/ContentContainer/VBox/Buttons/AcceptButton").EmitSignal("pressed");
+        host.Frames(2);
     }
 
     private static ToolboxButton CloseButton()
