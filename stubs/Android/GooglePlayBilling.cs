@@ -1,4 +1,5 @@
-// Stand-in for Google Play billing (see README): it connects, has no products to sell, and every purchase comes back not Ok.
+// Stand-in for Google Play billing (see README): it connects, has no products to sell (but those a test's own call lists),
+// and every purchase comes back not Ok.
 using Godot;
 
 namespace AndroidIAP
@@ -61,6 +62,10 @@ namespace AndroidIAP
 
         public void QuerySkuDetails(string[] productIds, PurchaseType type)
             => ProductDetailsQueryCompleted?.Invoke(new ProductDetails[0]);
+
+        // For tests only: the store's details of products, which it lists here; buying them still fails.
+        public void LoadTestProductDetails(params ProductDetails[] productDetails)
+            => ProductDetailsQueryCompleted?.Invoke(productDetails);
 
         // No purchase is owned, so none is consumed.
         public void QueryPurchases(PurchaseType type) { }

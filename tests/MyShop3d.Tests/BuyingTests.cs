@@ -19,10 +19,10 @@ public class BuyingTests
         int cash = Game.PlayerInfo.Cash, tickets = Game.PlayerInfo.GoldenTicket, xp = Game.PlayerInfo.Xp;
 
         // Stock tab: BUY two Bread (one Plus press) and one Cake.
-        Press(host, StockRect("Bread").GetNode("Body/ContentMargin/Content/Margin/BuyButton"));
+        TapThenBuy(host, "Bread");
         InGameUI.ItemPurchaseDialog.Call("OnPlusButton_Pressed"); // the scene links the Plus button to this handler
         Press(host, InGameUI.ItemPurchaseDialog.GetNode(Content + "VBox/BuyButton"));
-        Press(host, StockRect("Cake").GetNode("Body/ContentMargin/Content/Margin/BuyButton"));
+        TapThenBuy(host, "Cake");
         Press(host, InGameUI.ItemPurchaseDialog.GetNode(Content + "VBox/BuyButton"));
         Assert.Equal(2, Game.Inventory.Cart.GetQuantity("Bread"));
         Assert.Equal(1, Game.Inventory.Cart.GetQuantity("Cake"));
@@ -167,6 +167,18 @@ public class BuyingTests
     {
         button.EmitSignal("pressed");
         host.Frames(1);
+    }
+
+    // A tap on the Stock tab's item shows its Buy button, which is then pressed.
+    private static void TapThenBuy(Host host, string item)
+    {
+        var body = StockRect(item).GetNode("Body");
+        var button = body.GetNode<Control>("ContentMargin/Content/Margin/BuyButton");
+        Assert.False(button.Visible);
+        body.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        body.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        Assert.True(button.Visible);
+        Press(host, button);
     }
 
     private static ItemRectManage StockRect(string name) =>

@@ -9,9 +9,7 @@ public class FarmTests
     public void FarmButtonThenPlantWaterGrowAndHarvest()
     {
         var host = Host.Shop();
-        var farmButton = new SceneButton { Name = "SceneButton" }; // InGameUI's scene held the Farm button
-        InGameUI.Current.AddChild(farmButton);
-        InGameUI.Dialog.Visible = false; // the dialog starts hidden in its scene
+        var farmButton = InGameUI.Current.GetNode<SceneButton>("SceneButton");
         Assert.False(farmButton.Visible);
         LevelManager.Current.OpenShop(); // the Farm button shows while the shop is open (opening: issue on running the shop)
         Assert.True(farmButton.Visible);
@@ -64,6 +62,7 @@ public class FarmTests
         Tap(tree);
         PlantTabButton("RemoveButton").EmitSignal("pressed");
         Assert.Equal("Orange", Game.Chunks.Data[2].Plant);
+        host.Frames(1);
         InGameUI.Dialog.GetNode<BaseButton>("DialogContainer/ContentContainer/VBox/Buttons/AcceptButton").EmitSignal("pressed");
         Assert.Equal("Farmland", Game.Chunks.Data[2].Plant);
         Assert.Null(tree.Plant);
@@ -91,17 +90,15 @@ public class FarmTests
     [Fact]
     public void CraftingUsesUpTheIngredientsAndStopsAtWhatTheyAllow()
     {
-        Host.Shop();
+        var host = Host.Shop();
         Game.Inventory.AddMaterialQuantity("Wheat", 2);
         Game.Inventory.AddItemQuantity("Milk", 2);
         Game.Inventory.AddItemQuantity("Eggs", 3);
         int bread = Game.Inventory.GetItemQuantity("Bread");
         var dialog = InGameUI.CraftingDialog;
-        // A recipe of the Craft tab, with the values its scene exported.
-        var recipe = new CraftRect { Name = "BreadRecipe", Item1 = "C_Wheat", Item2 = "Milk", Item3 = "Eggs", Result = "Bread", Amount = 5 };
-        InGameUI.Toolbar.GetNode("BackPanel/FrontPanel/ToolbarPages/TabPageCraft").AddChild(recipe);
+        var craft = InGameUI.Toolbar.GetNode("BackPanel/FrontPanel/ToolbarPages/TabPageCraft/Bread/CraftButton"); // the Bread recipe's card
 
-        recipe.Call("OnCraftButton_Pressed"); // its CraftButton's "pressed", as the scene linked it
+        craft.EmitSignal("pressed");
         dialog.Call("OnPlusButton_Pressed"); // the Plus button's "pressed": two units
         dialog.Call("OnPlusButton_Pressed"); // a third: only two wheat
         dialog.GetNode<BaseButton>("DialogContainer/ContentContainer/VBox/CraftButton").EmitSignal("pressed");
@@ -111,6 +108,16 @@ public class FarmTests
         Assert.Equal(0, Game.Inventory.GetItemQuantity("Milk"));
         Assert.Equal(1, Game.Inventory.GetItemQuantity("Eggs"));
         Assert.Equal(0, Game.Inventory.GetItemQuantity("Wheat")); // no negative wheat entry in the stock
+
+        // With more in the stock, the card opens the dialog on the stock's counts (one unit taken).
+        Game.Inventory.AddMaterialQuantity("Wheat", 3);
+        Game.Inventory.AddItemQuantity("Milk", 25);
+        Game.Inventory.AddItemQuantity("Eggs", 25);
+        host.Frames(1);
+        craft.EmitSignal("pressed");
+        var counts = new[] { "Item1", "Item2", "Item3" }.Select(i => dialog.GetNode<Label>($"DialogContainer/ContentContainer/VBox/ContentMargin/Content/Materials/{i}/Count").Text);
+        Assert.Equal(new[] { "x2", "x24", "x25" }, counts);
+        Assert.False(dialog.GetNode<BaseButton>("DialogContainer/ContentContainer/VBox/CraftButton").Disabled);
     }
 
     // Drags a Farm tool from its rect up onto a plot. The test plays the physics' part: the picker's ray hits
@@ -119,10 +126,10 @@ public class FarmTests
     {
         var rect = TabPageFarm.Current.GetNode("ScrollContainer/Tools").GetChildren().Cast<ToolsRect>().Single(r => r.ToolName == tool);
         LevelManager.World3dController.GetNode<RayCast>("ObjectPicker").Collider = plot.GetNode("Chunk");
-        rect.Call("OnToolsRect_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = true }); // the rect's own gui_input
+        rect.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
         host.Tree.Root.MousePosition = rect.RectGlobalPosition - new Vector2(0, 100);
         host.Frames(1);
-        rect.Call("OnToolsRect_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        rect.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
     }
 
     // A tap on a plot through InGameUI's input area (the picker's ray hits the plot, as above).

@@ -36,8 +36,6 @@ public class NewGameTests
         {
             var host = StartNewGame(PlayerSkin.Genders.Male, "Bob");
             var overlay = TutorialOverlay.Current;
-            InGameUI.Dialog.Visible = false; // hidden in its scene
-            TabPageProperties.Current.GetNode<Control>("ItemSection").RectPosition = new Vector2(0, 200); // the page's layout: the items under the slots
             int cash = Game.PlayerInfo.Cash;
 
             host.Until(() => overlay.GetNode<Timer>("BeginTimer").IsStopped());
@@ -182,12 +180,7 @@ public class NewGameTests
                     tips.GetNode<Button>("DialogContainer/ContentContainer/VBox/NextButton").EmitSignal("pressed");
                 break;
             case SatisfyStep _:
-                // The customer's pick animation calls PickRandomAmount, as the engine plays it.
-                var customers = LevelManager.Current.GetNode("Customers");
-                host.Until(() => customers.GetChildCount() > 0, 600);
-                var customer = customers.GetChild<Customer>(0);
-                customer.GetNode("AnimationPlayer").Connect("animation_finished", new AnimationCalls(customer), nameof(AnimationCalls.Finished));
-                break;
+                break; // a customer comes and picks from the shelf
             case SwipeStep s:
                 // The physics' part: the touch falls on the shop's floor, at its centre.
                 ground.Collider = LevelManager.Current.GetNode("NavigationMesh/MiniShop/Floor");
@@ -226,8 +219,8 @@ public class NewGameTests
     private static void PressTab(Host host, Toolbar toolbar, Toolbar.Tabs tab)
     {
         var button = toolbar.TabBar.GetTabButton(tab);
-        button.Call("OnTabButton_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = true });
-        button.Call("OnTabButton_GUI_Input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        button.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        button.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
         host.Frames(30);
     }
 
@@ -240,18 +233,5 @@ public class NewGameTests
         tabs.EmitSignal("gui_input", new InputEventScreenDrag { Index = 0, Relative = new Vector2(0, dy / 2) });
         tabs.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
         host.Frames(30);
-    }
-
-    // Plays the method calls that a customer's animations make.
-    private sealed class AnimationCalls : Godot.Object
-    {
-        private readonly Customer customer;
-
-        public AnimationCalls(Customer customer) => this.customer = customer;
-
-        public void Finished(string animation)
-        {
-            if (animation.StartsWith("Pick")) customer.Call("PickRandomAmount");
-        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Godot;
 using Xunit;
 using File = System.IO.File;
@@ -19,14 +20,22 @@ public class ServicesTests
     public void PaidCashItemShowsThePurchaseErrorAndAddsNothing()
     {
         var host = Host.Shop();
-        InGameUI.Dialog.Visible = false; // the Dialog scene starts hidden
         var page = CashPage();
         InGameUI.Toolbar.ShowTab(Toolbar.Tabs.Cash);
         host.Frames(2);
         int cash = Game.PlayerInfo.Cash;
+        var button = page.GetNode<ToolboxButton>("CashList/Cash4000/VBox/BuyButton");
+        Assert.True(button.Disabled); // no product details from the store
 
-        Press(page.GetNode<ItemRectLarge>("CashList/Cash4000").GetNode("VBox/BuyButton"));
+        // The store lists the product: its button shows the price and is enabled; buying it fails.
+        page.GetChildren().OfType<AndroidIAP.GooglePlayBilling>().Single().LoadTestProductDetails(
+            new AndroidIAP.ProductDetails { Id = TabPageCash.Product_Cash4000, FormattedPrice = "$1.99" });
+        Assert.False(button.Disabled);
+        Assert.Equal("$1.99", page.GetNode<Label>("CashList/Cash4000/VBox/BuyButton/HBox/Label").Text);
+        Press(button);
+        host.Frames(1);
 
+        Assert.True(InGameUI.Dialog.Visible);
         Assert.StartsWith("Purchase error", DialogMessage().Text);
         Assert.Equal(cash, Game.PlayerInfo.Cash);
     }
@@ -73,8 +82,9 @@ public class ServicesTests
         Press(sold.GetNode("DialogContainer/ContentContainer/VBox/Buttons/ClaimXtraButton"));
         Assert.Equal(cash + Mathf.CeilToInt(earned * 0.25f), Game.PlayerInfo.Cash);
 
-        // The free speed-up of an order: an hour off, or delivered with an hour or less left.
+        // The free speed-up of an order: an hour off, or delivered with an hour or less left; kept for the next start.
         var order = new PurchaseOrder { DeliveryTimeUTC = DateTime.UtcNow.AddHours(2), Items = new KeyValuePair<string, int>[0] };
+        Game.OrderList.AddOrder(order);
         var details = InGameUI.OrderDetailsDialog;
         details.ShowDialog(order, null);
         Assert.True(details.GetNode<ToolboxButton>("DialogContainer/ContentContainer/VBox/Buttons/FreeArriveNowButton").Disabled);
@@ -82,9 +92,13 @@ public class ServicesTests
         details.Call("OnFreeArrivedNowButton_Pressed"); // the scene linked FreeArriveNowButton's "pressed" to it
         Assert.InRange(order.TimeLeft(), TimeSpan.FromMinutes(59), TimeSpan.FromHours(1));
         Assert.False(order.Delivered);
+        host.Game.SaveAllData(); // the autosave
         Game.AdMob.LoadTestRewardedVideo();
         details.Call("OnFreeArrivedNowButton_Pressed");
         Assert.True(order.Delivered);
+        host.Game.SaveAllData();
+        host.Restart();
+        Assert.True(Game.OrderList.Orders.Single().Delivered);
     }
 
     private sealed class Failing : Node
@@ -125,10 +139,10 @@ public class ServicesTests
         InGameUI.StatusBar.Call("OnMenuButton_Pressed");
         string selectors = "DialogContainer/ContentContainer/VBox/Margin/VBoxContainer/";
 
-        // The arrow buttons' presses, which the Selector scene linked.
-        menu.GetNode(selectors + "GraphicsQuality/Selector").Call("OnArrowBtnL_Pressed");
-        menu.GetNode(selectors + "FramesRate/Selector").Call("OnArrowBtnL_Pressed");
-        menu.GetNode(selectors + "AntiAliasing/Selector").Call("OnArrowBtnR_Pressed");
+        // The selectors' arrow buttons.
+        Press(menu.GetNode(selectors + "GraphicsQuality/Selector/ArrowBtnL"));
+        Press(menu.GetNode(selectors + "FramesRate/Selector/ArrowBtnL"));
+        Press(menu.GetNode(selectors + "AntiAliasing/Selector/ArrowBtnR"));
         Assert.Equal(GameSettings.Quality.Low, Game.Settings.Graphics);
         Assert.False(LevelManager.Current.GetNode<DirectionalLight>("DirectionalLight").ShadowEnabled);
         Assert.Equal(GameSettings.RefreshRate.Fps30, Game.Settings.FrameRate);
@@ -136,9 +150,9 @@ public class ServicesTests
         Assert.True(Game.Settings.AntiAliasing);
         Assert.Equal(Viewport.MSAA.Msaa4x, CameraController.Viewport3D.Msaa);
 
-        // The sliders' value_changed, which the menu scene linked.
-        menu.Call("OnMusicSlider_ValueChanged", 0.5f);
-        menu.Call("OnSoundSlider_ValueChanged", 0.25f);
+        // The volume sliders moved.
+        menu.GetNode(selectors + "MusicVolume/HSlider").EmitSignal("value_changed", 0.5f);
+        menu.GetNode(selectors + "SoundVolume/HSlider").EmitSignal("value_changed", 0.25f);
         host.Frames(1);
         var audio = Game.Current.GetNode("AudioManager");
         Assert.Equal(GD.Linear2Db(0.5f), audio.GetNode<AudioStreamPlayer>("Background").VolumeDb, 3);

@@ -40,19 +40,19 @@ public class ShopTests
 
         // Done editing; Fill with an empty inventory, then after a delivery.
         tab.GetNode("TopBar/Margin/HBox/EditButton").EmitSignal("pressed");
-        slot.GetNode("ContentBox/FillButton").EmitSignal("pressed");
+        TapSlotThenPress(host, slot, "FillButton");
         Assert.Equal("OUT_OF_STOCK", Flyout());
         Assert.Equal(4, shelf.ItemSlots[0].Quantity);
 
         Game.Inventory.AddItemQuantity("Peanut Butter", 10);
-        slot.GetNode("ContentBox/FillButton").EmitSignal("pressed");
+        TapSlotThenPress(host, slot, "FillButton");
         int max = shelf.ItemSlots[0].MaxQuantity;
         Assert.Equal(max, shelf.ItemSlots[0].Quantity);
         Assert.Equal(14 - max, Game.Inventory.GetItemQuantity("Peanut Butter"));
 
         // Clear (while editing) puts the slot's items back.
         tab.GetNode("TopBar/Margin/HBox/EditButton").EmitSignal("pressed");
-        slot.GetNode("ContentBox/ClearButton").EmitSignal("pressed");
+        TapSlotThenPress(host, slot, "ClearButton");
         Assert.Equal(Item.NoItem, shelf.ItemSlots[0].Item);
         Assert.Equal(0, shelf.ItemSlots[0].Quantity);
         Assert.Equal(14, Game.Inventory.GetItemQuantity("Peanut Butter"));
@@ -202,6 +202,18 @@ public class ShopTests
         input.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
         input.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
         picker.Collider = null;
+    }
+
+    // A tap on a slot display shows its button (Fill, or Clear while editing), which is then pressed.
+    private static void TapSlotThenPress(Host host, SlotItemDisplay slot, string button)
+    {
+        var node = slot.GetNode<Control>("ContentBox/" + button);
+        Assert.False(node.Visible);
+        slot.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
+        slot.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
+        host.Frames(1); // the tap's sound plays a frame later
+        Assert.True(node.Visible);
+        node.EmitSignal("pressed");
     }
 
     // The open-shop button and, once its dialog shows, the dialog's Yes.

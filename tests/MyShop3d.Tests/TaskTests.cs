@@ -30,21 +30,17 @@ public class TaskTests
         var host = Host.Shop(h =>
         {
             DailyTasks(new SellTask { ItemName = "Bread", Goal = 3, Reward = 100, RewardType = RewardType.Cash });
-            // The game quit with the shop open, a shelf in it and a customer's basket kept (LevelManager.MoveToTempCart).
+            // The game quit with the shop open, Bread on a shelf and a customer's basket kept (LevelManager.MoveToTempCart).
             Game.UserLayout.Add(new UserLayout.FurnitureInfo("Shelf", 1, 0f, Vector3.Zero,
-                Enumerable.Repeat(new UserLayout.ItemInfo("No Item", 0), 4).ToArray()));
+                new[] { new UserLayout.ItemInfo("Bread", 6), new UserLayout.ItemInfo("No Item", 0), new UserLayout.ItemInfo("No Item", 0) }));
             Game.Data.LevelStatus = LevelManager.Status.Open;
             Game.Data.TempCart.AddItem(bread, 1);
         });
         var task = Assert.IsType<SellTask>(Game.TaskTracker.Tasks.Single());
         Assert.Equal("1/3", task.GetProgressString()); // the offline sales at the start
 
-        LevelManager.Current.SpawnCustomer();
-        host.Until(() => LevelManager.Current.GetNode("Customers").GetChildCount() > 0);
-        var customer = LevelManager.Current.GetNode("Customers").GetChild<Customer>(0);
-        customer.Cart.AddItem(bread, 2); // what the pick animation's PickRandomAmount puts in the basket
-        customer.Call("Pay");            // called by the "Pay" animation
-        Assert.True(task.IsCompleted());
+        // Customers pick Bread from the shelf and pay for it at the counter.
+        host.Until(() => task.IsCompleted(), 240 * 60);
         Assert.False(CollectButton(0).Disabled);
 
         int cash = Game.PlayerInfo.Cash;
@@ -124,14 +120,15 @@ public class TaskTests
     }
 
     // Puts 2 Bread, 2 Biscuit and 2 Cake in the cart and buys them through CartDialog and the confirm dialog.
-    private static void BuyBreadBiscuitCake()
+    private static void BuyBreadBiscuitCake(Host host)
     {
         foreach (var name in new[] { "Bread", "Biscuit", "Cake" })
             Game.Inventory.AddCartItemQuantity(ItemList.Get(name), 2);
-        InGameUI.Dialog.Visible = false; // hidden at start, as in its scene
         InGameUI.CartDialog.ShowDialog();
         InGameUI.CartDialog.GetNode("DialogContainer/ContentContainer/VBox/Footer/HBox/BuyButton").EmitSignal("pressed");
+        host.Frames(1);
         InGameUI.Dialog.GetNode("DialogContainer/ContentContainer/VBox/Buttons/AcceptButton").EmitSignal("pressed");
+        host.Frames(1);
         Assert.Equal(0, Game.Inventory.Cart.TotalItem);
     }
 
@@ -145,11 +142,11 @@ public class TaskTests
         host.Frames(2);
 
         Assert.True(Game.TaskTracker.BeginnerTaskEnd);
-        BuyBreadBiscuitCake();
+        BuyBreadBiscuitCake(host);
         Assert.False(Game.TaskTracker.BeginnerTaskStatus[2].Completed);
 
         Game.TaskTracker.BeginnerTaskEnd = false; // as the tutorial's last step does (TutorialOverlay.NextStep)
-        BuyBreadBiscuitCake();
+        BuyBreadBiscuitCake(host);
         Assert.True(Game.TaskTracker.BeginnerTaskStatus[2].Completed);
 
         // The tab lists the first three beginner tasks not collected: 1, 2, 3.
