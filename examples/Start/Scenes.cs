@@ -1,6 +1,6 @@
 // Plays the part of the game's scenes, which the engine stand-in does not have (see shared/STANDIN.md):
-// what a scene held for its nodes (exported values, the children that scripts list, signal links) is set here
-// as each node enters the tree.
+// what a scene held for its nodes (exported values, start visibility, the children that scripts list, signal links,
+// what the animations' tracks call) is set here as each node enters the tree.
 using System;
 using System.Collections.Generic;
 using System.Linq;

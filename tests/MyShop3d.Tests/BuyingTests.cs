@@ -100,6 +100,8 @@ public class BuyingTests
         });
         var blobs = InGameUI.PendingOrders.GetChildren().OfType<OrderBlob>().ToList();
         Assert.Equal(3, blobs.Count);
+        Press(host, blobs[2]); // a blob that AddChild renamed opens its order's details too
+        Assert.True(InGameUI.OrderDetailsDialog.Visible);
         var buy = InGameUI.CartDialog.GetNode<ToolboxButton>(Content + "VBox/Footer/HBox/BuyButton");
 
         Press(host, InGameUI.PendingOrders.GetNode("CartBlob"));
