@@ -55,15 +55,13 @@ namespace Godot
         public void RemoveChild(Node node)
         {
             if (node._parent != this) return;
-            bool inside = node.IsInsideTree();
-            if (inside) node.ExitTree();
+            var exited = node.IsInsideTree() ? node.ExitTree() : Array.Empty<Node>();
             _children.Remove(node);
             node._parent = null;
 
             // Once out of its parent, the node and its children (these first) tell that they left the tree.
-            if (inside)
-                foreach (var n in Enumerable.Reverse(node.SelfAndDescendants()))
-                    n.EmitSignal("tree_exited");
+            foreach (var n in exited)
+                n.EmitSignal("tree_exited");
         }
 
         public void MoveChild(Node childNode, int toPosition)
@@ -224,14 +222,17 @@ namespace Godot
             }
         }
 
-        private void ExitTree()
+        // The node and its children (these first) leave the tree; returns them in that order.
+        private Node[] ExitTree()
         {
-            foreach (var n in Enumerable.Reverse(SelfAndDescendants()))
+            var nodes = Enumerable.Reverse(SelfAndDescendants()).ToArray();
+            foreach (var n in nodes)
             {
                 var node = n;
                 Guard(node._ExitTree);
                 node._tree = null;
             }
+            return nodes;
         }
 
         private void MakeNameUnique(Node node)
