@@ -192,9 +192,9 @@ public sealed class Scenes : Godot.Object
 
             if (node is AnimationPlayer && node.GetParent() is var owner && (owner is Customer || owner is BaseDialog))
                 node.Connect("animation_finished", this, nameof(OnAnimationPlayer_AnimationFinished), new Godot.Collections.Array { owner });
-        }
 
-        node.Connect("ready", new Linker(node), nameof(Linker.Link));
+            node.Connect("ready", new Linker(node), nameof(Linker.Link));
+        }
 
         // A node of a scene that a script first asks for after the scene was ready is linked as the scene had it.
         for (var parent = node.GetParent(); parent != null; parent = parent.GetParent())

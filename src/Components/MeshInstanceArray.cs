@@ -80,6 +80,6 @@ public class MeshInstanceArray : Spatial
 
     private int GetMaxInstanceCount(float meshWidth)
     {
-        return Convert.ToInt32(InstanceWidth / (meshWidth + spacing));
+        return Mathf.FloorToInt(InstanceWidth / (meshWidth + spacing));
     }
 }

@@ -118,6 +118,23 @@ public class FarmTests
         var counts = new[] { "Item1", "Item2", "Item3" }.Select(i => dialog.GetNode<Label>($"DialogContainer/ContentContainer/VBox/ContentMargin/Content/Materials/{i}/Count").Text);
         Assert.Equal(new[] { "x2", "x24", "x25" }, counts);
         Assert.False(dialog.GetNode<BaseButton>("DialogContainer/ContentContainer/VBox/CraftButton").Disabled);
+
+        // A recipe whose third slot is empty crafts from its two ingredients, and again after that.
+        for (int i = 0; i < 2; i++)
+        {
+            dialog.ShowDialog(ItemList.GetWithPrefix("C_Wheat"), ItemList.Get("Milk"), Item.NoItem, ItemList.Get("Bread"), 5);
+            dialog.GetNode<BaseButton>("DialogContainer/ContentContainer/VBox/CraftButton").EmitSignal("pressed");
+            host.Frames(1);
+        }
+        Assert.Equal((1, 23, bread + 2 * 5 + 2 * 5), (Game.Inventory.GetMaterialQuantity("Wheat"), Game.Inventory.GetItemQuantity("Milk"), Game.Inventory.GetItemQuantity("Bread")));
+
+        // After a restart the crafted bread flies to this game's Stock tab, which swells as it lands.
+        host.Game.SaveAllData();
+        host = host.Restart();
+        InGameUI.Toolbar.GetNode("BackPanel/FrontPanel/ToolbarPages/TabPageCraft/Bread/CraftButton").EmitSignal("pressed");
+        InGameUI.CraftingDialog.GetNode<BaseButton>("DialogContainer/ContentContainer/VBox/CraftButton").EmitSignal("pressed");
+        host.Frames(60);
+        Assert.Equal(new Vector2(1.1f, 1.1f), InGameUI.Toolbar.TabBar.GetTabButton(Toolbar.Tabs.Stock).RectScale);
     }
 
     // Drags a Farm tool from its rect up onto a plot. The test plays the physics' part: the picker's ray hits

@@ -40,6 +40,9 @@ public class FurnitureTests : IDisposable
         Drag(host, display, new Vector3(2f, 0, 0));
         Assert.Empty(LevelManager.Layout.GetFurnitures());
         Assert.Equal(1, Game.Inventory.Furniture["Shelf"][1]);
+        Drag(host, display, new Vector3(1.1f, 0, -0.4f), backTo: new Vector2(300, 1200)); // onto the floor, then back over the list
+        Assert.Empty(LevelManager.Layout.GetFurnitures());
+        Assert.Equal(1, Game.Inventory.Furniture["Shelf"][1]);
         var noItem = page.GetNode<Control>("Header/ScrollContainer/FurnitureContainer/NoItemPanel");
         Assert.False(noItem.Visible);
         Drag(host, display, new Vector3(1.1f, 0, -0.4f));
@@ -247,8 +250,8 @@ public class FurnitureTests : IDisposable
     }
 
     // Drags the display up from the list at the bottom of the screen into the shop, where the ground picker's ray
-    // hits the floor at the given point.
-    private static void Drag(Host host, FurnitureDisplay display, Vector3 ground)
+    // hits the floor at the given point; then, if given, to another screen point before the release.
+    private static void Drag(Host host, FurnitureDisplay display, Vector3 ground, Vector2? backTo = null)
     {
         var picker = LevelManager.World3dController.GetNode<RayCast>("GroundPicker");
         picker.Collider = LevelManager.Layout;
@@ -257,6 +260,11 @@ public class FurnitureTests : IDisposable
         host.Tree.Root.MousePosition = new Vector2(300, 500);
         display.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = true });
         host.Frames(2);
+        if (backTo != null)
+        {
+            host.Tree.Root.MousePosition = backTo.Value;
+            host.Frames(1);
+        }
         display.EmitSignal("gui_input", new InputEventScreenTouch { Index = 0, Pressed = false });
         host.Frames(1);
     }

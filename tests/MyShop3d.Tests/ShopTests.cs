@@ -16,12 +16,21 @@ public class ShopTests
         {
             Game.UserLayout.Add(InLayout("Shelf", ShelfPosition, "No Item", "No Item", "No Item"));
             Game.UserLayout.Add(InLayout("IceCreamMachine", new Vector3(1f, 0f, -1f), "Cone", "Fresh Milk", "Vanilla Ice-Cream", "Chocolate Ice-Cream"));
+            Game.UserLayout.Add(InLayout("BeverageMachine", new Vector3(1f, 0f, 1f), "Cup", "Hot Cocoa", "Hot Coffee", "Hot Tea"));
             Game.Inventory.AddItemQuantity("Peanut Butter", 4);
             Game.PlayerInfo.Cash = 1000;
         });
         var (shelf, machine) = (Placed<Shelf>(), Placed<IceCreamMachine>());
         var tab = TabPageProperties.Current;
         var slot = tab.SlotItemDisplays[0];
+
+        // Removed while its Fill button shows, a machine leaves no Fill to press.
+        var fill = tab.GetNode<ToolboxButton>("TopBar/Margin/HBox/FillButton");
+        Tap(Placed<BeverageMachine>());
+        host.Frames(15); // the float buttons come up
+        Assert.False(fill.Disabled);
+        InGameUI.Toolbar.GetNode("BackPanel/FloatButtons").Call("OnRemoveButton_Pressed");
+        Assert.True(fill.Disabled);
 
         // Edit, then drag the item from the list up onto the shelf's first slot.
         Tap(shelf);
@@ -102,6 +111,10 @@ public class ShopTests
         Assert.True(price > 0);
         Assert.Equal(cash + price, Game.PlayerInfo.Cash);
         Assert.Equal(sold + (uint)picked, Game.Stats.ItemSold);
+
+        // The customers' choices come from rates that add up to one, such as ten tenths.
+        var tenths = Enumerable.Range(0, 10).ToDictionary(i => "Choice" + i, i => 0.1f);
+        Assert.StartsWith("Choice", new RandomSelector(10, tenths).Select());
     }
 
     [Fact]

@@ -89,6 +89,16 @@ public class TaskTests
         Assert.True(bonus.Disabled); // opened once
         Assert.Same(TabPageTasks.BoxOpened, bonus.GetParent().GetNode<TextureRect>("Icon").Texture);
 
+        // At level 1 the box's random items still come at least 5 at a time (opened again as on other days).
+        for (int i = 0; i < 30; i++)
+        {
+            var stock = new Dictionary<string, int>(Game.Inventory.Stock);
+            Game.PlayerInfo.Level = 1;
+            Game.TaskTracker.BonusRewardCollected = false;
+            bonus.EmitSignal("pressed");
+            Assert.All(Game.Inventory.Stock, s => Assert.True(s.Value - stock.GetValueOrDefault(s.Key) is 0 or >= 5, s.Key));
+        }
+
         // Reset: not payable with fewer than 30 tickets, then paid through PurchaseConfirmDialog.
         var reset = Page.GetNode("Topbar/HBox/TaskTitle/Margin/HBox/ResetButton");
         var confirm = InGameUI.PurchaseConfirmDialog.GetNode<ToolboxButton>("DialogContainer/ContentContainer/VBox/BuyButton");

@@ -9,7 +9,7 @@ public static class Utils
   {
     if (timeSpan >= TimeSpan.FromHours(1))
     {
-      return string.Format("{0}h {1:mm}m {2:ss}s", timeSpan.Hours, timeSpan, timeSpan);
+      return string.Format("{0}h {1:mm}m {2:ss}s", (int)timeSpan.TotalHours, timeSpan, timeSpan);
     }
     else if (timeSpan >= TimeSpan.FromMinutes(1))
     {
@@ -25,7 +25,7 @@ public static class Utils
   {
     if (timeSpan >= TimeSpan.FromHours(1))
     {
-      return string.Format("{0}h {1:mm}m", timeSpan.Hours, timeSpan);
+      return string.Format("{0}h {1:mm}m", (int)timeSpan.TotalHours, timeSpan);
     }
     else if (timeSpan >= TimeSpan.FromMinutes(1))
     {
@@ -41,7 +41,7 @@ public static class Utils
   {
     if (timeSpan >= TimeSpan.FromHours(1))
     {
-      return string.Format("{0}:{1:mm}:{2:ss}", timeSpan.Hours, timeSpan, timeSpan);
+      return string.Format("{0}:{1:mm}:{2:ss}", (int)timeSpan.TotalHours, timeSpan, timeSpan);
     }
     else
     {

@@ -90,7 +90,7 @@ public abstract class Furniture : Spatial
 
     protected virtual void OnItemSlots_ItemQuantityChanged(ItemSlots.Slot slot)
     {
-        if (MeshInstanceArrays is not null)
+        if (MeshInstanceArrays?[slot.Index] is not null)
         {
             var mia = MeshInstanceArrays[slot.Index];
             float qRatio = (float)slot.Quantity / slot.MaxQuantity;

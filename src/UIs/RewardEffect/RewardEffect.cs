@@ -60,6 +60,7 @@ public sealed class RewardEffect : Control
         }
 
         Vector2 toPos = toIcon.RectGlobalPosition;
+        tween.InterpolateCallback(this, 1f + delay, nameof(UpdateValue));
         foreach (TextureRect icon in rewardIcons)
         {
             icon.Modulate = Colors.White;
@@ -80,7 +81,6 @@ public sealed class RewardEffect : Control
 
         AudioManager.Play("Upgrade");
 
-        tween.InterpolateCallback(this, 1f, nameof(UpdateValue));
         tween.Start();
     }
 
@@ -110,7 +110,7 @@ public sealed class RewardEffect : Control
 
     public void RemoveEffect()
     {
-        GetParent().RemoveChild(this);
+        GetParent()?.RemoveChild(this);
         QueueFree();
     }
 

@@ -61,6 +61,7 @@ public sealed class ScrollPage : VBoxContainer
     public void ClearPage()
     {
         pages.Clear();
+        CurrentPage = 1;
         pageContainer.RemoveAllChild();
     }
 

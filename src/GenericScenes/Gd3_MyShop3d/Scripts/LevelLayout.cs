@@ -45,7 +45,7 @@ public sealed class LevelLayout : Spatial
         foreach(var info in System.Linq.Enumerable.ToArray(Game.UserLayout.Layout))
         {
             AddFurniture(info);
-            FurnitureCount += 1;
+            FurnitureCount = GetChildCount();
         }
     }
 

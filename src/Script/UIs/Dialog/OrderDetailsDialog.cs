@@ -45,6 +45,7 @@ public sealed class OrderDetailsDialog : BaseDialog
     private void OnAdMob_Rewarded(string itemId, string currency, int amount)
     {
         if (itemId != "boost_delivery") return;
+        Game.TaskTracker.OrderSpeedUp();
 
         if (purchaseOrder.TimeLeft() <= TimeSpan.FromHours(1))
         {
@@ -98,7 +99,6 @@ public sealed class OrderDetailsDialog : BaseDialog
         {
             btnArrive.Disabled = true;
             btnFreeArrive.Disabled = true;
-            Game.TaskTracker.OrderSpeedUp();
             Game.AdMob.ShowRewardedVideo("boost_delivery");
         }
         else

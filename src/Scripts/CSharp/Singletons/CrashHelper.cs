@@ -23,16 +23,16 @@ public sealed class CrashHelper
 
 	private void Log(string message)
 	{
-		Game.AndroidServices.CrashlyticsLog(message);
+		Game.AndroidServices?.CrashlyticsLog(message);
 	}
 
 	private void SetCustomKey(string key, string value)
 	{
-		Game.AndroidServices.CrashlyticsSetCustomKey(key, value);
+		Game.AndroidServices?.CrashlyticsSetCustomKey(key, value);
 	}
 
 	private void ThrowRuntimeException(string message)
 	{
-		Game.AndroidServices.VmUnhandledException(message);
+		Game.AndroidServices?.VmUnhandledException(message);
 	}
 }

@@ -5,9 +5,9 @@ public class HarvestEffect : Control
     public static readonly string Path = "res://UIs/HarvestEffect/HarvestEffect.tscn";
     public static readonly PackedScene Scene = (PackedScene)GD.Load(Path);
 
-    static Control target;
-    static Control tabCraft;
-    static Control tabStock;
+    Control target;
+    Control tabCraft;
+    Control tabStock;
     Tween tween;
     TextureRect[] icons;
 
@@ -140,7 +140,7 @@ public class HarvestEffect : Control
 
     public void RemoveEffect()
     {
-        GetParent().RemoveChild(this);
+        GetParent()?.RemoveChild(this);
         QueueFree();
     }
 

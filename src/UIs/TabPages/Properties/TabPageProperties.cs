@@ -144,6 +144,7 @@ public sealed class TabPageProperties : VBoxContainer, ITabPage
 
         btnEdit.Disabled = true;
         btnUpgrade.Disabled = true;
+        btnFill.Disabled = true;
 
         labelName.Text = "EMPTY";
         furnitureIcon.Texture = QuestionMarkIcon;

@@ -100,6 +100,7 @@ public sealed class TabPageStock : VBoxContainer, ITabPage
             Market.NextPrice();
             InGameUI.MarketDialog?.Refresh();
             Game.Data.ResetRewardLimit();
+            interval = Game.Data.MarketRefresh - Utils.GetCurrentDateTimeUTC();
         }
 
         lblTime.Text = Utils.FormattedTimeSpanS(interval);

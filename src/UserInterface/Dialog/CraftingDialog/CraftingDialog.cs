@@ -169,7 +169,7 @@ public sealed class CraftingDialog : BaseDialog
 
   private void MinusItemAmount(Item item, Dictionary<Item, int> dict)
   {
-    if (item != null && dict.ContainsKey(item))
+    if (item != null && item != Item.NoItem && dict.ContainsKey(item))
     {
       dict[item] -= 1;
     }
@@ -224,7 +224,7 @@ public sealed class CraftingDialog : BaseDialog
     {
       Game.Inventory.AddMaterialQuantity(item.Name, -amount);
     }
-    else
+    else if (item != Item.NoItem)
     {
       Game.Inventory.AddItemQuantity(item.Name, -amount);
     }

@@ -10,7 +10,7 @@ public class RandomSelector
 
     public RandomSelector(int precision, Dictionary<string, float> events)
     {
-        var sumOfRates = 0F;
+        var sumOfRates = 0M;
         _precision = precision;
 
         List<int> list = Enumerable.Range(start: 1, count: precision).ToList();
@@ -18,8 +18,8 @@ public class RandomSelector
 
         foreach ((string eventName, float rate) in events)
         {
-            sumOfRates += rate;
-            if (sumOfRates > 1.0F)
+            sumOfRates += (decimal)rate;
+            if (sumOfRates > 1.0M)
             {
                 throw new Exception("The Sum of rate must lower than 1.");
             }

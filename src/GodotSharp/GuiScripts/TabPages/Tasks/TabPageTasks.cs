@@ -209,7 +209,7 @@ public sealed class TabPageTasks : VBoxContainer, ITabPage
             int index = Utils.NextRandInt(0, ItemList.Items.Count - 1);
             var randItem = ItemList.Items[index];
             var item = Item.CustomItem(randItem.Name, null);
-            var amount = Utils.NextRandInt(5, (6 - randAmount) * (Game.PlayerInfo.Level / 2));
+            var amount = Utils.NextRandInt(5, Mathf.Max(5, (6 - randAmount) * (Game.PlayerInfo.Level / 2)));
             items.Add((item, amount));
             Game.Inventory.AddItemQuantity(randItem.Name, amount);
         }

@@ -115,6 +115,8 @@ public sealed class TabPageFurniture : VBoxContainer, ITabPage
             {
                 PlacingObject = false;
                 dragPreview.Hide();
+                if (tempObjectCreated) LevelManager.Current.HideTempFurniture();
+                placedOnGround = false;
             }
         }
     }
