@@ -22,9 +22,9 @@ public sealed class MarketDialog : BaseDialog
         LoadItems();
     }
 
-    public void SetTime(TimeSpan dateTime)
+    public void SetTime(TimeSpan timeLeft)
     {
-        lblTime.Text = String.Format(TranslationServer.Translate("PRICES_REFRESH_TIMER"), dateTime.FormattedTimeSpan());
+        lblTime.Text = String.Format(TranslationServer.Translate("PRICES_REFRESH_TIMER"), timeLeft.FormattedTimeSpan());
     }
 
     private void LoadItems()

@@ -34,12 +34,12 @@ public sealed class ItemPriceRect : NinePatchRect
 	{
 		itemIcon.Texture = item.Icon;
 		SetItemName(item.Name);
-		int num = Market.UnitPriceOf(item);
-		int num2 = Market.UnitPriceOf(item, Game.Data.MarketSeedOld);
-		float num3 = System.MathF.Round((float)num / (float)Item.MinPurchase, 2);
-		float num4 = System.MathF.Round((float)num2 / (float)Item.MinPurchase, 2);
-		lblPrice.Text = string.Format("{0:0.00}", num3);
-		priceIcon.Texture = GetPriceIcon(num3, num4);
+		int unitPrice = Market.UnitPriceOf(item);
+		int oldUnitPrice = Market.UnitPriceOf(item, Game.Data.MarketSeedOld);
+		float itemPrice = System.MathF.Round((float)unitPrice / (float)Item.MinPurchase, 2);
+		float oldItemPrice = System.MathF.Round((float)oldUnitPrice / (float)Item.MinPurchase, 2);
+		lblPrice.Text = string.Format("{0:0.00}", itemPrice);
+		priceIcon.Texture = GetPriceIcon(itemPrice, oldItemPrice);
 	}
 
 	private void SetItemName(string name)
