@@ -143,12 +143,12 @@ public sealed class ItemPurchaseDialog : BaseDialog
 		else if (edit)
 		{
 			lblHint.Text = "UPDATE_CART";
-			btnBuy.Color = new Color(0.15f, 0.45f, 0.8f);
+			btnBuy.Color = ItemRectManage.EditColor;
 		}
 		else
 		{
 			lblHint.Text = "ADD_TO_CART";
-			btnBuy.Color = new Color(0.27f, 0.8f, 0.24f);
+			btnBuy.Color = ItemRectManage.BuyColor;
 		}
 	}
 
@@ -239,10 +239,5 @@ public sealed class ItemPurchaseDialog : BaseDialog
 			}
 			AudioManager.Play("ButtonPop");
 		}
-	}
-
-	public override void HideDialog()
-	{
-		base.HideDialog();
 	}
 }
