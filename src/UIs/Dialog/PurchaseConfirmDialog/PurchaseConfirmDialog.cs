@@ -96,13 +96,13 @@ public sealed class PurchaseConfirmDialog : BaseDialog
         if (_currency == Game.Currencies.Cash)
         {
             paid = Game.PlayerInfo.TryPay(_cost);
-            if (paid == false)
+            if (!paid)
                 InGameUI.Dialog.ShowDialog("Not enough Cash.", null, Dialog.Button.Okay);
         }
         else if (_currency == Game.Currencies.GoldenTicket)
         {
             paid = Game.PlayerInfo.TryUse(_cost);
-            if (paid == false)
+            if (!paid)
                 InGameUI.Dialog.ShowDialog("Not enough Golden tickets.", null, Dialog.Button.Okay);
         }
 
@@ -125,7 +125,7 @@ public sealed class PurchaseConfirmDialog : BaseDialog
             PreviewStart?.Invoke(_tag, _arg);
         }
         else if (@event is InputEventScreenTouch screenTouch
-           && screenTouch.Pressed == false && screenTouch.Index == 0)
+           && !screenTouch.Pressed && screenTouch.Index == 0)
         {
             PreviewEnd?.Invoke(_tag, _arg);
         }

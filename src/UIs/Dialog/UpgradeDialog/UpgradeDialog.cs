@@ -34,7 +34,7 @@ public sealed class UpgradeDialog : BaseDialog
     {
         string NextLevel()
         {
-            if (furniture.IsMaxLevel == false)
+            if (!furniture.IsMaxLevel)
                 return " (+1)";
             else 
                 return " (Max Level)";

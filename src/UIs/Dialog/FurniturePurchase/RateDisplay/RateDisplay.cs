@@ -18,7 +18,7 @@ public sealed class RateDisplay : PanelContainer
 	{
 		label = GetNode<Label>("Label");
 		label.Text = $"{rate * 100f:+#;-#;0}%";
-		base.SelfModulate = (rate >= 0f) ? Positive : Negetive;
+		SelfModulate = (rate >= 0f) ? Positive : Negetive;
 	}
 
 	public static RateDisplay New(float rate)
