@@ -2,9 +2,9 @@ using Godot;
 
 public sealed class LoadingScreen : TextureRect
 {
-    private Label gameVersion = default!;
-    private ProgressBar progressBar = default!;
-    private Tween tween = default!;
+    private Label gameVersion;
+    private ProgressBar progressBar;
+    private Tween tween;
 
     public override void _Ready()
     {

@@ -11,8 +11,8 @@ public class MeshInstanceArray : Spatial
     public int InstanceCount => multiMesh.InstanceCount;
     public int MaxInstanceCount { get; private set; }
 
-    private MultiMesh multiMesh = default!;
-    private MultiMeshInstance multiMeshInstance = default!;
+    private MultiMesh multiMesh;
+    private MultiMeshInstance multiMeshInstance;
 
     public override void _Ready()
     {

@@ -4,7 +4,7 @@ public sealed class ItemTracker
 {
     public delegate void ItemUpdatedHandler(string name, bool hasItem);
 
-    public event ItemUpdatedHandler? ItemUpdated;
+    public event ItemUpdatedHandler ItemUpdated;
 
     private Dictionary<string, int> placedItems;
 
