@@ -67,10 +67,10 @@ public class MeshInstanceArray : Spatial
 
     private void CenterMesh()
     {
-        var meshHeight = multiMesh.GetAabb().Size.z;
+        var totalWidth = multiMesh.GetAabb().Size.z;
         var offset = multiMeshInstance.Translation;
         multiMeshInstance.Translation = new Vector3(
-            offset.x, offset.y, -(meshHeight / 2));
+            offset.x, offset.y, -(totalWidth / 2));
     }
 
     private float GetMeshWidth(Mesh mesh)
