@@ -73,9 +73,9 @@ public sealed class ShelfDuos : Furniture
         var m1 = MeshInstanceArrays[slot.Index * 2];
         var m2 = MeshInstanceArrays[slot.Index * 2 + 1];
         var r = (float)slot.Quantity / (float)slot.MaxQuantity;
-        var o = Mathf.CeilToInt(m1.MaxInstanceCount * r);
-        m1.SetInstanceCount(o);
-        m2.SetInstanceCount(o);
+        var count = Mathf.CeilToInt(m1.MaxInstanceCount * r);
+        m1.SetInstanceCount(count);
+        m2.SetInstanceCount(count);
 
         ToggleStockLowWarning();
         UpdateInfo();
