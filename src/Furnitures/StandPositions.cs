@@ -19,7 +19,7 @@ public class StandPositions
         return standPositions;
     }
 
-    public Position IndexOf(int index)
+    public Position GetPosition(int index)
     {
         return standPositions[index];
     }

@@ -31,7 +31,7 @@ public sealed class CounterDefault : Furniture
         StandPositions = new((GetNode<Position3D>("StandPosition1"), Mathf.Deg2Rad(180)),
             (GetNode<Position3D>("StandPosition2"), Mathf.Deg2Rad(90)));
 
-        StandPositions.IndexOf(0).Released += OnStandPostion1_Released;
+        StandPositions.GetPosition(0).Released += OnStandPostion1_Released;
 
         base._Ready();
     }
