@@ -26,7 +26,6 @@ public sealed class UserCart : Cart
 
     public int TotalFees()
     {
-        int fees = 25 + ((this.TotalSize() / 100) * 8);
-        return fees;
+        return 25 + ((this.TotalSize() / 100) * 8);
     }
 }

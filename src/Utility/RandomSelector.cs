@@ -50,7 +50,6 @@ public class RandomSelector
             {
                 return eventName;
             }
-            else continue;
         }
         return null;
     }
