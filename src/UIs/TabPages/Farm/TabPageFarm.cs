@@ -139,10 +139,10 @@ public sealed class TabPageFarm : VBoxContainer, ITabPage
 
 	private void IconBoundBack()
 	{
-		Vector2 from = holdedTool.RectGlobalPosition + new Vector2(25.0f, 25.0f);
+		Vector2 endPos = holdedTool.RectGlobalPosition + new Vector2(25.0f, 25.0f);
 		tween.InterpolateProperty(
 			dragPreview, "rect_global_position",
-			null, from, 0.15f,
+			null, endPos, 0.15f,
 		   Tween.TransitionType.Cubic, Tween.EaseType.Out
 		);
 		tween.InterpolateCallback(

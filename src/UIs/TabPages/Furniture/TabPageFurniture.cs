@@ -233,9 +233,9 @@ public sealed class TabPageFurniture : VBoxContainer, ITabPage
 
     private void IconBoundBack()
     {
-        var start = holdedFurniture.RectGlobalPosition + new Vector2(25, 25);
+        var endPos = holdedFurniture.RectGlobalPosition + new Vector2(25, 25);
         tween.InterpolateProperty(dragPreview, "rect_global_position",
-            null, start, 0.15f,
+            null, endPos, 0.15f,
             Tween.TransitionType.Cubic, Tween.EaseType.Out);
         tween.InterpolateCallback(dragPreview, 0.15f, "hide");
         tween.Start();
