@@ -56,9 +56,8 @@ public sealed class FurnitureContainer : HBoxContainer
 
     public void LoadFurnitures()
     {
-        foreach (var (key, value) in Game.Inventory.Furniture)
+        foreach (var (typeName, value) in Game.Inventory.Furniture)
         {
-            var typeName = key;
             foreach (var (level, furnitureQty) in value)
             {
                 var display = FurnitureDisplayScene.Instance<FurnitureDisplay>();

@@ -58,7 +58,7 @@ public sealed class FurnitureShop : ScrollContainer
         TweenItemIcon(iconPosition + new Vector2(50, 50));
     }
 
-    private void OnLevelChanged(float old)
+    private void OnLevelChanged(float level)
     {
         LoadFurnitures();
     }
