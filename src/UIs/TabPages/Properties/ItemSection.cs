@@ -2,7 +2,7 @@ using Godot;
 
 public sealed class ItemSection : MarginContainer
 {
-    private static readonly PackedScene ItemSelectRectScene = GD.Load<PackedScene>(ItemRect.Path);
+    private static readonly PackedScene ItemRectScene = GD.Load<PackedScene>(ItemRect.Path);
     private static readonly float SnapRadius = 50.0f * 50.0f;
 
 #nullable disable
@@ -159,7 +159,7 @@ public sealed class ItemSection : MarginContainer
     
     private void AddItemRect(Control target, Item item, int quantity)
     {
-        var rect = ItemSelectRectScene.Instance<ItemRect>();
+        var rect = ItemRectScene.Instance<ItemRect>();
         target.AddChild(rect);
 
         rect.SetItem(item, quantity, tabPageProperties.GetSelectedFurnitureMetaData());

@@ -3,7 +3,7 @@ using System;
 
 public sealed class TabPageStock : VBoxContainer, ITabPage
 {
-    public static readonly PackedScene ItemRect = GD.Load<PackedScene>(ItemRectManage.Path);
+    public static readonly PackedScene ItemRectManageScene = GD.Load<PackedScene>(ItemRectManage.Path);
 
     private int oldQuantity;
     private Tween tween;
@@ -61,7 +61,7 @@ public sealed class TabPageStock : VBoxContainer, ITabPage
     {
         foreach (Item i in ItemList.Items)
         {
-            ItemRectManage ir = ItemRect.Instance<ItemRectManage>();
+            ItemRectManage ir = ItemRectManageScene.Instance<ItemRectManage>();
             stockItem.AddChild(ir);
 
             ir.SetItem(i);
@@ -117,9 +117,7 @@ public sealed class TabPageStock : VBoxContainer, ITabPage
 
     private void TweenItemIcon(Vector2 startPos)
     {
-        var tType = Tween.TransitionType.Sine;
-        var eTpye = Tween.EaseType.Out;
-        tween.InterpolateProperty(itemIcon, "rect_global_position:x", startPos.x, cartBlob.RectGlobalPosition.x + 20f, 0.4f, tType, eTpye, 0f);
+        tween.InterpolateProperty(itemIcon, "rect_global_position:x", startPos.x, cartBlob.RectGlobalPosition.x + 20f, 0.4f, Tween.TransitionType.Sine, Tween.EaseType.Out, 0f);
         tween.InterpolateProperty(itemIcon, "rect_global_position:y", startPos.y, cartBlob.RectGlobalPosition.y + 20f, 0.4f, Tween.TransitionType.Back, Tween.EaseType.In, 0f);
         tween.InterpolateProperty(itemIcon, "rect_scale", Vector2.One, new Vector2(0.4f, 0.4f), 0.2f, Tween.TransitionType.Linear, Tween.EaseType.InOut, 0.2f);
         tween.InterpolateCallback(itemIcon, 0.41f, "hide");
