@@ -112,8 +112,8 @@ public sealed class TabPageTasks : VBoxContainer, ITabPage
     public void LoadBeginnerTask()
     {
         beginnerTaskContainer.RemoveAllChild();
-        var count1 = Game.TaskTracker.BeginnerTaskStatus.Values.Count(s => !s.RewardCollected);
-        if(count1 <= 0)
+        var uncollectedCount = Game.TaskTracker.BeginnerTaskStatus.Values.Count(s => !s.RewardCollected);
+        if(uncollectedCount <= 0)
         {
             _fullStateLocked = true;
             beginnerTaskTitle.Hide();
@@ -217,18 +217,18 @@ public sealed class TabPageTasks : VBoxContainer, ITabPage
 
     private void RandomRewardCash(List<(Item item, int quantity)> items)
     {
-        var randAmount21 = 10 + Game.PlayerInfo.Level * 10;
-        var randAmount22 = 20 + Game.PlayerInfo.Level * 20;
-        var cash = Utils.NextRandInt(randAmount21, randAmount22);
+        var minCash = 10 + Game.PlayerInfo.Level * 10;
+        var maxCash = 20 + Game.PlayerInfo.Level * 20;
+        var cash = Utils.NextRandInt(minCash, maxCash);
         items.Add((CashItem, cash));
         Game.PlayerInfo.AddCash(cash);
     }
 
     private void RandomRewardTickets(List<(Item item, int quantity)> items)
     {
-        var randAmount1 = 0;
-        var randAmount2 = 1 + Game.PlayerInfo.Level * 2;
-        var tickets = Utils.NextRandInt(randAmount1, randAmount2);
+        var minTickets = 0;
+        var maxTickets = 1 + Game.PlayerInfo.Level * 2;
+        var tickets = Utils.NextRandInt(minTickets, maxTickets);
         if (tickets > 0)
         {
             items.Add((TicketItem, tickets));
