@@ -65,14 +65,12 @@ public sealed class PurchaseOrder
 
     public int GetBoostCost()
     {
-        int costBy = Mathf.CeilToInt(Convert.ToSingle(this.TimeLeft().TotalMinutes) * 0.85F);
-        return costBy;
+        return Mathf.CeilToInt(Convert.ToSingle(this.TimeLeft().TotalMinutes) * 0.85F);
     }
 
     public int GetExp()
     {
-        int exp = 3 + ((this.Size / 100) * 3);
-        return exp;
+        return 3 + ((this.Size / 100) * 3);
     }
 
     private DateTime GetDeliveryTimeUTC(in DateTime orderTimeUTC, int size)
