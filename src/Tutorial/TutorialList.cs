@@ -133,8 +133,8 @@ namespace Tutorial
             var cart = InGameUI.PendingOrders.GetCartBlob();
             tutorial.AddStep(new TouchStep("Tap the Cart Button", cart, c => c.EmitSignal("pressed")));
 
-            var orderButton3 = InGameUI.CartDialog.GetNode<Control>("DialogContainer/ContentContainer/VBox/Footer/HBox/BuyButton");
-            tutorial.AddStep(new TouchStep("Tap the Buy Button", orderButton3, c => c.EmitSignal("pressed")));
+            var buyButton3 = InGameUI.CartDialog.GetNode<Control>("DialogContainer/ContentContainer/VBox/Footer/HBox/BuyButton");
+            tutorial.AddStep(new TouchStep("Tap the Buy Button", buyButton3, c => c.EmitSignal("pressed")));
 
             var orderButton = InGameUI.Dialog.GetNode<Control>("DialogContainer/ContentContainer/VBox/Buttons/AcceptButton");
             tutorial.AddStep(new TouchStep("Tap the Yes Button", orderButton, c => c.EmitSignal("pressed")));
@@ -187,8 +187,8 @@ namespace Tutorial
                 }
                 , (c, i) =>
                 {
-                    var c1 = (c as ScrollPage).GetPage(0).GetChild<ItemRect>(0);
-                    c1.ApplyInput(i);
+                    var itemRect = (c as ScrollPage).GetPage(0).GetChild<ItemRect>(0);
+                    itemRect.ApplyInput(i);
                 }
                 , c =>
                 {
