@@ -155,7 +155,7 @@ namespace Tutorial
 
 		public void Swiping(InputEvent @event)
 		{
-			if (IsValid())
+			if (IsCompleted())
 			{
 				return;
 			}
@@ -163,7 +163,7 @@ namespace Tutorial
 			Action?.Invoke(Target, @event);
 		}
 
-		public bool IsValid()
+		public bool IsCompleted()
 		{
 			return Condition(Target);
 		}

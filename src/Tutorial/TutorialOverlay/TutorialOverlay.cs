@@ -126,7 +126,7 @@ namespace Tutorial
 
         public override void _Process(float delta)
         {
-            if ((swipeStep != null && swipeStep.IsValid()) || (swipe3dStep != null && swipe3dStep.IsCompleted() && !swipe3dStep.Pressing))
+            if ((swipeStep != null && swipeStep.IsCompleted()) || (swipe3dStep != null && swipe3dStep.IsCompleted() && !swipe3dStep.Pressing))
             {
                 swipeStep = null;
                 swipe3dStep = null;
