@@ -146,7 +146,7 @@ public sealed class Game : Node
 		{
 			case MainLoop.NotificationWmQuitRequest:
 			case MainLoop.NotificationWmGoBackRequest:
-				OnVirtualMachine_QuitRequest();
+				OnWm_QuitRequest();
 				break;
 			case MainLoop.NotificationApplicationPaused:
 				OnApp_Paused();
@@ -189,7 +189,7 @@ public sealed class Game : Node
 		LevelManager.Current.CalculateOffTimeItemSold();
 	}
 
-	private void OnVirtualMachine_QuitRequest()
+	private void OnWm_QuitRequest()
 	{
 		if (IsNewGame) return;
 
