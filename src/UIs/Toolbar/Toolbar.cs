@@ -157,7 +157,7 @@ public sealed class Toolbar : MarginContainer
 	{
 		_currentTab = tab;
 		Page = toolBarPages.ShowPage(tab);
-		if (State != States.Full && dragDistance > 0.0f - dragForce)
+		if (State != States.Full && dragDistance > -dragForce)
 		{
 			ShowHalf();
 		}
@@ -201,15 +201,15 @@ public sealed class Toolbar : MarginContainer
 			}
 			else if (IsCurrentPageFullStateLocked && State == States.Half && dragPosY < 0.0f)
 			{
-				float dragRate2 = dragPosY * DeltaRateLimit(newSize.y, GetHalfSizePosY().Item1);
-				newSize = new Vector2(Size.x, Size.y - dragRate2);
-				newPosition = new Vector2(Position.x, Position.y + dragRate2);
+				float dragRate = dragPosY * DeltaRateLimit(newSize.y, GetHalfSizePosY().Item1);
+				newSize = new Vector2(Size.x, Size.y - dragRate);
+				newPosition = new Vector2(Position.x, Position.y + dragRate);
 			}
 			Size = newSize;
 			Position = newPosition;
 			dragDistance += dragPosY;
 		}
-		(@event as Godot.Object).Dispose();
+		@event.Dispose();
 	}
 
 	private float DeltaRateLimit(float value, float threshold, float overLimit = 500f)
@@ -222,7 +222,7 @@ public sealed class Toolbar : MarginContainer
 		switch (State)
 		{
 		case States.Minimize:
-			if (dragDistance <= 0.0f - dragForce)
+			if (dragDistance <= -dragForce)
 			{
 				ShowHalf();
 			}
@@ -236,7 +236,7 @@ public sealed class Toolbar : MarginContainer
 			{
 				Minimize();
 			}
-			else if (dragDistance <= 0.0f - dragForce)
+			else if (dragDistance <= -dragForce)
 			{
 				ShowFull();
 			}

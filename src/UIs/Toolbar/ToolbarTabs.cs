@@ -64,16 +64,16 @@ public class ToolbarTabs : HBoxContainer
 
 	private void TabPressed(TabButton tabButton)
 	{
-		foreach (TabButton tabButton2 in tabButtons)
+		foreach (TabButton button in tabButtons)
 		{
-			if (tabButton2.Equals(tabButton))
+			if (button.Equals(tabButton))
 			{
-				tabButton2.Active();
+				button.Active();
 				this.TabChanged?.Invoke(tabButton.Tab);
 			}
 			else
 			{
-				tabButton2.Deactive();
+				button.Deactive();
 			}
 		}
 	}
