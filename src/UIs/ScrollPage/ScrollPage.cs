@@ -72,20 +72,20 @@ public sealed class ScrollPage : VBoxContainer
             return;
         }
 
-        float page = GetPageStart(CurrentPage);
-        float offset = page - scrollContainer.ScrollHorizontal;
+        float currentPageStart = GetPageStart(CurrentPage);
+        float offset = currentPageStart - scrollContainer.ScrollHorizontal;
 
         // Check if need to go to next/previous page
         if (Mathf.Abs(offset) > ScrollThreshold)
         {
-            int page2 = Mathf.Clamp(offset > 0.0f ? CurrentPage - 1 : CurrentPage + 1, 1, PageCount);
-            float pageStart = GetPageStart(page2);
+            int newPage = Mathf.Clamp(offset > 0.0f ? CurrentPage - 1 : CurrentPage + 1, 1, PageCount);
+            float pageStart = GetPageStart(newPage);
             TweenScrollH(ClampedPageStart(pageStart));
-            CurrentPage = page2;
+            CurrentPage = newPage;
         }
         else
         {
-            TweenScrollH(Convert.ToInt32(page));
+            TweenScrollH(Convert.ToInt32(currentPageStart));
         }
 
         ScrollEnded?.Invoke();
