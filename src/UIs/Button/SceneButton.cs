@@ -27,8 +27,6 @@ public class SceneButton : TextureButton
             case LevelManager.Status.Closing: case LevelManager.Status.Closed:
                 Hide();
                 break;
-            default:
-                break;
         }
     }
     

@@ -50,25 +50,25 @@ public sealed class StatusBar : Control
 
 	public void UpdateCashBy(int value)
 	{
-		TweenLabelText(nameof(SetCashText), cash, (cash + value));
+		TweenLabelText(nameof(SetCashText), cash, cash + value);
 		cash += value;
 	}
 
 	public void UpdateCash(int value)
 	{
-		TweenLabelText(nameof(SetCashText), cash, (value));
+		TweenLabelText(nameof(SetCashText), cash, value);
 		cash = value;
 	}
 
 	public void UpdateTicketBy(int value)
 	{
-		TweenLabelText(nameof(SetTicketText), ticket, (ticket + value));
+		TweenLabelText(nameof(SetTicketText), ticket, ticket + value);
 		ticket += value;
 	}
 
 	public void UpdateTicket(int value)
 	{
-		TweenLabelText(nameof(SetTicketText), ticket, (value));
+		TweenLabelText(nameof(SetTicketText), ticket, value);
 		ticket = value;
 	}
 
