@@ -5,18 +5,18 @@ using System.Collections.Generic;
 
 public sealed class ItemReceivedRect : TextureRect
 {
-    private Label name;
+    private Label lblCount;
     private TextureRect icon;
 
     public override void _Ready()
     {
-        name = GetNode<Label>("Count");
+        lblCount = GetNode<Label>("Count");
         icon = GetNode<TextureRect>("Icon");
     }
 
     public void SetItem(Item item, int count)
     {
-        name.Text = item.Tag.HasFlag(Item.Tags.Custom) ? count.ToString() : "x" + (count * Item.MinPurchase);
+        lblCount.Text = item.Tag.HasFlag(Item.Tags.Custom) ? count.ToString() : "x" + (count * Item.MinPurchase);
         icon.Texture = item.Icon;
     }
 }
@@ -64,7 +64,7 @@ public sealed class ReceivedScreen : Panel
             ++count;
             itemPop.Play(0.026f);
         }
-        else if (count > itemCount)
+        else
         {
             animationPlayer.Advance(1.1f);
         }
