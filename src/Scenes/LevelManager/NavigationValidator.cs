@@ -29,11 +29,11 @@ public sealed class NavigationValidator : Spatial
             if(!IsReachable(position.Pos)) numOfFail++;
         }
 
-        bool valid = numOfFail >= allPositions.Length;
+        bool unreachable = numOfFail >= allPositions.Length;
 
-        furniture.Unreachable = valid;
-        furniture.ToggleError(valid);
-        return !valid;
+        furniture.Unreachable = unreachable;
+        furniture.ToggleError(unreachable);
+        return !unreachable;
     }
 
     public bool IsReachable(in Vector3 pos)
