@@ -152,14 +152,14 @@ public sealed class LevelManager : Spatial
             return;
         }
 
-        int offlineDays = Mathf.FloorToInt(Convert.ToSingle(Game.Data.OffTime.TotalSeconds / 20));
-        offlineDays = Mathf.Min(offlineDays, 8000);
+        int numOfTry = Mathf.FloorToInt(Convert.ToSingle(Game.Data.OffTime.TotalSeconds / 20));
+        numOfTry = Mathf.Min(numOfTry, 8000);
 
-        Cart sellers = new Cart();
+        Cart soldItems = new Cart();
         Item memo = Item.NoItem;
         float rateReduction = 0f;
 
-        for (int i = 0; i < offlineDays; i++)
+        for (int i = 0; i < numOfTry; i++)
         {
             var furniture = furnitures[Utils.NextRandInt(0, furnitures.Count-1)];
             var slots = furniture.GetItemSlotsNotEmpty();
@@ -177,21 +177,21 @@ public sealed class LevelManager : Spatial
 
             var (item, amount) = furniture.PickRandomAmount(s.Index);
             memo = item;
-            sellers.AddItem(item, in amount);
+            soldItems.AddItem(item, in amount);
             Game.TaskTracker.ItemSold(item.Name, amount);
         }
 
         foreach (var (item, amount) in tempCart.ToItemEnumerable())
         {
-            sellers.AddItem(item, in amount);
+            soldItems.AddItem(item, in amount);
             Game.TaskTracker.ItemSold(item.Name, amount);
         }
         tempCart.RemoveAll();
 
-        if (sellers.TotalItem <= 0) return;
+        if (soldItems.TotalItem <= 0) return;
         
         InGameUI.SoldItemsDialog.ShowDialog();
-        InGameUI.SoldItemsDialog.SetItems(sellers);
+        InGameUI.SoldItemsDialog.SetItems(soldItems);
     }
 
     private void TryGrowPlant()
@@ -281,8 +281,8 @@ public sealed class LevelManager : Spatial
 
     public bool TempFurnitureInRange(Vector3 pos)
     {
-        var (rightRange, leftRange) = tempFurniture.TestPointsInRange(pos + tempFurniture.Offset);
-        return rightRange & leftRange;
+        var (xInRange, zInRange) = tempFurniture.TestPointsInRange(pos + tempFurniture.Offset);
+        return xInRange & zInRange;
     }
 
     public void SetTempFurniturePosition(Vector3 pos)
@@ -350,12 +350,12 @@ public sealed class LevelManager : Spatial
         timerSpawn.Start();
         var reduce = CustomerCount == 0 ? 0f : (float)CustomerCount / (float)MaxCustomerCount * 0.45f;
         
-        bool Skip()
+        bool ShouldSpawn()
         {
             return GD.Randf() > (0.25f + reduce) - spawnGain || TutorialMode;
         }
         
-        if (Skip() && CustomerCount < MaxCustomerCount && Layout.FurnitureCount > 0)
+        if (ShouldSpawn() && CustomerCount < MaxCustomerCount && Layout.FurnitureCount > 0)
         {
             SpawnCustomer();
             spawnGain = 0f;
