@@ -3,17 +3,17 @@ using Godot;
 public sealed class World3dController : Spatial
 {
     private bool _isPressing;
-    private Camera mainCamera = default!;
-    private RayCast objectPicker = default!;
-    private RayCast groundPicker = default!;
-    public static readonly Vector3 SnapStep = new(0.5f, 0.5f, 0.5f);
+    private Camera mainCamera;
+    private RayCast objectPicker;
+    private RayCast groundPicker;
+    public static readonly Vector3 SnapStep = new(GridSize, GridSize, GridSize);
     private Vector3 _offset = Vector3.Zero;
 
-    private Furniture? dragFurniture;
-    private Furniture? selectedFurniture;
+    private Furniture dragFurniture;
+    private Furniture selectedFurniture;
 
-    private Chunk? preselectChunk;
-    private Chunk? selectedChunk;
+    private Chunk preselectChunk;
+    private Chunk selectedChunk;
 
     public bool Dragging { get; private set; }
 
@@ -159,7 +159,7 @@ public sealed class World3dController : Spatial
         return rayCast.IsColliding();
     }
 
-    public bool GetChunkFromTouch(out Chunk? chunk)
+    public bool GetChunkFromTouch(out Chunk chunk)
     {
         if (CastRayFromTouch(objectPicker))
         {
@@ -172,7 +172,7 @@ public sealed class World3dController : Spatial
         return false;
     }
 
-    public bool TrySelectObject(out Node? selectedObject)
+    public bool TrySelectObject(out Node selectedObject)
     {
         if (CastRayFromTouch(objectPicker))
         {
@@ -213,9 +213,9 @@ public sealed class World3dController : Spatial
 
     private bool SelectThenCompareFurniture()
     {
-        if (TrySelectObject(out var result) && dragFurniture!.Equals(result))
+        if (TrySelectObject(out var result) && dragFurniture.Equals(result))
         {
-            SelectObject((Furniture)result!);
+            SelectObject((Furniture)result);
             return true;
         }
 
