@@ -42,7 +42,7 @@ public sealed class LevelLayout : Spatial
 
     public void LoadLayout()
     {
-        foreach(var info in System.Linq.Enumerable.ToArray(Game.UserLayout.Layout))
+        foreach(var info in Game.UserLayout.Layout.ToArray())
         {
             AddFurniture(info);
             FurnitureCount = GetChildCount();
@@ -120,7 +120,7 @@ public sealed class LevelLayout : Spatial
         return null;
     }
 
-    public System.Collections.Generic.IEnumerable<Furniture> GetFurnitures()
+    public IEnumerable<Furniture> GetFurnitures()
     {
         foreach (Furniture child in GetChildren())
             yield return child;
