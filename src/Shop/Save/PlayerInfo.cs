@@ -12,7 +12,7 @@ public sealed class PlayerInfo : ISaveFile
 
     public event ValueUpdateHandler LevelChanged;
 
-    public event ValueUpdateHandler CashUpdated;
+    public event ValueUpdateHandler CashChanged;
 
     public event ValueUpdateHandler TicketChanged;
 
@@ -37,7 +37,7 @@ public sealed class PlayerInfo : ISaveFile
 
             _cash = value;
             this.IsModified = true;
-            this.CashUpdated?.Invoke(_cash);
+            this.CashChanged?.Invoke(_cash);
         }
     }
 
@@ -129,7 +129,7 @@ public sealed class PlayerInfo : ISaveFile
 
     public void Update()
     {
-        this.CashUpdated?.Invoke(_cash);
+        this.CashChanged?.Invoke(_cash);
         this.TicketChanged?.Invoke(_goldenTicket);
         this.XpChanged?.Invoke(_xp);
         this.LevelChanged?.Invoke(_level);

@@ -24,7 +24,7 @@ public class HarvestEffect : Control
         VisualServer.CanvasItemSetZIndex(GetCanvasItem(), 1);
     }
 
-    public void ShowEffect(int amount, Texture itemIcon, Vector2 startPos, bool notItem, Vector2 offset, float delay = 0)
+    public void ShowEffect(int amount, Texture itemIcon, Vector2 startPos, bool isIngredient, Vector2 offset, float delay = 0)
     {
         icons = new TextureRect[amount];
 
@@ -33,7 +33,7 @@ public class HarvestEffect : Control
             NewIcon(itemIcon, i);
         }
 
-        target = notItem ? tabCraft : tabStock;
+        target = isIngredient ? tabCraft : tabStock;
         Vector2 targetPos = target.RectGlobalPosition + new Vector2(15, 15);
         startPos -= offset;
 

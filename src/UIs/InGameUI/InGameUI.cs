@@ -253,10 +253,10 @@ public sealed class InGameUI : Control
         eff.ShowEffect(type, amount, startPos);
     }
 
-    public void ShowHarvestEffect(int amount, Texture icon, in Vector2 startPos, bool notItem, Vector2 offset)
+    public void ShowHarvestEffect(int amount, Texture icon, in Vector2 startPos, bool isIngredient, Vector2 offset)
     {
         var eff = HarvestEffect.New();
         effectContainer.AddChild(eff);
-        eff.ShowEffect(amount, icon, startPos, notItem, offset);
+        eff.ShowEffect(amount, icon, startPos, isIngredient, offset);
     }
 }

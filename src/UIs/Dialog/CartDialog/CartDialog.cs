@@ -27,7 +27,7 @@ public sealed class CartDialog : BaseDialog
     lblButton = ContentGetNode<Label>("VBox/Footer/HBox/BuyButton/Cost/Label");
     btnClear = ContentGetNode<ToolboxButton>("VBox/Header/ClearButton");
     btnBuy = ContentGetNode<ToolboxButton>("VBox/Footer/HBox/BuyButton");
-    Game.PlayerInfo.CashUpdated += OnPlayerInfo_CashChanged;
+    Game.PlayerInfo.CashChanged += OnPlayerInfo_CashChanged;
   }
 
   private void OnPlayerInfo_CashChanged(float newValue)

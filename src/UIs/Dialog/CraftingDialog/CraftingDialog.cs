@@ -211,7 +211,7 @@ public sealed class CraftingDialog : BaseDialog
         amount: Mathf.Min(addAmount, 20),
         icon: result.Icon,
         startPos: itemResultIcon.RectGlobalPosition,
-        notItem: false,
+        isIngredient: false,
         offset: Vector2.Zero
       );
       HideDialog();

@@ -65,7 +65,7 @@ public sealed class FurniturePurchaseDialog : BaseDialog
 		purchaseRateContainer = ContentGetNode<MarginContainer>("VBox/PurchaseRate");
 		tagsContainer = ContentGetNode<HBoxContainer>("VBox/PurchaseRate/Margin/VBox/Tags");
 		separator2 = ContentGetNode<TextureRect>("VBox/Separator2");
-		Game.PlayerInfo.CashUpdated += OnPlayerInfo_CashChanged;
+		Game.PlayerInfo.CashChanged += OnPlayerInfo_CashChanged;
 	}
 
 	private void OnPlayerInfo_CashChanged(float newValue)

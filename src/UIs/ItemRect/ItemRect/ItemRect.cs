@@ -40,7 +40,7 @@ public sealed class ItemRect : ItemRectBase
         float rate = Furniture.GetRate(metaData, item);
         purchaseRate.Visible = rate != 0f;
         lblRate.Text = string.Format("{0:+#;-#;0}%", rate * 100f);
-        purchaseRate.SelfModulate = rate >= 0f ? RateDisplay.Positive : RateDisplay.Negetive;
+        purchaseRate.SelfModulate = rate >= 0f ? RateDisplay.Positive : RateDisplay.Negative;
     }
 
     protected override void BodyPressed()

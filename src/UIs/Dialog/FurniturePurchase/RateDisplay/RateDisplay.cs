@@ -8,7 +8,7 @@ public sealed class RateDisplay : PanelContainer
 
 	public static readonly Color Positive = new Color("45CD3C");
 
-	public static readonly Color Negetive = new Color("E94621");
+	public static readonly Color Negative = new Color("E94621");
 
 	private float rate;
 
@@ -18,7 +18,7 @@ public sealed class RateDisplay : PanelContainer
 	{
 		label = GetNode<Label>("Label");
 		label.Text = $"{rate * 100f:+#;-#;0}%";
-		SelfModulate = (rate >= 0f) ? Positive : Negetive;
+		SelfModulate = (rate >= 0f) ? Positive : Negative;
 	}
 
 	public static RateDisplay New(float rate)
