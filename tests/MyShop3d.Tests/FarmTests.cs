@@ -11,7 +11,7 @@ public class FarmTests
         var host = Host.Shop();
         var farmButton = InGameUI.Current.GetNode<SceneButton>("SceneButton");
         Assert.False(farmButton.Visible);
-        LevelManager.Current.OpenShop(); // the Farm button shows while the shop is open (opening: issue on running the shop)
+        LevelManager.Current.OpenShop(); // the Farm button shows while the shop is open
         Assert.True(farmButton.Visible);
         farmButton.EmitSignal("pressed");
         Assert.True(LevelManager.Current.InFarmLand);

@@ -6,7 +6,7 @@ using Godot;
 using Xunit;
 using File = System.IO.File;
 
-// Issue 9: the Cash tab (billing, rewarded ads), the ads of other dialogs, crash reports, the settings menu and the rating dialog.
+// The Cash tab (billing, rewarded ads), the ads of other dialogs, crash reports, the settings menu and the rating dialog.
 public class ServicesTests
 {
     private static TabPageCash CashPage() =>

@@ -6,7 +6,7 @@ using Godot;
 using Xunit;
 using Task = GameTasks.Task;
 
-// Issue 8: daily tasks, bonus box and reset, beginner tasks, rewards, XP and levels.
+// Daily tasks, bonus box and reset, beginner tasks, rewards, XP and levels.
 public class TaskTests
 {
     private static TabPageTasks Page => TabPageTasks.Current;
