@@ -19,7 +19,6 @@ namespace Godot
             this.a = a;
         }
 
-        // "RRGGBB" or "AARRGGBB", with or without a leading '#', as Godot 3 reads them.
         public Color(Color c, float a)
         {
             r = c.r;
@@ -28,6 +27,7 @@ namespace Godot
             this.a = a;
         }
 
+        // "RRGGBB" or "AARRGGBB", with or without a leading '#', as Godot 3 reads them.
         public Color(string rgba)
         {
             if (rgba.Length == 0)

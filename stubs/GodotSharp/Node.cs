@@ -94,7 +94,7 @@ namespace Godot
             if (string.IsNullOrEmpty(p))
                 throw new NullReferenceException($"Node not found: \"\" (relative to \"{Name}\").");
 
-            Node node = p.StartsWith("/") ? GetTree().RootNode : this;
+            Node node = p.StartsWith("/") ? GetTree().Root : this;
             var parts = p.Trim('/').Split('/');
             for (int i = 0; i < parts.Length; i++)
             {
@@ -205,18 +205,16 @@ namespace Godot
         private void EnterTree(SceneTree tree)
         {
             var nodes = SelfAndDescendants().ToArray();
-            foreach (var n in nodes)
+            foreach (var node in nodes)
             {
-                n._tree = tree;
-                var node = n;
+                node._tree = tree;
                 Guard(node._EnterTree);
                 tree.EmitSignal("node_added", node);
             }
-            foreach (var n in Enumerable.Reverse(nodes))
+            foreach (var node in Enumerable.Reverse(nodes))
             {
-                if (n._ready || !n.IsInsideTree()) continue;
-                n._ready = true;
-                var node = n;
+                if (node._ready || !node.IsInsideTree()) continue;
+                node._ready = true;
                 Guard(node._Ready);
                 node.EmitSignal("ready");
             }
@@ -226,9 +224,8 @@ namespace Godot
         private Node[] ExitTree()
         {
             var nodes = Enumerable.Reverse(SelfAndDescendants()).ToArray();
-            foreach (var n in nodes)
+            foreach (var node in nodes)
             {
-                var node = n;
                 Guard(node._ExitTree);
                 node._tree = null;
             }

@@ -22,8 +22,6 @@ namespace Godot
 
         public Viewport Root { get; }
 
-        internal Node RootNode => Root;
-
         public bool Quitting { get; private set; }
 
         internal float FrameDelta { get; private set; }
