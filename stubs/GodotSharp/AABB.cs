@@ -3,8 +3,6 @@ namespace Godot
 {
     public struct AABB
     {
-        public Vector3 Position { get; set; }
-
         public Vector3 Size { get; set; }
     }
 }

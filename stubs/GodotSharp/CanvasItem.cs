@@ -145,28 +145,16 @@ namespace Godot
     public class BaseButton : Control
     {
         public bool Disabled { get; set; }
-
-        public bool Pressed { get; set; }
     }
 
-    public class Button : BaseButton
-    {
-        public string Text { get; set; } = string.Empty;
-
-        public Texture Icon { get; set; }
-    }
+    public class Button : BaseButton { }
 
     public class ToolButton : Button { }
 
-    public class TextureButton : BaseButton
-    {
-        public Texture TextureNormal { get; set; }
-    }
+    public class TextureButton : BaseButton { }
 
     public class Range : Control
     {
-        public double MinValue { get; set; }
-
         public double MaxValue { get; set; } = 100;
 
         public double Value { get; set; }

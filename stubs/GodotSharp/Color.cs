@@ -129,8 +129,6 @@ namespace Godot
             }
         }
 
-        public float v => Math.Max(r, Math.Max(g, b));
-
         public static Color FromHsv(float hue, float saturation, float value, float alpha = 1.0f)
         {
             if (saturation == 0f)
@@ -163,22 +161,6 @@ namespace Godot
                     return new Color(value, p, q, alpha);
             }
         }
-
-        public static Color operator +(Color left, Color right) => new Color(left.r + right.r, left.g + right.g, left.b + right.b, left.a + right.a);
-
-        public static Color operator -(Color left, Color right) => new Color(left.r - right.r, left.g - right.g, left.b - right.b, left.a - right.a);
-
-        public static Color operator *(Color color, float scale) => new Color(color.r * scale, color.g * scale, color.b * scale, color.a * scale);
-
-        public static Color operator *(float scale, Color color) => new Color(color.r * scale, color.g * scale, color.b * scale, color.a * scale);
-
-        public static Color operator *(Color left, Color right) => new Color(left.r * right.r, left.g * right.g, left.b * right.b, left.a * right.a);
-
-        public static Color operator /(Color color, float scale) => new Color(color.r / scale, color.g / scale, color.b / scale, color.a / scale);
-
-        public static bool operator ==(Color left, Color right) => left.Equals(right);
-
-        public static bool operator !=(Color left, Color right) => !left.Equals(right);
 
         public override bool Equals(object obj) => obj is Color other && Equals(other);
 

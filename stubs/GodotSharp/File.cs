@@ -31,8 +31,6 @@ namespace Godot
 
         public bool FileExists(string path) => System.IO.File.Exists(Globalize(path));
 
-        public Error Open(string path, ModeFlags flags) => OpenWith(path, flags, null);
-
         // AES with a key from the password; a file written with another password does not open.
         public Error OpenEncryptedWithPass(string path, ModeFlags modeFlags, string pass)
             => OpenWith(path, modeFlags, SHA256.HashData(Encoding.UTF8.GetBytes(pass)));

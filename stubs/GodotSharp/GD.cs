@@ -38,16 +38,6 @@ namespace Godot
             lock (Rng) return Rng.Randf();
         }
 
-        public static uint Randi()
-        {
-            lock (Rng) return Rng.Randi();
-        }
-
-        public static void Randomize()
-        {
-            lock (Rng) Rng.Randomize();
-        }
-
         // The engine's hash of a value: for a string, the same in every run (djb2 over its characters).
         public static int Hash(object var)
         {

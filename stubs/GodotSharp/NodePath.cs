@@ -10,8 +10,6 @@ namespace Godot
             _path = path ?? string.Empty;
         }
 
-        public bool IsEmpty() => _path.Length == 0;
-
         public override string ToString() => _path;
 
         public static implicit operator NodePath(string path) => new NodePath(path);

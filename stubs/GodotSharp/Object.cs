@@ -75,12 +75,6 @@ namespace Godot
 
         public virtual void _Notification(int what) { }
 
-        public void Free()
-        {
-            if (this is Node node) node.FreeNode();
-            else Freed = true;
-        }
-
         public void Dispose()
         {
             if (this is not Node) Freed = true;

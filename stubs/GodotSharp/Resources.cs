@@ -113,8 +113,6 @@ namespace Godot
         public enum FlagsEnum : uint { Mipmaps = 1, Repeat = 2, Filter = 4, Default = 7 }
 
         public uint Flags { get; set; } = (uint)FlagsEnum.Default;
-
-        public virtual Vector2 GetSize() => Vector2.Zero;
     }
 
     public class StreamTexture : Texture { }

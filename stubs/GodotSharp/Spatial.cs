@@ -98,10 +98,7 @@ namespace Godot
 
     public class SpriteBase3D : GeometryInstance { }
 
-    public class Sprite3D : SpriteBase3D
-    {
-        public Texture Texture { get; set; }
-    }
+    public class Sprite3D : SpriteBase3D { }
 
     public class Label3D : GeometryInstance
     {
@@ -212,21 +209,11 @@ namespace Godot
 
         public float VolumeDb { get; set; }
 
-        public bool Playing { get; private set; }
-
-        public void Play(float fromPosition = 0f) => Playing = true;
-
-        public void Stop() => Playing = false;
+        public void Play(float fromPosition = 0f) { }
     }
 
     public class AudioStreamPlayer3D : Spatial
     {
-        public AudioStream Stream { get; set; }
-
-        public bool Playing { get; private set; }
-
-        public void Play(float fromPosition = 0f) => Playing = true;
-
-        public void Stop() => Playing = false;
+        public void Play(float fromPosition = 0f) { }
     }
 }

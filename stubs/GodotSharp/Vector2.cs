@@ -30,21 +30,9 @@ namespace Godot
 
         public static Vector2 operator -(Vector2 left, Vector2 right) => new Vector2(left.x - right.x, left.y - right.y);
 
-        public static Vector2 operator -(Vector2 vec) => new Vector2(-vec.x, -vec.y);
-
         public static Vector2 operator *(Vector2 vec, float scale) => new Vector2(vec.x * scale, vec.y * scale);
 
-        public static Vector2 operator *(float scale, Vector2 vec) => new Vector2(vec.x * scale, vec.y * scale);
-
-        public static Vector2 operator *(Vector2 left, Vector2 right) => new Vector2(left.x * right.x, left.y * right.y);
-
         public static Vector2 operator /(Vector2 vec, float divisor) => new Vector2(vec.x / divisor, vec.y / divisor);
-
-        public static Vector2 operator /(Vector2 vec, Vector2 divisorv) => new Vector2(vec.x / divisorv.x, vec.y / divisorv.y);
-
-        public static bool operator ==(Vector2 left, Vector2 right) => left.Equals(right);
-
-        public static bool operator !=(Vector2 left, Vector2 right) => !left.Equals(right);
 
         public override bool Equals(object obj) => obj is Vector2 other && Equals(other);
 

@@ -52,17 +52,9 @@ namespace Godot
 
         public static Vector3 operator -(Vector3 left, Vector3 right) => new Vector3(left.x - right.x, left.y - right.y, left.z - right.z);
 
-        public static Vector3 operator -(Vector3 vec) => new Vector3(-vec.x, -vec.y, -vec.z);
-
         public static Vector3 operator *(Vector3 vec, float scale) => new Vector3(vec.x * scale, vec.y * scale, vec.z * scale);
 
         public static Vector3 operator *(float scale, Vector3 vec) => new Vector3(vec.x * scale, vec.y * scale, vec.z * scale);
-
-        public static Vector3 operator *(Vector3 left, Vector3 right) => new Vector3(left.x * right.x, left.y * right.y, left.z * right.z);
-
-        public static Vector3 operator /(Vector3 vec, float divisor) => new Vector3(vec.x / divisor, vec.y / divisor, vec.z / divisor);
-
-        public static Vector3 operator /(Vector3 vec, Vector3 divisorv) => new Vector3(vec.x / divisorv.x, vec.y / divisorv.y, vec.z / divisorv.z);
 
         public static bool operator ==(Vector3 left, Vector3 right) => left.Equals(right);
 

@@ -91,8 +91,6 @@ namespace Godot
     {
         public int ButtonIndex { get; set; }
 
-        public Vector2 Position { get; set; }
-
         public bool Pressed { get; set; }
     }
 
