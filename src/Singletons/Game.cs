@@ -109,7 +109,7 @@ public sealed class Game : Node
 
 		loadingScreen.CallDeferred("SetProgress", 100);
 
-		if (IsNewGame == false)
+		if (!IsNewGame)
 			CallDeferred(nameof(StartGame));
 		else
 			CallDeferred(nameof(Setup));
@@ -140,7 +140,7 @@ public sealed class Game : Node
 
 	public override void _Notification(int what)
 	{
-		if (GameStarted == false) return;
+		if (!GameStarted) return;
 		
 		switch (what)
 		{
@@ -235,7 +235,7 @@ public sealed class Game : Node
 
 	private void CancelAllNotification()
 	{
-		if (notification == false) return;
+		if (!notification) return;
 		
 		foreach (var id in Data.NotificationIds)
 			AndroidServices.CancelNotification(id);
@@ -248,7 +248,7 @@ public sealed class Game : Node
 	{
 		if (IsNewGame) return;
 
-		if (notification == false) return;
+		if (!notification) return;
 
 		int notifId = 100;
 		foreach (var order in OrderList.Orders)

@@ -72,7 +72,7 @@ public sealed class ShelfDuos : Furniture
     {
         var m1 = MeshInstanceArrays[slot.Index * 2];
         var m2 = MeshInstanceArrays[slot.Index * 2 + 1];
-        var r = (float)slot.Quantity / (float)slot.MaxQuantity;
+        var r = (float)slot.Quantity / slot.MaxQuantity;
         var count = Mathf.CeilToInt(m1.MaxInstanceCount * r);
         m1.SetInstanceCount(count);
         m2.SetInstanceCount(count);

@@ -348,7 +348,7 @@ public sealed class LevelManager : Spatial
     {
         timerSpawn.WaitTime = Utils.NextRandFloat(4.5f, 9.5f);
         timerSpawn.Start();
-        var reduce = CustomerCount == 0 ? 0f : (float)CustomerCount / (float)MaxCustomerCount * 0.45f;
+        var reduce = CustomerCount == 0 ? 0f : (float)CustomerCount / MaxCustomerCount * 0.45f;
         
         bool ShouldSpawn()
         {

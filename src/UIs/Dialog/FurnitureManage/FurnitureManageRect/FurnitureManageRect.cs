@@ -46,7 +46,7 @@ public sealed class FurnitureManageRect : Control
 
 	private void SetPrice(int basePrice, int level)
 	{
-		price = System.Convert.ToInt32((float)basePrice * 0.3f + (float)(level * 100));
+		price = System.Convert.ToInt32(basePrice * 0.3f + level * 100);
 		lblPrice.Text = price.ToString("N0");
 	}
 

@@ -36,8 +36,8 @@ public sealed class ItemPriceRect : NinePatchRect
 		SetItemName(item.Name);
 		int unitPrice = Market.UnitPriceOf(item);
 		int oldUnitPrice = Market.UnitPriceOf(item, Game.Data.MarketSeedOld);
-		float itemPrice = System.MathF.Round((float)unitPrice / (float)Item.MinPurchase, 2);
-		float oldItemPrice = System.MathF.Round((float)oldUnitPrice / (float)Item.MinPurchase, 2);
+		float itemPrice = System.MathF.Round((float)unitPrice / Item.MinPurchase, 2);
+		float oldItemPrice = System.MathF.Round((float)oldUnitPrice / Item.MinPurchase, 2);
 		lblPrice.Text = string.Format("{0:0.00}", itemPrice);
 		priceIcon.Texture = GetPriceIcon(itemPrice, oldItemPrice);
 	}
