@@ -23,7 +23,7 @@ public sealed class MiniShop : Spatial, ILevelScene
     private static readonly float DoorOpenTime = 0.5f;
 
     // The shop's floor: customers walk x -1.1..1.6, z -1.6..1.6 (Customer.WalkToRandomLocation), and the tutorial's
-    // red area is at x -2 (Tutorial.cs); LevelManager.InRange takes one range for both axes.
+    // red area is at x -2 (TutorialList.cs); LevelManager.InRange takes one range for both axes.
     public float MinPlaceableRange => -2f;
     public float MaxPlaceableRange => 1.6f;
 
