@@ -305,14 +305,14 @@ public abstract class Customer : KinematicBody
 
         int counter = 0;
         bool picked = false;
-        var taken = furniture.GetItemSlotsNotEmpty();
+        var slots = furniture.GetItemSlotsNotEmpty();
         ItemSlots.Slot slot;
         float rate;
 
         do
         {
             counter++;
-            slot = taken[Utils.NextRandInt(0, taken.Length - 1)];
+            slot = slots[Utils.NextRandInt(0, slots.Length - 1)];
             rate = Cart.GetQuantity(slot.Item.Name) * 0.25f - slot.Rate;
 
             if (GD.Randf() <= 1f - Mathf.Min(rate, 0.95f))
@@ -437,15 +437,15 @@ public abstract class Customer : KinematicBody
     public void NextDestination()
     {
         int counter = 0;
-        Furniture aux = LevelManager.Layout.GetRandomDestination();
+        Furniture destination = LevelManager.Layout.GetRandomDestination();
 
-        if (aux == null)
+        if (destination == null)
         {
             Bill();
             return;
         }
 
-        while (visited.Contains(aux))
+        while (visited.Contains(destination))
         {
             counter++;
 
@@ -461,10 +461,10 @@ public abstract class Customer : KinematicBody
                 return;
             }
 
-            aux = LevelManager.Layout.GetRandomDestination();
+            destination = LevelManager.Layout.GetRandomDestination();
         }
 
-        furniture = aux;
+        furniture = destination;
         furniture.CallDeferred("RequestPosition", this);
     }
 

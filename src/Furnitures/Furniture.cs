@@ -245,9 +245,9 @@ public abstract class Furniture : Spatial
         }
     }
 
-    void TweenRotationY(float rY)
+    void TweenRotationY(float degrees)
     {
-        float angle = ToRightAngleRad(Mathf.Rad2Deg(Rotation.y) + rY);
+        float angle = ToRightAngleRad(Mathf.Rad2Deg(Rotation.y) + degrees);
         tween.InterpolateProperty(this, "rotation", null,
             new Vector3(0, angle, 0), 0.15f, Tween.TransitionType.Cubic, Tween.EaseType.Out);
         tween.Start();
@@ -279,10 +279,8 @@ public abstract class Furniture : Spatial
 
         float attractRate = 0;
         var tags = item.Tag.GetUniqueFlags();
-        foreach (var pair in metaData.PurchaseRate.Rates)
+        foreach (var (tag, rate) in metaData.PurchaseRate.Rates)
         {
-            var (tag, rate) = pair;
-
             foreach (var t in tags)
             {
                 if (t == Item.Tags.None || !tag.HasFlag(t)) continue;
@@ -342,9 +340,9 @@ public abstract class Furniture : Spatial
 
         public int GetTotalSpace(int level, int slot)
         {
-            int GetLevel(int i, int index)
+            int GetSpace(int i)
             {
-                var (c, s0, s1, s2, s3) = slotLevel[i];
+                var (_, s0, s1, s2, s3) = slotLevel[i];
 
                 if(slot == 0) return s0;
                 else if(slot == 1) return s1;
@@ -356,7 +354,7 @@ public abstract class Furniture : Spatial
             level = Mathf.Min(level, slotLevel.Length + 1);
             for (int i = 0; i < level - 1; ++i)
             {
-                total += GetLevel(i, slot);
+                total += GetSpace(i);
             }
 
             return total;
@@ -367,7 +365,7 @@ public abstract class Furniture : Spatial
             (int, int, int, int) value = (0, 0, 0, 0);
             for (int i = 0; i < level-1; ++i)
             {
-                var (c, slot0, slot1, slot2, slot3) = slotLevel[i];
+                var (_, slot0, slot1, slot2, slot3) = slotLevel[i];
                 value.Item1 += slot0;
                 value.Item2 += slot1;
                 value.Item3 += slot2;

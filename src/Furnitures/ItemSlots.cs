@@ -59,7 +59,7 @@ public sealed class ItemSlots
     {
         foreach (var slot in _slots)
         {
-            if(slot.Item != Item.NoItem ? (slot.Item.Tag & Item.Tags.Ingredient) == 0 : false)
+            if(slot.Item != Item.NoItem && (slot.Item.Tag & Item.Tags.Ingredient) == 0)
             {
                 LevelManager.PlacedItems.RemovePlaced(slot.Item.Name);
                 Game.Inventory.AddItemQuantity(slot.Item.Name, slot.Quantity);
@@ -75,17 +75,17 @@ public sealed class ItemSlots
 
     public void ReleaseEvents()
     {
-        var ItemChangedEvent = ItemChanged?.GetInvocationList();
-        var ItemQuantityChangedEvent = ItemQuantityChanged?.GetInvocationList();
+        var itemChangedHandlers = ItemChanged?.GetInvocationList();
+        var itemQuantityChangedHandlers = ItemQuantityChanged?.GetInvocationList();
 
 
-        if (ItemChangedEvent != null)
-            foreach (var m in ItemChangedEvent)
-                ItemChanged -= m as ItemChangedHandler;
+        if (itemChangedHandlers != null)
+            foreach (var handler in itemChangedHandlers)
+                ItemChanged -= handler as ItemChangedHandler;
 
-        if (ItemQuantityChangedEvent != null)
-            foreach (var m in ItemQuantityChangedEvent)
-                ItemQuantityChanged -= m as ItemQuantityChangedHandler;
+        if (itemQuantityChangedHandlers != null)
+            foreach (var handler in itemQuantityChangedHandlers)
+                ItemQuantityChanged -= handler as ItemQuantityChangedHandler;
    }
 
     private float GetRate(Item item)
@@ -127,7 +127,7 @@ public sealed class ItemSlots
 
         public int FillQuantity => MaxQuantity - Quantity; 
 
-        public int MaxQuantity => Mathf.FloorToInt(MaxSize / _item.Space);
+        public int MaxQuantity => MaxSize / _item.Space;
         public int Size { get; private set; }
         public int MaxSize => _maxSizeBase + _itemSlots.GetSizeByLevel(Index);
         public float Rate { get; private set; }
@@ -157,21 +157,21 @@ public sealed class ItemSlots
 
         public bool HasItem()
         {
-            return Item != null ? Item != Item.NoItem : false;
+            return Item != null && Item != Item.NoItem;
         }
 
         public int TryGetItemBy(int amount)
         {
             var taken = Mathf.CeilToInt((float)amount / Item.Space);
-            var result = Quantity - taken;
-            if (result < 0)
+            var remaining = Quantity - taken;
+            if (remaining < 0)
             {
                 Quantity = 0;
-                return taken + result;
+                return taken + remaining;
             }
             else
             {
-                Quantity = result;
+                Quantity = remaining;
                 return taken;
             }
         }

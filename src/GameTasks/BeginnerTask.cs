@@ -4,9 +4,9 @@ namespace GameTasks
 {
     public class BeginnerTask
     {
-        private TaskTracker tracker;
+        private Tracker tracker;
 
-        public delegate bool TaskTracker();
+        public delegate bool Tracker();
 
         public event Action TaskCompleted;
 
@@ -16,7 +16,7 @@ namespace GameTasks
 
         public Rewards TaskRewards { get; }
 
-        public BeginnerTask(int id, string description, Rewards rewards, TaskTracker tracker)
+        public BeginnerTask(int id, string description, Rewards rewards, Tracker tracker)
         {
             this.Id = id;
             this.Description = description;

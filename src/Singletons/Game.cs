@@ -13,12 +13,12 @@ public sealed class Game : Node
 
 	public static GameData Data { get; private set; }
 	public static GameSettings Settings { get; private set; }
-	public static global::Inventory Inventory { get; private set; }
-	public static global::PlayerInfo PlayerInfo { get; private set; }
-	public static global::UserLayout UserLayout { get; private set; }
-	public static global::OrderList OrderList { get; private set; }
+	public static Inventory Inventory { get; private set; }
+	public static PlayerInfo PlayerInfo { get; private set; }
+	public static UserLayout UserLayout { get; private set; }
+	public static OrderList OrderList { get; private set; }
 	public static ChunkInfo Chunks { get; private set; }
-	public static global::Stats Stats { get; private set; }
+	public static Stats Stats { get; private set; }
 
 	public static AndroidServices AndroidServices { get; private set; }
 	public static AdMob AdMob { get; private set; }
@@ -200,7 +200,7 @@ public sealed class Game : Node
 	{
 		using (var file = new File())
 		{
-			if (!file.FileExists("user://" + GameData.DefaultName))
+			if (!file.FileExists(ISaveFile.UserDirectory + GameData.DefaultName))
 			{
 				NewGame();
 				return;
@@ -209,12 +209,12 @@ public sealed class Game : Node
 			//Loading Files
 			Data = LoadFile<GameData>(GameData.DefaultName, EncryptPass);
 			Settings = LoadFile<GameSettings>(GameSettings.DefaultName, EncryptPass);
-			Inventory = LoadFile<global::Inventory>(global::Inventory.DefaultName, EncryptPass);
-			PlayerInfo = LoadFile<global::PlayerInfo>(global::PlayerInfo.DefaultName, EncryptPass);
-			UserLayout = LoadFile<global::UserLayout>(global::UserLayout.DefaultName, EncryptPass);
+			Inventory = LoadFile<Inventory>(Inventory.DefaultName, EncryptPass);
+			PlayerInfo = LoadFile<PlayerInfo>(PlayerInfo.DefaultName, EncryptPass);
+			UserLayout = LoadFile<UserLayout>(UserLayout.DefaultName, EncryptPass);
 			Chunks = LoadFile<ChunkInfo>(ChunkInfo.DefaultName, EncryptPass);
-			OrderList = LoadFile<global::OrderList>(global::OrderList.DefaultName, EncryptPass);
-			Stats = LoadFile<global::Stats>(global::Stats.DefaultName, EncryptPass);
+			OrderList = LoadFile<OrderList>(OrderList.DefaultName, EncryptPass);
+			Stats = LoadFile<Stats>(Stats.DefaultName, EncryptPass);
 			TaskTracker = LoadFile<GameTasks.TaskTracker>(GameTasks.TaskTracker.DefaultName, EncryptPass, TypeNameHandling.Objects);
 
 			Market.Seed = Data.MarketSeed;
@@ -270,11 +270,11 @@ public sealed class Game : Node
 		IsNewGame = true;
 		Data = new GameData();
 		Settings = new GameSettings();
-		PlayerInfo = new global::PlayerInfo();
-		Inventory = new global::Inventory();
-		UserLayout = new global::UserLayout();
-		OrderList = new global::OrderList();
-		Stats = new global::Stats();
+		PlayerInfo = new PlayerInfo();
+		Inventory = new Inventory();
+		UserLayout = new UserLayout();
+		OrderList = new OrderList();
+		Stats = new Stats();
 		Chunks = new ChunkInfo();
 		TaskTracker = new GameTasks.TaskTracker();
 	}
@@ -317,8 +317,8 @@ public sealed class Game : Node
 		{
 			var dataStr = string.Empty;
 
-			if (data is UserLayout)
-				dataStr = (data as UserLayout).ToJson();
+			if (data is UserLayout layout)
+				dataStr = layout.ToJson();
 			else
 				dataStr = JsonConvert.SerializeObject(data, 
 					Formatting.None, 
@@ -333,7 +333,7 @@ public sealed class Game : Node
 	{
 		var file = new File();
 
-		file.OpenEncryptedWithPass("user://" + fileName, File.ModeFlags.Read, pass);
+		file.OpenEncryptedWithPass(ISaveFile.UserDirectory + fileName, File.ModeFlags.Read, pass);
 
 		if (file.IsOpen())
 		{

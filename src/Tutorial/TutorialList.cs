@@ -144,12 +144,11 @@ namespace Tutorial
         {
             var tutorial = new Tutorial("Check and receive your order.");
             Tutorials.Add(tutorial);
-            var toolbar = InGameUI.Toolbar;
 
             tutorial.AddStep(new RelativeTouchStep("Tap the Order Button", InGameUI.PendingOrders, c => c.GetChild<Control>(2), c => c.EmitSignal("pressed")));
 
-            var receivedOrderButton = InGameUI.OrderDetailsDialog.GetNode<Control>("DialogContainer/ContentContainer/VBox/Buttons/ArriveNowButton");
-            tutorial.AddStep(new TouchStep("Use golden tickets to speed up your order", receivedOrderButton, c => c.EmitSignal("pressed")));
+            var arriveNowButton = InGameUI.OrderDetailsDialog.GetNode<Control>("DialogContainer/ContentContainer/VBox/Buttons/ArriveNowButton");
+            tutorial.AddStep(new TouchStep("Use golden tickets to speed up your order", arriveNowButton, c => c.EmitSignal("pressed")));
 
             tutorial.AddStep(new RelativeTouchStep("Tap the Order Button", InGameUI.PendingOrders, c => c.GetChild<Control>(2), c => c.EmitSignal("pressed")));
 

@@ -14,7 +14,7 @@ public sealed class CameraController : Spatial
     private Camera cameraPick;
     private ViewportContainer viewportOverlay;
 
-    private Vector2 _medianPoint = Vector2.Zero;
+    private Vector2 _centerPoint = Vector2.Zero;
     private Vector3 _nextRotation = Vector3.Zero;
 
     private bool _pressing;
@@ -53,12 +53,12 @@ public sealed class CameraController : Spatial
 
     public void ApplyInput(InputEvent @event)
     {
-        if (@event is InputEventScreenTouch eventPressed && eventPressed.Pressed)
+        if (@event is InputEventScreenTouch touch && touch.Pressed)
         {
             _pressing = true;
-            _touches.TryAdd(eventPressed.Index, eventPressed.Position);
+            _touches.TryAdd(touch.Index, touch.Position);
         }
-        else if (@event is InputEventScreenTouch && !((InputEventScreenTouch) @event).Pressed)
+        else if (@event is InputEventScreenTouch { Pressed: false })
         {
             _touches.Clear();
             _pressing = false;
@@ -66,7 +66,7 @@ public sealed class CameraController : Spatial
         else if (@event is InputEventScreenDrag eventDrag && _pressing && !LevelManager.World3dController.Dragging)
         {
             _touches[eventDrag.Index] = eventDrag.Position;
-            UpdateMedianPoint();
+            UpdateCenterPoint();
             PinchZoom();
             RotateView(eventDrag.Relative.x);
         }
@@ -99,14 +99,14 @@ public sealed class CameraController : Spatial
 
     public Vector2 UnprojectPosition(Vector3 position) => cameraPick.UnprojectPosition(position);
 
-    private void UpdateMedianPoint()
+    private void UpdateCenterPoint()
     {
-        Vector2 addition = Vector2.Zero;
+        Vector2 sum = Vector2.Zero;
         foreach (var touch in _touches)
         {
-            addition += touch.Value;
+            sum += touch.Value;
         }
-        _medianPoint = addition / _touches.Count;
+        _centerPoint = sum / _touches.Count;
     }
 
     private void PinchZoom()
@@ -118,10 +118,10 @@ public sealed class CameraController : Spatial
         }
         _prevRadius = _radius;
         if (!_touches.TryGetValue(0, out var firstTouch)) return;
-        _radius = (firstTouch - _medianPoint).Length();
+        _radius = (firstTouch - _centerPoint).Length();
         if (_prevRadius == 0f) return;
-        var RadiusChange = (_prevRadius - _radius) / _prevRadius;
-        var newFov = cameraMain.Fov + RadiusChange * 25f;
+        var radiusChange = (_prevRadius - _radius) / _prevRadius;
+        var newFov = cameraMain.Fov + radiusChange * 25f;
         cameraMain.Fov = Mathf.Clamp(newFov, minCamFov, maxCamFov);
         cameraPick.Fov = cameraFx.Fov = cameraMain.Fov;
     }
@@ -135,16 +135,16 @@ public sealed class CameraController : Spatial
     private void HideWall()
     {
         var angle = Mathf.Rad2Deg(Utils.WrapTauSigned(in _nextRotation.y));
-        var Level = LevelManager.Current.Scene;
-        Level.WallA.Visible = !(angle > 135f) && !(angle < -45f);
-        Level.WallB.Visible = (!(angle > 45f) || !(angle < 180f)) && (!(angle > -180f) || !(angle < -135f));
-        Level.WallC.Visible = !(angle > -45f) || !(angle < 135f);
-        Level.WallD.Visible = !(angle > -135f) || !(angle < 45f);
-        Level.CornerA.Visible = Level.WallA.Visible && Level.WallB.Visible;
-        Level.CornerB.Visible = Level.WallB.Visible && Level.WallC.Visible;
-        Level.CornerC.Visible = Level.WallC.Visible && Level.WallD.Visible;
-        Level.CornerD.Visible = Level.WallD.Visible && Level.WallA.Visible;
-        Level.DoorFrame.Visible = Level.WallA.Visible;
+        var scene = LevelManager.Current.Scene;
+        scene.WallA.Visible = !(angle > 135f) && !(angle < -45f);
+        scene.WallB.Visible = (!(angle > 45f) || !(angle < 180f)) && (!(angle > -180f) || !(angle < -135f));
+        scene.WallC.Visible = !(angle > -45f) || !(angle < 135f);
+        scene.WallD.Visible = !(angle > -135f) || !(angle < 45f);
+        scene.CornerA.Visible = scene.WallA.Visible && scene.WallB.Visible;
+        scene.CornerB.Visible = scene.WallB.Visible && scene.WallC.Visible;
+        scene.CornerC.Visible = scene.WallC.Visible && scene.WallD.Visible;
+        scene.CornerD.Visible = scene.WallD.Visible && scene.WallA.Visible;
+        scene.DoorFrame.Visible = scene.WallA.Visible;
     }
 
     internal void WrapRotation()

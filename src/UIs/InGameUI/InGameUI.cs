@@ -70,11 +70,11 @@ public sealed class InGameUI : Control
         StatusBar.MenuButtonPressed += gameMenuDialog.ShowDialog;
         StatusBar.CashPlusButtonPressed += () => 
         {
-            Toolbar.ShowTab(global::Toolbar.Tabs.Cash);
+            Toolbar.ShowTab(Toolbar.Tabs.Cash);
         };
         StatusBar.TicketPlusButtonPressed += () =>
         {
-            Toolbar.ShowTab(global::Toolbar.Tabs.Cash);
+            Toolbar.ShowTab(Toolbar.Tabs.Cash);
             Toolbar.ShowFull();
         };
 

@@ -17,7 +17,7 @@ public sealed class PendingOrders : VBoxContainer
         LoadOrders();
         CartUpdated();
     }
-    private void OnInventory_UserCartUpdated(string item, int newQty)
+    private void OnInventory_UserCartUpdated(string name, int newQty)
     {
         CartUpdated();
     }

@@ -153,11 +153,11 @@ public sealed class CraftingDialog : BaseDialog
 
   private bool TryCraft()
   {
-    Dictionary<Item, int> temp = new Dictionary<Item, int>(itemsAmount);
-    MinusItemAmount(item1, temp);
-    MinusItemAmount(item2, temp);
-    MinusItemAmount(item3, temp);
-    foreach (var count in temp.Values)
+    Dictionary<Item, int> remaining = new Dictionary<Item, int>(itemsAmount);
+    MinusItemAmount(item1, remaining);
+    MinusItemAmount(item2, remaining);
+    MinusItemAmount(item3, remaining);
+    foreach (var count in remaining.Values)
     {
       if (count < 0)
       {

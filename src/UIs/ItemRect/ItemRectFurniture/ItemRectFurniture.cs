@@ -2,7 +2,7 @@ using Godot;
 
 public sealed class ItemRectFurniture : NinePatchRect
 {
-    public delegate void BuyButtonPressedHandler(string itemId, ItemRectFurniture rect);
+    public delegate void BuyButtonPressedHandler(string furnitureType, ItemRectFurniture rect);
     public static readonly string Path = "res://UIs/ItemRect/ItemRectFurniture/ItemRectFurniture.tscn";
     public static readonly PackedScene Scene = GD.Load<PackedScene>(Path);
     public static readonly Color SelfModNormal = Color.FromHsv(0, 0, 1.0f, 1);

@@ -57,9 +57,9 @@ public sealed class ItemRectManage : ItemRectBase
         }
     }
 
-    private void OnInventory_UserCartUpdated(string item, int newQty)
+    private void OnInventory_UserCartUpdated(string name, int newQty)
     {
-        if (item == Item.Name || item == "*")
+        if (name == Item.Name || name == "*")
         {
             inCartIcon.Visible = newQty > 0;
             lblButton.Text = newQty > 0 ? "EDIT" : "BUY";
@@ -71,9 +71,9 @@ public sealed class ItemRectManage : ItemRectBase
         BodyRelease();
     }
 
-    private void OnInventory_ItemQuantityChanged(string item, int newQty)
+    private void OnInventory_ItemQuantityChanged(string name, int newQty)
     {
-        if (item == Item.Name)
+        if (name == Item.Name)
         {
             ItemQuantity = newQty;
         }

@@ -63,9 +63,9 @@ public sealed class FurnitureShop : ScrollContainer
         LoadFurnitures();
     }
 
-    private void OnItemRect_BuyButtonPressed(string itemId, ItemRectFurniture item)
+    private void OnItemRect_BuyButtonPressed(string furnitureType, ItemRectFurniture rect)
     {
-        var metaData = FurnitureList.Get(itemId);
+        var metaData = FurnitureList.Get(furnitureType);
         if (metaData.TypeName == "ERROR") return;
         InGameUI.FurniturePurchaseDialog.ShowDialog(metaData);
     }

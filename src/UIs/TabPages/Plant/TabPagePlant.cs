@@ -13,7 +13,6 @@ public sealed class TabPagePlant : VBoxContainer, ITabPage
     public static readonly Texture OrangeIcon = GD.Load<Texture>("res://Plants/FruitTree/OrangeTree.png");
     public static readonly Texture FarmLandIcon = GD.Load<Texture>("res://Scenes/FarmLand/FarmLand.png");
 
-#nullable disable
     private Chunk selectedChunk;
     private ChunkInfo.ChunkData chunkData;
 

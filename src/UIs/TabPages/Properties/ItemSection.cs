@@ -3,9 +3,8 @@ using Godot;
 public sealed class ItemSection : MarginContainer
 {
     private static readonly PackedScene ItemRectScene = GD.Load<PackedScene>(ItemRect.Path);
-    private static readonly float SnapRadius = 50.0f * 50.0f;
+    private static readonly float SnapRadiusSquared = 50.0f * 50.0f;
 
-#nullable disable
     private float distanceY = 0.0f;
     private float toolbarDragDown = 0.0f;
     private float thresholdY = 0.0f;
@@ -67,7 +66,7 @@ public sealed class ItemSection : MarginContainer
         }
         
         // Perform watching, wait for item attach
-        if (activeSlot is null || mousePos.DistanceSquaredTo(activeSlot.IconGlobalPosition) >= SnapRadius)
+        if (activeSlot is null || mousePos.DistanceSquaredTo(activeSlot.IconGlobalPosition) >= SnapRadiusSquared)
         {
             dragPreviewIcon.RectGlobalPosition = mousePos - new Vector2(25, 25);
             dragPreviewIcon.Show();
@@ -143,10 +142,9 @@ public sealed class ItemSection : MarginContainer
     
     private bool TryGetNearestSlot(in Vector2 mousePosition, out SlotItemDisplay slotDisplay)
     {
-        var slots = tabPageProperties.SlotItemDisplays;
-        foreach (var display in slots)
+        foreach (var display in tabPageProperties.SlotItemDisplays)
         {
-            if (mousePosition.DistanceSquaredTo(display.IconGlobalPosition) < SnapRadius)
+            if (mousePosition.DistanceSquaredTo(display.IconGlobalPosition) < SnapRadiusSquared)
             {
                 slotDisplay = display;
                 return true;
@@ -214,12 +212,12 @@ public sealed class ItemSection : MarginContainer
 
     private void OnItemSection_GUI_Input(InputEvent @event)
     {
-        if (@event is InputEventScreenDrag cast && holdedRect is not null)
+        if (@event is InputEventScreenDrag drag && holdedRect is not null)
         {
-            if ((cast.Relative.y <= 0 || distanceY > -50) && toolbarDragDown <= 0)
+            if ((drag.Relative.y <= 0 || distanceY > -50) && toolbarDragDown <= 0)
                 return;
 
-            toolbarDragDown += cast.Relative.y;
+            toolbarDragDown += drag.Relative.y;
         }
 
         Toolbar.Current.ApplyInput(@event);

@@ -14,7 +14,6 @@ public sealed class SlotItemDisplay : NinePatchRect
     [Export] private string SlotName;
     private Item itemPreview;
 
-#nullable disable
     private Tween tween;
     
     private HBoxContainer slotBox;
@@ -112,19 +111,17 @@ public sealed class SlotItemDisplay : NinePatchRect
 
     private void OnSlotItemDisplay_GUI_Input(InputEvent @event)
     {
-        if (@event is InputEventScreenTouch cast && cast.Pressed && cast.Index == 0)
+        if (@event is InputEventScreenTouch press && press.Pressed && press.Index == 0)
         {
-            var scale = new Vector2(0.95f, 0.95f);
-            TweenScale(scale);
+            TweenScale(new Vector2(0.95f, 0.95f));
         }
-        else if (@event is InputEventScreenTouch cast2 && !cast2.Pressed && cast2.Index == 0)
+        else if (@event is InputEventScreenTouch release && !release.Pressed && release.Index == 0)
         {
             // Reduce the volume of input error sound.
             static async void Delay() { await Game.Current.DelayOneFrame(); Audio.AudioManager.Play("ButtonPop"); }
             Delay();
 
-            var scale = new Vector2(1f, 1f);
-            TweenScale(scale);
+            TweenScale(Vector2.One);
 
             ToggleButton();
         }

@@ -22,7 +22,7 @@ public sealed class FurnitureManageRect : Control
 
 	private TextureRect icon;
 
-	private Furniture.MetaData furniture;
+	private Furniture.MetaData metaData;
 
 	public override void _Ready()
 	{
@@ -36,12 +36,12 @@ public sealed class FurnitureManageRect : Control
 	public void SetFurniture(string name, int level, int qty)
 	{
 		furnitureLevel = level;
-		furniture = FurnitureList.Get(name);
+		metaData = FurnitureList.Get(name);
 		lblLevel.Text = "Level." + level;
 		lblCount.Text = "x" + qty;
-		icon.Texture = furniture.Icon;
-		SetFurnitureName(furniture.DisplayName);
-		SetPrice(furniture.BasePrice, level);
+		icon.Texture = metaData.Icon;
+		SetFurnitureName(metaData.DisplayName);
+		SetPrice(metaData.BasePrice, level);
 	}
 
 	private void SetPrice(int basePrice, int level)
@@ -64,11 +64,11 @@ public sealed class FurnitureManageRect : Control
 	{
 		InGameUI.Dialog.ShowDialog("SELL_MSG", delegate
 		{
-			Game.Inventory.AddFurnitureQuantity(furniture.TypeName, furnitureLevel, -1);
+			Game.Inventory.AddFurnitureQuantity(metaData.TypeName, furnitureLevel, -1);
 			Game.Inventory.NotifyFurnitureChanged();
 			Game.PlayerInfo.Cash += price;
 			InGameUI.Current.ShowRewardEffect(GameTasks.RewardType.Cash, price, InGameUI.Dialog.GetYesBtnGlobalPos());
-			InGameUI.Current.ShowFlyout(string.Format(TranslationServer.Translate("SOLD_MSG"), furniture.DisplayName));
+			InGameUI.Current.ShowFlyout(string.Format(TranslationServer.Translate("SOLD_MSG"), metaData.DisplayName));
 			GetParent().GetOwner<FurnitureManageDialog>().LoadItems();
 		}, Dialog.Button.YesNo);
 	}
