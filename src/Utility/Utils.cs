@@ -21,7 +21,7 @@ public static class Utils
     }
   }
 
-  public static string FormattedTimeSpanS(in TimeSpan timeSpan)
+  public static string FormattedTimeSpanShort(in TimeSpan timeSpan)
   {
     if (timeSpan >= TimeSpan.FromHours(1))
     {
@@ -37,7 +37,7 @@ public static class Utils
     }
   }
 
-  public static string FormattedTimeSpanGS(in TimeSpan timeSpan)
+  public static string FormattedTimeSpanClock(in TimeSpan timeSpan)
   {
     if (timeSpan >= TimeSpan.FromHours(1))
     {

@@ -99,7 +99,7 @@ public sealed class LevelLayout : Spatial
         }
         InvalidFurnitures.Clear();
         Game.Inventory.NotifyFurnitureChanged();
-        TabPageProperties.Current.NoItemSelected();
+        TabPageProperties.Current.NoFurnitureSelected();
 
         System.GC.Collect(System.GC.MaxGeneration);
         System.GC.WaitForPendingFinalizers();

@@ -29,7 +29,7 @@ public sealed class OrderBlob : TextureButton
     private void UpdateTime()
     {
         var timeLeft = order.TimeLeft();
-        lblTimeLeft.Text = Utils.FormattedTimeSpanGS(in timeLeft);
+        lblTimeLeft.Text = Utils.FormattedTimeSpanClock(in timeLeft);
         timeBar.Value = TimeProgress(order.OrderTimeUTC, order.DeliveryTimeUTC, timeLeft.TotalSeconds);
 
         if (dialogVisible)

@@ -8,7 +8,7 @@ public sealed class TabPageFurniture : VBoxContainer, ITabPage
     private bool placedOnGround;
     private TextureRect dragPreview;
     private FurnitureDisplay holdedFurniture;
-    private FurnitureContainer furnitureList;
+    private FurnitureContainer furnitureContainer;
     private Tween tween;
     private ToolboxButton inventoryBtn;
     private ToolboxButton removeBtn;
@@ -44,10 +44,10 @@ public sealed class TabPageFurniture : VBoxContainer, ITabPage
         msgLabel = GetNode<Label>("Header/ScrollContainer/FurnitureContainer/CloseShopPanel/Panel/Control/MsgLabel");
         inventoryBtn = GetNode<ToolboxButton>("Header/ButtonsContainer/InventoryButton");
         removeBtn = GetNode<ToolboxButton>("Header/ButtonsContainer/RemoveAllButton");
-        furnitureList = GetNode<FurnitureContainer>("Header/ScrollContainer/FurnitureContainer");
+        furnitureContainer = GetNode<FurnitureContainer>("Header/ScrollContainer/FurnitureContainer");
         furnitureShop = GetNode<FurnitureShop>("FurnitureShop");
         timerCloseShop = GetNode<Timer>("TimerCloseShop");
-        closeShopBtn = furnitureList.GetNode<ToolboxButton>("CloseShopPanel/Panel/Control/CloseShopButton");
+        closeShopBtn = furnitureContainer.GetNode<ToolboxButton>("CloseShopPanel/Panel/Control/CloseShopButton");
         closeBtnLabel = closeShopBtn.GetNode<Label>("Label");
 
         dragPreview = GetNode<TextureRect>("IconPreview/Drag");
@@ -82,7 +82,7 @@ public sealed class TabPageFurniture : VBoxContainer, ITabPage
         switch (state)
         {
             case LevelManager.Status.Open:
-                furnitureList.Closed();
+                furnitureContainer.Closed();
                 closeBtnLabel.Text = "CLOSE_SHOP";
                 closeShopBtn.Disabled = false;
                 msgLabel.Text = "CLOSE_SHOP_MSG";
@@ -91,7 +91,7 @@ public sealed class TabPageFurniture : VBoxContainer, ITabPage
                 timerCloseShop.Stop();
                 break;
             case LevelManager.Status.Closed:
-                furnitureList.ReloadFurnitures();
+                furnitureContainer.ReloadFurnitures();
                 removeBtn.Disabled = false;
                 closeCounter = CloseShopTimeout;
                 timerCloseShop.Stop();
@@ -127,7 +127,7 @@ public sealed class TabPageFurniture : VBoxContainer, ITabPage
         if (!tempObjectCreated)
         {
             tempObjectCreated = true;
-            var scene = holdedFurniture.furnitureMd.LoadScene();
+            var scene = holdedFurniture.MetaData.LoadScene();
             lm.CreateTempFurniture(scene, holdedFurniture.Level);
         }
 
@@ -149,7 +149,7 @@ public sealed class TabPageFurniture : VBoxContainer, ITabPage
     public void OnFurniture_Holding(FurnitureDisplay display)
     {
         holdedFurniture = display;
-        dragPreview.Texture = display.furnitureMd.Icon;
+        dragPreview.Texture = display.MetaData.Icon;
     }
 
     public void OnFurniture_Released(FurnitureDisplay display)

@@ -51,7 +51,7 @@ public sealed class TabPageProperties : VBoxContainer, ITabPage
         toolbar.StateChanged += OnToolbar_StateChanged;
         toolbar.PageChanged += OnToolbar_PageChanged;
         LevelManager.Current.StateChanged += OnLevelManager_StateChanged;
-        NoItemSelected();
+        NoFurnitureSelected();
         CallDeferred(nameof(AfterReady));
     }
 
@@ -135,7 +135,7 @@ public sealed class TabPageProperties : VBoxContainer, ITabPage
         Game.TaskTracker.ItemSlotUpdate();
     }
 
-    public void NoItemSelected()
+    public void NoFurnitureSelected()
     {
         foreach (SlotItemDisplay sid in _slotItemDisplays)
             sid.Lock();
@@ -242,7 +242,7 @@ public sealed class TabPageProperties : VBoxContainer, ITabPage
 
             InGameUI.Current.ShowFlyout($"{selectedFurniture.MD.DisplayName} {TranslationServer.Translate("REMOVED")}.");
             selectedFurniture.Remove();
-            NoItemSelected();
+            NoFurnitureSelected();
         }
     }
 

@@ -103,7 +103,7 @@ public sealed class TabPageStock : VBoxContainer, ITabPage
             interval = Game.Data.MarketRefresh - Utils.GetCurrentDateTimeUTC();
         }
 
-        lblTime.Text = Utils.FormattedTimeSpanS(interval);
+        lblTime.Text = Utils.FormattedTimeSpanShort(interval);
         InGameUI.MarketDialog?.SetTime(interval);
     }
 

@@ -247,6 +247,6 @@ public sealed class TabPageTasks : VBoxContainer, ITabPage
             bonusRewardIcon.Texture = BoxClosed;
             LoadTask();
         }
-        lblTime.Text = Utils.FormattedTimeSpanS(span);
+        lblTime.Text = Utils.FormattedTimeSpanShort(span);
     }
 }

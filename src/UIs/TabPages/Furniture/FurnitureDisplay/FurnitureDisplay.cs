@@ -20,7 +20,7 @@ public sealed class FurnitureDisplay : NinePatchRect
 
     public int Level { get; private set; } = 1;
     public int Quantity { get; set; }
-    public Furniture.MetaData furnitureMd { get; private set; }
+    public Furniture.MetaData MetaData { get; private set; }
 
     public override void _Ready()
     {
@@ -34,7 +34,7 @@ public sealed class FurnitureDisplay : NinePatchRect
 
     public void SetFurniture(Furniture.MetaData meta, int level, int quantity)
     {
-        furnitureMd = meta;
+        MetaData = meta;
         SetTitle(meta.DisplayName, level);
         labelCount.Text = "x" + quantity;
         imagePreview.Texture = meta.Icon;
@@ -54,7 +54,7 @@ public sealed class FurnitureDisplay : NinePatchRect
 
     public void Remove()
     {
-        Game.Inventory.AddFurnitureQuantity(furnitureMd.TypeName, Level, -1);
+        Game.Inventory.AddFurnitureQuantity(MetaData.TypeName, Level, -1);
 
         labelCount.Text = $"x{--Quantity}";
         if (Quantity <= 0)
