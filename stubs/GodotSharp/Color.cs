@@ -129,6 +129,8 @@ namespace Godot
             }
         }
 
+        public float v => Math.Max(r, Math.Max(g, b));
+
         public static Color FromHsv(float hue, float saturation, float value, float alpha = 1.0f)
         {
             if (saturation == 0f)
